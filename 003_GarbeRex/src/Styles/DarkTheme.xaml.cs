@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GarbeRex.Styles
+{
+    [XamlFilePath("Styles/DarkTheme.xaml")]
+    public partial class DarkTheme : ResourceDictionary
+    {
+        /// <summary>
+        /// Loads the dark colour resources from the matching XAML.
+        /// </summary>
+        public DarkTheme()
+        {
+            InitializeComponent();
+        }
+    }
+}

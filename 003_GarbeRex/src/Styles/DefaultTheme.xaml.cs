@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GarbeRex.Styles
+{
+    [XamlFilePath("Styles/DefaultTheme.xaml")]
+    public partial class DefaultTheme : ResourceDictionary
+    {
+        /// <summary>
+        /// Loads the default colour resources from the matching XAML.
+        /// </summary>
+        public DefaultTheme()
+        {
+            InitializeComponent();
+        }
+    }
+}

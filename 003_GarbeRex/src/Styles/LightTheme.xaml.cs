@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GarbeRex.Styles
+{
+    [XamlFilePath("Styles/LightTheme.xaml")]
+    public partial class LightTheme : ResourceDictionary
+    {
+        /// <summary>
+        /// Loads the light colour resources from the matching XAML.
+        /// </summary>
+        public LightTheme()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GarbeRex.ValueConverters
+{
+    /// <summary>
+    /// Global.xaml creates this under key "DomainModelToAccessibilityHelpText"; keep names in step.
+    /// </summary>
+    public class DomainModelToAccessibilityHelpTextConverter
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GarbeRex.ValueConverters
+{
+    /// <summary>
+    /// Global.xaml creates this under key "NotEmptyToBoolean"; renaming breaks that resource.
+    /// </summary>
+    public class NotEmptyToBooleanConverter
+    {
+    }
+}

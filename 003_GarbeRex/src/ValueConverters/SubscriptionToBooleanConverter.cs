@@ -1,0 +1,9 @@
+namespace GarbeRex.ValueConverters
+{
+    /// <summary>
+    /// Global.xaml creates this under key "SubscriptionToBoolean"; renaming breaks that resource.
+    /// </summary>
+    public class SubscriptionToBooleanConverter
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using RenveVan.Data;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GarbeRex.Views.Events
+{
+    public partial class CreateEventPage : IPhoneXAwareContentPage
+    {
+    }
+}
