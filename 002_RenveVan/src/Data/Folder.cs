@@ -56,8 +56,7 @@ namespace RenveVan.Data
                 }
 
                 // Rewrites the file's Path in place, so a file passed in loses its original path.
-                // A path without "/" leaves no second part for this index.
-                file.Path = pathParts[1];
+                file.Path = pathParts.Length > 1 ? pathParts[1] : "";
                 subfolder.Add(file);
                 if (subfolder.Date > this.Date)
                 {

@@ -12,6 +12,7 @@ namespace RenveVan.Services
   using Newtonsoft.Json;
   using Newtonsoft.Json.Linq;
   using Xamarin.Forms;
+  using Region = RenveVan.Data.Region;
 
   /// <summary>
   /// Directory service for the RenveVan API

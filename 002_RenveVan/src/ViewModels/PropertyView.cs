@@ -68,18 +68,18 @@ namespace RenveVan.ViewModels
             Properties = new ObservableCollection<Property>();
         }
 
-        public void Add(string name, string field, string value, Property.PropertyType type, bool canEdit)
+        public void Add(string name, string field, string value, Property.PropertyType type, bool isEditable)
         {
             // Non-blank values are always added. Blank ones are added only when editable, so an
             // empty field can still be filled in.
-            if (string.IsNullOrWhiteSpace(value) == false | canEdit)
-                Properties.Add(new Property(name, field, value, type, canEdit));
+            if (string.IsNullOrWhiteSpace(value) == false | isEditable)
+                Properties.Add(new Property(name, field, value, type, isEditable));
         }
 
-        public void Add(string name, string value, Property.PropertyType type, bool canEdit = false)
+        public void Add(string name, string value, Property.PropertyType type = Property.PropertyType.Generic, bool isEditable = false)
         {
-            if (string.IsNullOrWhiteSpace(value) == false | canEdit)
-                Properties.Add(new Property(name, value, type, canEdit));
+            if (string.IsNullOrWhiteSpace(value) == false | isEditable)
+                Properties.Add(new Property(name, value, type, isEditable));
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 using RenveVan.Data;
-using RenveVan.Resources;
+using Region = RenveVan.Data.Region;
 using RenveVan.Services;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using RenveVan.Data;
-using RenveVan.Resources;
 using RenveVan.Services;
 using System;
 using System.Collections.Generic;

@@ -8,6 +8,7 @@ using RenveVan.EventArguments;
 using RenveVan.Services;
 using Localization;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace RenveVan.ViewModels.Events
 {

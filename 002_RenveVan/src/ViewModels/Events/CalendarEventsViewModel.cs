@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using RenveVan.Data;
 using RenveVan.Services;
+using Xamarin.Forms.Internals;
 
 namespace RenveVan.ViewModels.Events
 {

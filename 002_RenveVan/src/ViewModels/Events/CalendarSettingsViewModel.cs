@@ -1,6 +1,7 @@
 using System;
 using RenveVan.Data;
 using RenveVan.Services;
+using Xamarin.Forms.Internals;
 
 namespace RenveVan.ViewModels.Events
 {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using RenveVan.Data;
 using RenveVan.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace RenveVan.ViewModels.News
 {

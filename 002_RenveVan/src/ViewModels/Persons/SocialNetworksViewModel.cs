@@ -6,6 +6,7 @@ using RenveVan.Data;
 using RenveVan.Services;
 using Localization;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace RenveVan.ViewModels.Persons
 {
