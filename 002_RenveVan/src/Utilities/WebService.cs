@@ -205,7 +205,7 @@ namespace RenveVan.Utilities
 
         /// <summary>
         /// The token is put on the content headers, not the request headers. Only an
-        /// HttpRequestException whose message is exactly "400 (Bad Request)" escapes, as a plain
+        /// HttpRequestException whose message names "400 (Bad Request)" escapes, as a plain
         /// Exception carrying the response body.
         /// </summary>
         static async Task<string> DoPost(string requestUri, string payload, string contentType, string accessToken)
@@ -231,7 +231,7 @@ namespace RenveVan.Utilities
             }
             catch (HttpRequestException ex)
             {
-                if (ex.Message.Equals("400 (Bad Request)"))
+                if (ex.Message.Contains("400 (Bad Request)"))
                 {
                     if (response != null)
                     {
@@ -272,7 +272,7 @@ namespace RenveVan.Utilities
             }
             catch (HttpRequestException ex)
             {
-                if (ex.Message.Equals("400 (Bad Request)"))
+                if (ex.Message.Contains("400 (Bad Request)"))
                 {
                     if (response != null)
                     {
@@ -313,7 +313,7 @@ namespace RenveVan.Utilities
             }
             catch (HttpRequestException ex)
             {
-                if (ex.Message.Equals("400 (Bad Request)"))
+                if (ex.Message.Contains("400 (Bad Request)"))
                 {
                     if (response != null)
                     {
