@@ -31,7 +31,7 @@ namespace GarbeRex.Controls
                 VerticalTextAlignment = TextAlignment.End
             };
 
-            titleLabel.SetBinding(Label.TextProperty, nameof(ItemViewModel.Title));
+            titleLabel.SetBinding(Label.TextProperty, "Title");
 
             FormStyles.ListItemPadding();
 
@@ -66,7 +66,7 @@ namespace GarbeRex.Controls
                 VerticalOptions = LayoutOptions.Center
             };
 
-            titleLabel.SetBinding(Label.TextProperty, nameof(ItemViewModel.Title));
+            titleLabel.SetBinding(Label.TextProperty, "Title");
 
             var stackLayout = new StackLayout
             {

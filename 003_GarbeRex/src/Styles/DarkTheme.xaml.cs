@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarbeRex.Styles
 {
-    [XamlFilePath("Styles/DarkTheme.xaml")]
     public partial class DarkTheme : ResourceDictionary
     {
         /// <summary>

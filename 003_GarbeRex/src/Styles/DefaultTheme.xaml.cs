@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarbeRex.Styles
 {
-    [XamlFilePath("Styles/DefaultTheme.xaml")]
     public partial class DefaultTheme : ResourceDictionary
     {
         /// <summary>

@@ -66,6 +66,12 @@ namespace GarbeRex.Styles
             return ListItemPadding(DependencyService.Get<IDeviceOrientation>().GetOrientation());
         }
 
+        public static Thickness ListItemMargin()
+        {
+            // Same margin as a table cell: only the right side comes from the list padding.
+            return new Thickness(0, 0, ListItemPadding().Right, 0);
+        }
+
         public static Thickness XamlListHeaderPadding
         {
             get

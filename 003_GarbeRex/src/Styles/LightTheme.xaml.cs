@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarbeRex.Styles
 {
-    [XamlFilePath("Styles/LightTheme.xaml")]
     public partial class LightTheme : ResourceDictionary
     {
         /// <summary>

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class AccessibilitySizeConverter : IValueConverter
+    public partial class AccessibilitySizeConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

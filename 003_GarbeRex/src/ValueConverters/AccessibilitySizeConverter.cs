@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "AccessibilitySize"; renaming breaks that resource.
     /// </summary>
-    public class AccessibilitySizeConverter
+    public partial class AccessibilitySizeConverter
     {
     }
 }

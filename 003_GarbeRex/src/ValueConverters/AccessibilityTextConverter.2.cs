@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class AccessibilityTextConverter : IValueConverter
+    public partial class AccessibilityTextConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "AccessibilityText"; renaming breaks that resource.
     /// </summary>
-    public class AccessibilityTextConverter
+    public partial class AccessibilityTextConverter
     {
     }
 }

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "AttendingToBoolean"; renaming breaks that resource.
     /// </summary>
-    public class AttendingToBooleanConverter
+    public partial class AttendingToBooleanConverter
     {
     }
 }

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class BooleanNegationConverter : IValueConverter
+    public partial class BooleanNegationConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under the short key "Not"; renaming breaks that resource.
     /// </summary>
-    public class BooleanNegationConverter
+    public partial class BooleanNegationConverter
     {
     }
 }

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class DomainModelToAccessibilityHelpTextConverter : IValueConverter
+    public partial class DomainModelToAccessibilityHelpTextConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "DomainModelToAccessibilityHelpText"; keep names in step.
     /// </summary>
-    public class DomainModelToAccessibilityHelpTextConverter
+    public partial class DomainModelToAccessibilityHelpTextConverter
     {
     }
 }

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "EmptyToBoolean"; renaming breaks that resource.
     /// </summary>
-    public class EmptyToBooleanConverter
+    public partial class EmptyToBooleanConverter
     {
     }
 }

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class EntityTypeToImageConverter : IValueConverter
+    public partial class EntityTypeToImageConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "EntityTypeToImage"; renaming breaks that resource.
     /// </summary>
-    public class EntityTypeToImageConverter
+    public partial class EntityTypeToImageConverter
     {
     }
 }

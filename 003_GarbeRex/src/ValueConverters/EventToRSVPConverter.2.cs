@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class EventToRSVPConverter : IValueConverter
+    public partial class EventToRSVPConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

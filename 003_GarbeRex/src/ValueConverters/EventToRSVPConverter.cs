@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "EventToRSVP"; renaming breaks that resource.
     /// </summary>
-    public class EventToRSVPConverter
+    public partial class EventToRSVPConverter
     {
     }
 }

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class EventToStatusConverter : IValueConverter
+    public partial class EventToStatusConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "EventToStatus"; renaming breaks that resource.
     /// </summary>
-    public class EventToStatusConverter
+    public partial class EventToStatusConverter
     {
     }
 }

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "FolderFileToImage"; renaming breaks that resource.
     /// </summary>
-    public class FolderFileToImageConverter
+    public partial class FolderFileToImageConverter
     {
     }
 }

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class FolderFileToInformationConverter : IValueConverter
+    public partial class FolderFileToInformationConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "FolderFileToInformation"; renaming breaks that resource.
     /// </summary>
-    public class FolderFileToInformationConverter
+    public partial class FolderFileToInformationConverter
     {
     }
 }

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "GenderAcceptedToImage"; renaming breaks that resource.
     /// </summary>
-    public class GenderAcceptedToImageConverter
+    public partial class GenderAcceptedToImageConverter
     {
     }
 }

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class HistoryLineToImageConverter : IValueConverter
+    public partial class HistoryLineToImageConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

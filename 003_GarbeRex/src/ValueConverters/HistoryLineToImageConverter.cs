@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "HistoryLineToImage"; renaming breaks that resource.
     /// </summary>
-    public class HistoryLineToImageConverter
+    public partial class HistoryLineToImageConverter
     {
     }
 }

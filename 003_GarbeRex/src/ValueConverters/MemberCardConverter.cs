@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "MemberCard"; renaming breaks that resource.
     /// </summary>
-    public class MemberCardConverter
+    public partial class MemberCardConverter
     {
     }
 }

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "NotEmptyToBoolean"; renaming breaks that resource.
     /// </summary>
-    public class NotEmptyToBooleanConverter
+    public partial class NotEmptyToBooleanConverter
     {
     }
 }

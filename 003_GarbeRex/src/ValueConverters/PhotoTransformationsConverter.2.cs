@@ -8,7 +8,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class PhotoTransformationsConverter : IValueConverter
+    public partial class PhotoTransformationsConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "PhotoTransformations"; renaming breaks that resource.
     /// </summary>
-    public class PhotoTransformationsConverter
+    public partial class PhotoTransformationsConverter
     {
     }
 }

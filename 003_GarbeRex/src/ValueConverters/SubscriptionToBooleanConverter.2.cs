@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class SubscriptionToBooleanConverter : IValueConverter
+    public partial class SubscriptionToBooleanConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameterInvert, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "SubscriptionToBoolean"; renaming breaks that resource.
     /// </summary>
-    public class SubscriptionToBooleanConverter
+    public partial class SubscriptionToBooleanConverter
     {
     }
 }

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.ValueConverters
 {
-    public class ToUpperConverter : IValueConverter
+    public partial class ToUpperConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -3,7 +3,7 @@ namespace GarbeRex.ValueConverters
     /// <summary>
     /// Global.xaml creates this under key "ToUpper"; renaming breaks that resource.
     /// </summary>
-    public class ToUpperConverter
+    public partial class ToUpperConverter
     {
     }
 }

@@ -3,7 +3,6 @@ using RenveVan.Data;
 using RenveVan.ViewModels;
 using GarbeRex.Controls.TableView;
 using GarbeRex.ValueConverters;
-using Plugin.DeviceOrientation.Abstractions;
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.XForms.TextInputLayout;
 using System;

@@ -60,7 +60,7 @@ namespace GarbeRex.Views
             ShareConfiguration c = ViewModel.Configuration;
 
             // General settings
-            var sec0 = new TVTableSection(iOSGroupedStyle: true) { Title = Localization.Localize.Translate("DataExchange.Section.General") };
+            var sec0 = new TVTableSection(true) { Title = Localization.Localize.Translate("DataExchange.Section.General") };
             this.tableView.Add(sec0);
             // The switch starts from the loaded value, so setting IsOn here is part of building
             // the cell and comes before the StateChanged handler is attached.
@@ -90,7 +90,7 @@ namespace GarbeRex.Views
                 });
 
                 // Fields
-                var section = new TVTableSection(iOSGroupedStyle: true) { Title = Localization.Localize.Translate("DataExchange.Section.OptionalFields") };
+                var section = new TVTableSection(true) { Title = Localization.Localize.Translate("DataExchange.Section.OptionalFields") };
                 this.tableView.Add(section);
                 foreach (ShareConfiguration.ShareConfigurationField f in c.Fields)
                 {

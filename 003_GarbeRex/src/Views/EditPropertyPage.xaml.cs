@@ -68,7 +68,7 @@ namespace GarbeRex.Views
 					// keyboard opens for them. The date picker gets no focus.
 					focusEntry = editView = CreateInputText();
 					break;
-				case PropertyViewModel.PropertyType.Number:
+				case PropertyViewModel.PropertyType.Numeric:
 					focusEntry = editView = CreateInputNumeric();
 					wantTitle = false;
 					break;
@@ -78,19 +78,19 @@ namespace GarbeRex.Views
 					useScroll = false;
 					wantTitle = false;
 					break;
-				case PropertyViewModel.PropertyType.TextArea:
+				case PropertyViewModel.PropertyType.Textarea:
 					focusEntry = editView = CreateInputTextarea();
 					break;
 				case PropertyViewModel.PropertyType.Email:
 					focusEntry = editView = CreateInputText(Keyboard.Email);
 					break;
-				case PropertyViewModel.PropertyType.Phone:
+				case PropertyViewModel.PropertyType.Telephone:
 					focusEntry = editView = CreateInputText(Keyboard.Telephone);
 					break;
 				case PropertyViewModel.PropertyType.Url:
 					focusEntry = editView = CreateInputText(Keyboard.Url);
 					break;
-				case PropertyViewModel.PropertyType.Date:
+				case PropertyViewModel.PropertyType.NullableYearDate:
 					editView = CreateNullableYearDatePicker();
 					useScroll = false;
 					wantTitle = false;
@@ -443,7 +443,7 @@ namespace GarbeRex.Views
 			//
 			// Strip the trailing decimal number on Android.
 			//
-			if (viewModel.Type.Equals(PropertyViewModel.PropertyType.Number))
+			if (viewModel.Type.Equals(PropertyViewModel.PropertyType.Numeric))
 			{
 				if (!string.IsNullOrEmpty(viewModel.Value))
 				{

@@ -25,7 +25,7 @@ namespace GarbeRex.Views
 
         #region Constructors
 
-        public InviteGuestPage (Data.CalendarEvent calendarEvent)
+        public InviteGuestPage (RenveVan.Data.CalendarEvent calendarEvent)
 		{
 			InitializeComponent ();
 

@@ -10,7 +10,7 @@ namespace GarbeRex.Controls.TableView {
     /// Row that shows a wrapping set of tag buttons, with an edit icon on the right shown only
     /// while ShowEdit is true.
     /// </summary>
-    public class TVBubblesCell : ViewCell {
+    public class TVBubblesCell : TVModalCell {
         public static readonly BindableProperty ShowEditProperty = BindableProperty.Create(
             "ShowEdit", typeof (bool), typeof (TVBubblesCell), false);
 
@@ -18,12 +18,12 @@ namespace GarbeRex.Controls.TableView {
         /// Holds one StackLayout per bubble; it only grows, since nothing here removes bubbles.
         /// </summary>
         private FlexLayout Bubbles;
-        public bool ShowEdit {
+        public override bool ShowEdit {
             get { return (bool) GetValue(ShowEditProperty); }
             set { SetValue(ShowEditProperty, value); }
         }
 
-        public event EventHandler EditTapped;
+        public override event EventHandler EditTapped;
 
         public TVBubblesCell() {
             // Wrap lets bubbles flow onto new lines; the left padding is 2 less than the cell
@@ -64,7 +64,7 @@ namespace GarbeRex.Controls.TableView {
             };
             // Binds to the cell itself, so ShowEdit toggles the icon whatever BindingContext is
             // set later.
-            editStack.SetBinding(IsVisibleProperty, new Binding() {Source = this, Path = "ShowEdit"});
+            editStack.SetBinding(VisualElement.IsVisibleProperty, new Binding() {Source = this, Path = "ShowEdit"});
             Cell.Children.Add(new StackLayout() {
                 Padding = new Thickness(0, 5),
                 VerticalOptions = LayoutOptions.CenterAndExpand,

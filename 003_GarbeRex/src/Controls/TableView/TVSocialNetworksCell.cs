@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace GarbeRex.Controls.TableView
 {
-    public class TVSocialNetworksCell : ViewCell
+    public class TVSocialNetworksCell : TVModalCell
     {
         /// <summary>
         /// Every network property defaults to null and uses OneWay binding, so values flow only
@@ -29,7 +29,7 @@ namespace GarbeRex.Controls.TableView
         /// </summary>
         public static readonly BindableProperty ShowEditProperty = BindableProperty.Create(nameof(ShowEdit), typeof(bool), typeof(TVSocialNetworksCell), defaultValue: false, propertyChanged: OnBindablePropertyChanged, defaultBindingMode: BindingMode.OneWay);
 
-        public event EventHandler EditTapped;
+        public override event EventHandler EditTapped;
 
         /// <summary>
         /// Each network setter also raises HasSocialNetworks, because the label bound to it would
@@ -162,7 +162,7 @@ namespace GarbeRex.Controls.TableView
             !string.IsNullOrEmpty(YouTube) ||
             !string.IsNullOrEmpty(Pinterest);
 
-        public bool ShowEdit
+        public override bool ShowEdit
         {
             get { return (bool)GetValue(ShowEditProperty); }
             set { SetValue(ShowEditProperty, value); }

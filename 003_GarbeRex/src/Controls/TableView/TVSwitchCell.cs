@@ -171,7 +171,7 @@ namespace GarbeRex.Controls.TableView
 				{
 					// The undecided branch sets TextLabel.TextColor to black, and this restores
 					// the themed text colour.
-					Cell.SetDynamicResource(Layout.BackgroundColorProperty, "SectionCellBackgroundColor");
+					Cell.SetDynamicResource(VisualElement.BackgroundColorProperty, "SectionCellBackgroundColor");
 					TextLabel.SetDynamicResource(Label.TextColorProperty, "SectionCellPrimaryTextColor");
 				}
 

@@ -19,7 +19,7 @@ namespace GarbeRex.Controls.TableView
 				Padding = new Thickness(hasLeftPadding ? Styles.FormStyles.ListItemPadding().Left : 0, 0, 0, 0),
 				Spacing = 2
 			};
-			stackLayout.SetDynamicResource(Layout.BackgroundColorProperty, "SectionCellBackgroundColor");
+			stackLayout.SetDynamicResource(VisualElement.BackgroundColorProperty, "SectionCellBackgroundColor");
 			item1.Content = stackLayout;
 
 			accordion.Items.Add(item1);

@@ -79,7 +79,7 @@ namespace GarbeRex.Controls.TableView
 				Padding = new Thickness(hasLeftPadding ? GarbeRex.Styles.FormStyles.ListItemPadding().Left : 0, 0, 0, 0),
 				Spacing = 2
 			};
-			stackLayout.SetDynamicResource(Layout.BackgroundColorProperty, "SectionCellBackgroundColor");
+			stackLayout.SetDynamicResource(VisualElement.BackgroundColorProperty, "SectionCellBackgroundColor");
 			Children.Add(stackLayout);
 
 			Items = stackLayout.Children;

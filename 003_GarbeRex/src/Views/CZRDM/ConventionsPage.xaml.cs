@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using RenveVan.Services;
-using RenveVan.Services.Repository;
 using RenveVan.ViewModels.CZRDM;
 using RenveVan.ViewModels.Persons;
 

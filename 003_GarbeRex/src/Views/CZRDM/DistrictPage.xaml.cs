@@ -3,10 +3,8 @@ using RenveVan.Data;
 using RenveVan.ViewModels;
 using RenveVan.ViewModels.CZRDM;
 using RenveVan.ViewModels.Persons;
-using RenveVan.ViewModels.Membership;
 using RenveVan.EventArguments;
 using GarbeRex.Controls.TableView;
-using GarbeRex.Services;
 using GarbeRex.Styles;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -127,7 +125,7 @@ namespace GarbeRex.Views.CZRDM
                     { 
                         // The clubs page is opened through an absolute Shell route, filtered by
                         // the district name.
-                        Shell.Current.GoToAsync($"//clubs?filter={viewModel.District.Name}");
+                        Shell.Current.GoToAsync($"//clubs?filter={Uri.EscapeDataString(viewModel.District.Name)}");
                     })
             });
 
@@ -136,7 +134,7 @@ namespace GarbeRex.Views.CZRDM
 
             if (viewModel.District.Regions != null)
             {
-                foreach (Region region in viewModel.District.Regions)
+                foreach (RenveVan.Data.Region region in viewModel.District.Regions)
                 {
                     var regionCell = new TVImageCell()
                     {
@@ -241,7 +239,7 @@ namespace GarbeRex.Views.CZRDM
             }
         }
 
-        void ShowRegion(Region region)
+        void ShowRegion(RenveVan.Data.Region region)
         {
             RegionPage view = new RegionPage
             {

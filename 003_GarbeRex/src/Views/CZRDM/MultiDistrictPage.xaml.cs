@@ -5,7 +5,6 @@ using RenveVan.ViewModels;
 using RenveVan.ViewModels.CZRDM;
 using RenveVan.ViewModels.Persons;
 using GarbeRex.Controls;
-using GarbeRex.Controls.Command;
 using GarbeRex.Controls.TableView;
 using GarbeRex.Styles;
 using GarbeRex.ValueConverters;

@@ -88,24 +88,24 @@ namespace GarbeRex.Views.CZRDM
             // Without it the sections would appear twice.
             tableView.Clear();
 
-            var groupSite = new TVTableSection(showHeader: true)
+            var groupSite = new TVTableSection(true)
             {
                 Title = Localize.Translate("Region.Group.Internet")
             };
 
-            var groupOrganisation = new TVTableSection(showHeader: true)
+            var groupOrganisation = new TVTableSection(true)
             {
                 Title = Localize.Translate("Region.Group.Organisation")
             };
 
-            var groupZones = new TVTableSection(showHeader: true)
+            var groupZones = new TVTableSection(true)
             {
                 Title = Localize.Translate("Region.Group.Zones")
             };
 
             if (!string.IsNullOrEmpty(viewModel.Region.Website))
             {
-                var site = new TVTextCell(showDisclosure: false)
+                var site = new TVTextCell(false)
                 {
                     Text = Localize.Translate("Region.Website"),
                     Detail = viewModel.Region.Website,
@@ -136,7 +136,7 @@ namespace GarbeRex.Views.CZRDM
                 Command = new Command(() =>
                 {
                     // The region name is added to the route unescaped.
-                    Shell.Current.GoToAsync("//clubs?filter=" + viewModel.Region.Name);
+                    Shell.Current.GoToAsync("//clubs?filter=" + Uri.EscapeDataString(viewModel.Region.Name));
                 })
             });
 

@@ -3,12 +3,10 @@ using RenveVan.Services;
 using RenveVan.ViewModels;
 using RenveVan.ViewModels.CZRDM;
 using RenveVan.ViewModels.Persons;
-using RenveVan.ViewModels.Projects;
 using GarbeRex.Controls.TableView;
 using GarbeRex.Extensions;
 using GarbeRex.Styles;
 using GarbeRex.Views.Persons;
-using GarbeRex.Views.Projects;
 using System;
 using System.Collections.Generic;
 using Microsoft.AppCenter.Crashes;
@@ -95,7 +93,7 @@ namespace GarbeRex.Views.CZRDM
             {
                 // The Clubs row is always shown; it navigates to the clubs route filtered by the
                 // zone's short name, appended unescaped.
-                TVImageCell cellClubs = new TVImageCell() { ImageSource = "Clubs", Text = Localize.Translate("Clubs.Title"), Command = new Command(() => { Shell.Current.GoToAsync("//clubs?filter=" + viewModel.Zone.Name); }) };
+                TVImageCell cellClubs = new TVImageCell() { ImageSource = "Clubs", Text = Localize.Translate("Clubs.Title"), Command = new Command(() => { Shell.Current.GoToAsync("//clubs?filter=" + Uri.EscapeDataString(viewModel.Zone.Name)); }) };
                 groupOrganisation.Add(cellClubs);
             }
             

@@ -342,10 +342,10 @@ namespace GarbeRex.Views.Events
             switch (questionAnswer.Type)
             {
                 case "RADIO":
-                    type = PropertyViewModel.PropertyType.Choice;
+                    type = PropertyViewModel.PropertyType.Radio;
                     break;
                 case "TEXTAREA":
-                    type = PropertyViewModel.PropertyType.MultilineString;
+                    type = PropertyViewModel.PropertyType.Textarea;
                     break;
                 case "NUMERIC":
                     type = PropertyViewModel.PropertyType.Numeric;
@@ -357,7 +357,7 @@ namespace GarbeRex.Views.Events
                         value = "0";
                     break;
                 case "TEXT":
-                    type = PropertyViewModel.PropertyType.String;
+                    type = PropertyViewModel.PropertyType.Text;
                     break;
                 default:
                     break;
@@ -396,7 +396,7 @@ namespace GarbeRex.Views.Events
             {
                 Value = CommentCell.Detail,
                 OriginalValue = CommentCell.Detail,
-                Type = PropertyViewModel.PropertyType.MultilineString,
+                Type = PropertyViewModel.PropertyType.Textarea,
                 Title = Localize.Translate("Event.AttendingComment")
             };
             var propertyPage = new EditPropertyPage()

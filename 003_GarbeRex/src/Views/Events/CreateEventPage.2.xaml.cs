@@ -273,7 +273,7 @@ namespace GarbeRex.Views.Events
 
             Grid gridOption = new Grid()
             {
-                Margin = global::Xamarin.Forms.Thickness.Zero,
+                Margin = new global::Xamarin.Forms.Thickness(0),
                 ColumnSpacing = 0,
                 ColumnDefinitions =
                 {

@@ -7,5 +7,8 @@ namespace GarbeRex.Views.Events
 {
     public partial class CreateEventPage : IPhoneXAwareContentPage
     {
+        private StackLayout uxPage;
+        private Picker uxCalendar;
+        private Picker uxLocation;
     }
 }

@@ -1,5 +1,4 @@
-using RenveVan.Data.NewEventData;
-using RenveVan.Utils;
+using static RenveVan.Data.NewEventData;
 using RenveVan.ViewModels.Events;
 using Localization;
 using System;

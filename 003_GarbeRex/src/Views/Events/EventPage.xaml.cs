@@ -598,7 +598,7 @@ namespace GarbeRex.Views.Events
                     };
                     viewModel.FetchRegistrationAndAnswersCompleted += (sender, e) =>
                     {
-                        var page = new AnswersPage(this.viewModel.CalendarEvent.RegistrationEnabled ? AnswersPage.Mode.EDIT : AnswersPage.Mode.READONLY_ALLOWED)
+                        var page = new AnswersPage(this.viewModel.CalendarEvent.RegistrationEnabled ? AnswersPage.Mode.ForceModification : AnswersPage.Mode.EnableModification)
                         {
                             BindingContext = viewModel
                         };
@@ -904,7 +904,7 @@ namespace GarbeRex.Views.Events
                         }
                     }
                 }
-                var answersPage = new AnswersPage(isReadonly ? AnswersPage.Mode.READONLY_ONLY : AnswersPage.Mode.READONLY_ALLOWED)
+                var answersPage = new AnswersPage(isReadonly ? AnswersPage.Mode.DisableModification : AnswersPage.Mode.EnableModification)
                 {
                     BindingContext = answersViewModel
                 };
@@ -1024,7 +1024,7 @@ namespace GarbeRex.Views.Events
                     }
                     break;
                 case "TEXT":
-                    propertyType = PropertyViewModel.PropertyType.String;
+                    propertyType = PropertyViewModel.PropertyType.Text;
                     break;
             }
             var propModel = new PropertyViewModel(App.PhoneFeatureService, App.Service, viewModel.CalendarEvent)

@@ -1,9 +1,6 @@
 using RenveVan.Helpers;
-using RenveVan.Models.Events;
-using RenveVan.Models.User;
 using RenveVan.ViewModels.Events;
 using Localization;
-using GarbeRex.CustomUI;
 using Syncfusion.ListView.XForms;
 using System;
 using Xamarin.Forms;

@@ -9,7 +9,6 @@ using GarbeRex.Styles;
 
 namespace GarbeRex.Views.Events
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ParticipantsPage : ContentPage
 	{ 
 		public ParticipantsPage ()

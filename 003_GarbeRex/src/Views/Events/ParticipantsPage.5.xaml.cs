@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace GarbeRex.Views.Events
 {
     
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParticipantsPage : ContentPage
     {
         

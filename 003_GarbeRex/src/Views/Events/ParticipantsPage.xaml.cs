@@ -26,6 +26,8 @@ namespace GarbeRex.Views.Events
 		public ParticipantsPage(bool showAddPerson, bool isReviewer, bool showStatistics)
 		{
 			InitializeComponent();
+			ListView.ItemTemplate=GroupedListView.ItemTemplate=CreateParticipantTemplate();
+			GroupedListView.GroupHeaderTemplate=CreateGroupHeaderTemplate();
 
 			// Clears toolbar items so only the buttons enabled by the constructor flags appear.
 			ToolbarItems.Clear();
@@ -110,7 +112,7 @@ namespace GarbeRex.Views.Events
 
 			// Subscribes on every binding change without unsubscribing, so reassigning the same
 			// view model adds another handler.
-			viewModel.PropertyChanged+=OnViewModelAssigned;
+			viewModel.PropertyChanged+=OnMyPropertyChanged;
 		}
 
 		private void TabChanged(string source)
@@ -176,7 +178,7 @@ namespace GarbeRex.Views.Events
 			viewModel.SetFilter(e.NewTextValue);
 		}
 
-		private void OnItemTapped(object sender,ItemTappedEventArgs e)
+		private void OnItemTapped(object sender,Syncfusion.ListView.XForms.ItemTappedEventArgs e)
 		{
 			object item=e.ItemData;
 

@@ -64,7 +64,7 @@ namespace GarbeRex.Views.Persons
         private void InitializeTableView()
         {
             // Read property groups
-            List<PropertyGroup> propertyGroups = viewModel.PropertyGroups;
+            var propertyGroups = viewModel.PropertyGroups;
 
             // Iterate through all groups
             foreach (var propertyGroup in propertyGroups)
@@ -129,20 +129,16 @@ namespace GarbeRex.Views.Persons
                     eVM.Type = PropertyViewModel.PropertyType.Email;
                     break;
                 case Property.PropertyType.Phone: 
-                    eVM.Type = PropertyViewModel.PropertyType.Phone;
+                    eVM.Type = PropertyViewModel.PropertyType.Telephone;
                     break;
                 case Property.PropertyType.Address: 
-                    eVM.Type = PropertyViewModel.PropertyType.Address;
+                    eVM.Type = PropertyViewModel.PropertyType.StructuredAddress;
                     break;
-                case Property.PropertyType.Name: 
-                    eVM.Type = PropertyViewModel.PropertyType.Name;
+                case Property.PropertyType.Generic: 
+                    eVM.Type = PropertyViewModel.PropertyType.Text;
                     break;
-                case Property.PropertyType.Date: 
-                    eVM.Type = PropertyViewModel.PropertyType.Date;
-                    break;
-                case Property.PropertyType.Picker: 
-                    // Picker properties are edited with the gender editor.
-                    eVM.Type = PropertyViewModel.PropertyType.Gender;
+                case Property.PropertyType.NullableYearDate: 
+                    eVM.Type = PropertyViewModel.PropertyType.NullableYearDate;
                     break;
                 default:
                     eVM.Type = PropertyViewModel.PropertyType.Text;

@@ -11,21 +11,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GarbeRex.Views.Persons
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PersonPage : ContentPage
 	{
-        #region Constructors
-
-        public PersonPage(int memberNo)
-		{
-			InitializeComponent();
-            // This is set after the controls are built, so their bindings resolve against this
-            // view model.
-            this.BindingContext = new PersonViewModel(memberNo);
-		}
-
-        #endregion Constructors
-
         #region Layout
 
         private static object GetResource(string key)

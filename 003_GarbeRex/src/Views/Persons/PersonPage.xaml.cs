@@ -247,7 +247,7 @@ namespace GarbeRex.Views.Persons
                         App.PhoneFeatureService.Email(textCell.Detail);
                         break;
 
-                    case Property.PropertyType.Link:
+                    case Property.PropertyType.Url:
                         App.PhoneFeatureService.Browse(textCell.Detail);
                         break;
 
@@ -272,7 +272,7 @@ namespace GarbeRex.Views.Persons
                         }
                         break;
 
-                    case Property.PropertyType.Mobile:
+                    case Property.PropertyType.MobilePhone:
                         string actionCallMobile = Localize.Translate("Person.Action.Call") + " " + textCell.Detail;
                         string actionSendMessage = Localize.Translate("Person.Action.SendMessage");
                         string actionWhatsApp = "WhatsApp";
@@ -298,7 +298,7 @@ namespace GarbeRex.Views.Persons
                         }
                         break;
 
-                    case Property.PropertyType.MailingAddress:
+                    case Property.PropertyType.Address:
                         App.PhoneFeatureService.Map(textCell.Detail);
                         break;
                 }
@@ -457,21 +457,6 @@ namespace GarbeRex.Views.Persons
             {
                 ImageOverlay.Opacity = 0;
             }
-        }
-
-        private void OnEditPhotoClicked(object sender, EventArgs e)
-        {
-            // Photo editing needs edit rights and is not offered for elementary persons.
-            if (!viewModel.CanEdit || viewModel.Person.IsElementaryPerson)
-            {
-                return;
-            }
-
-            EditPhotoPage editPhotoPage = new EditPhotoPage();
-            editPhotoPage.BindingContext = new PersonEditPhotoViewModel(
-                App.PhoneFeatureService, App.Service, viewModel.Person);
-
-            Navigation.PushModalAsync(new NavigationPage(editPhotoPage));
         }
     }
 }

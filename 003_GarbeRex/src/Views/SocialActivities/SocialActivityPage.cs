@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarbeRex.Views.SocialActivities
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SocialActivityPage : IPhoneXAwareContentPage
     {
         private const string DateFormat = "ddd dd.MM.yyyy";
@@ -24,7 +23,7 @@ namespace GarbeRex.Views.SocialActivities
 
         private void InitializeComponent()
         {
-            SetBinding(TitleProperty, "SocialActivity.Title");
+            this.SetBinding(TitleProperty, "SocialActivity.Title");
 
             var content = new StackLayout { VerticalOptions = LayoutOptions.FillAndExpand };
             content.SetDynamicResource(BackgroundColorProperty, "backgroundColor");

@@ -7,6 +7,7 @@ using Xamarin.Forms;
 using RenveVan.Data;
 using RenveVan.Helpers;
 
+using GarbeRex.Extensions;
 using GarbeRex.Styles;
 using Localization;
 
