@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace AppTests.Harness
 {
-    /// <summary>The portal on PORTAL_PORT (443 unless given), its state fresh from the seed at each start.</summary>
+    /// <summary>The portal on the port given, else PORTAL_PORT, else 443; its state fresh from the seed at each start.</summary>
     public sealed class PortalServer : IDisposable
     {
         readonly Process process;
@@ -18,12 +18,12 @@ namespace AppTests.Harness
         /// <summary>The requests the portal answered ("GET /?route=/inbox -> 200"), one a line.</summary>
         public string Log { get { lock (log) return log.ToString(); } }
 
-        public PortalServer(int port = 443)
+        public PortalServer(int? port = null)
         {
-            Port = port;
+            Port = port ?? (int.TryParse(Environment.GetEnvironmentVariable("PORTAL_PORT"), out int given) ? given : 443);
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
             info.ArgumentList.Add(Paths.Built("Portal", "Portal.dll"));
-            info.Environment["PORTAL_PORT"] = port.ToString();
+            info.Environment["PORTAL_PORT"] = Port.ToString();
             process = Process.Start(info);
             DataReceivedEventHandler append = (sender, e) => { lock (log) log.AppendLine(e.Data); };
             process.OutputDataReceived += append;
@@ -31,13 +31,16 @@ namespace AppTests.Harness
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             var waited = Stopwatch.StartNew();
-            while (!Accepts(port))
+            while (!Accepts(Port))
             {
                 if (process.HasExited || waited.Elapsed > TimeSpan.FromSeconds(30))
                     throw new InvalidOperationException("The portal did not start:\n" + Log);
                 Thread.Sleep(100);
             }
         }
+
+        /// <summary>A seed user's sign-in name, which the app's demo rule sends to this portal.</summary>
+        public string User(string name) => name + "@demo.localhost" + (Port == 443 ? "" : ":" + Port);
 
         static bool Accepts(int port)
         {
