@@ -149,6 +149,14 @@ namespace Phone
                 return lastText;
             }
 
+            /// <summary>True when the input layout around a field is in its error state (drawn in the error colour).</summary>
+            static bool InError(Element e)
+            {
+                for (var parent = e.Parent; parent != null && !(parent is Page); parent = parent.Parent)
+                    if (parent.GetType().GetProperty("HasError")?.GetValue(parent) is bool error) return error;
+                return false;
+            }
+
             static string State(Element e, string text) => text + (e is VisualElement v && !v.IsEnabled ? " (disabled)" : "");
 
             void Row(Element element, Action tap, Action<Item> fill)
@@ -205,7 +213,7 @@ namespace Phone
                     case InputView input:
                         string field = NameOf(input, input.GetType().GetProperty("Placeholder")?.GetValue(input) as string);
                         string value = input is Entry entry && entry.IsPassword ? new string('*', input.Text?.Length ?? 0) : input.Text;
-                        Add("field", input, field, State(e, field + ": <" + value + ">"));
+                        Add("field", input, field, State(e, field + ": <" + value + ">") + (InError(input) ? " (error)" : ""));
                         return;
                     case Picker picker:
                         Picked(picker, picker.Title, picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "");
