@@ -87,7 +87,7 @@ namespace GarbeRex.Views
             {
                 Text = Localize.Translate("Drawer.Digimag"),
                 IconImageSource = "Drawer_Digimag",
-                Command = new Command(() =>
+                Command = new Command(async () =>
                 {
                     // The address comes from CommandParameter, which is only set once the
                     // multi-district reports a magazine.
@@ -95,9 +95,10 @@ namespace GarbeRex.Views
                     Shell.Current.FlyoutIsPresented = false;
                     App.PhoneFeatureService.Notify(Localize.Translate("ExternalContent.PleaseWait"));
                     // Navigation goes back to the root before the browser page is pushed, so the
-                    // browser does not stack on other pages.
-                    Navigation.PopToRootAsync(false);
-                    Navigation.PushAsync(new DigimagBrowserPage(uri, digimagItem.Text));
+                    // browser does not stack on other pages; the push waits for the pop, which
+                    // would otherwise drop it.
+                    await Navigation.PopToRootAsync(false);
+                    await Navigation.PushAsync(new DigimagBrowserPage(uri, digimagItem.Text));
                 })
             };
 
