@@ -48,10 +48,14 @@ namespace AppTests
         }
 
         [Fact]
-        public void DocumentsOfAMultiDistrictWithoutFilesShowTheEmptyMessage()
+        public void AMultiDistrictWithoutFilesOrMagazineShowsEmptyDocumentsAndNoMagazineOrSkillBase()
         {
             using var phone = new PhoneSession();
             SignIn(phone, portal, "ines", 111);
+            var menu = phone.Do("menu");
+            Assert.Contains("> " + "Drawer.Documents".Translate() + "\n> " + "Drawer.Settings".Translate(), menu);
+            Assert.DoesNotContain("Drawer.Digimag".Translate(), menu);
+            Assert.DoesNotContain("Drawer.Skillbase".Translate(), menu);
             Assert.Contains("Documents.EmptyList".Translate(), phone.Do("open " + "Drawer.Documents".Translate()));
         }
 
@@ -184,7 +188,11 @@ namespace AppTests
                 File.WriteAllText(file, seed.ToJsonString());
                 Environment.SetEnvironmentVariable("PORTAL_SEED", file);
                 try { return new PortalServer(); }
-                finally { Environment.SetEnvironmentVariable("PORTAL_SEED", null); }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PORTAL_SEED", null);
+                    File.Delete(file);
+                }
             }
 
             static string CheckVersion(PhoneSession phone)
