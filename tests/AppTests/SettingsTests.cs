@@ -120,6 +120,13 @@ namespace AppTests
             var shown = phone.Do("type " + "Directory.SearchFor".Translate() + " = Konstanz");
             Assert.Contains("Exchange.AccessRestricted.Search.1Locked".Translate(), shown);
             Assert.Contains("Ines", shown);
+
+            phone.Do("open " + "Drawer.Settings".Translate());
+            phone.Do("tap " + "Settings.Exchange".Translate());
+            var off = phone.Do("toggle " + "DataExchange.Enable".Translate());
+            Assert.Contains("DataExchange.Enable".Translate() + ": (off)", off);
+            Assert.DoesNotContain("DataExchange.AcceptDevice".Translate(), off);
+            Assert.DoesNotContain(birthday, off);
         }
 
         [Fact]
