@@ -225,6 +225,17 @@ namespace Phone
                     case ActivityIndicator indicator:
                         if (indicator.IsRunning) AddText("(busy)", row);
                         return;
+                    case Syncfusion.SfChart.XForms.SfChart chart:
+                        // Nothing is drawn: each data point shows as the tooltip a tap on it would show.
+                        foreach (var series in chart.Series)
+                            foreach (var point in series.DataPoints.Where(p => !double.IsNaN(p.YValue)))
+                                if (series.TooltipTemplate?.CreateContent() is View tip)
+                                {
+                                    tip.BindingContext = point.Item;
+                                    Row(tip, null, r => Inside(tip, r));
+                                }
+                                else AddText(point.XValue + ": " + point.YValue, null);
+                        return;
                     case ListView list:
                         Walk(list.Header as View, row);
                         var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;

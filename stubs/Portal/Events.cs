@@ -88,9 +88,17 @@ public partial class Store
         return v;
     }
 
+    /// <summary>A member as the participants list shows it: the summary with the awards (the row's medal, the profile's award years).</summary>
+    public JsonObject ParticipantSummary(JsonObject m, JsonObject me)
+    {
+        var v = MemberSummary(m, me);
+        v["awards"] = m.A("awards").C();
+        return v;
+    }
+
     public JsonObject Participant(JsonObject reg, JsonObject me)
     {
-        var v = MemberSummary(MemberById(reg.I("m")), me);
+        var v = ParticipantSummary(MemberById(reg.I("m")), me);
         v["registration"] = reg.I("id");
         if (reg.Has("by")) v["invitedBy"] = MemberById(reg.I("by"))?.S("fullName");
         return v;
@@ -234,7 +242,7 @@ public static class EventRoutes
         JsonArray Of(string att) => regs.Where(r => r.S("att") == att).Arr(r => s.Participant(r, c.Me));
         var at = s.EventAt(e);
         var unknown = regs.Where(r => r.S("att") == "INVITED").Select(r => s.Participant(r, c.Me)).Concat(s.Members
-            .Where(m => m.B("active") && (s.InEntity(m, at) || e.Ids("guests").Contains(m.I("club"))) && regs.All(r => r.I("m") != m.I("id"))).Select(m => s.MemberSummary(m, c.Me)));
+            .Where(m => m.B("active") && (s.InEntity(m, at) || e.Ids("guests").Contains(m.I("club"))) && regs.All(r => r.I("m") != m.I("id"))).Select(m => s.ParticipantSummary(m, c.Me)));
         var v = new JsonObject { ["success"] = true, ["members"] = Of("YES"), ["absent"] = Of("NO"), ["unknown"] = unknown.Take(80).Arr(x => x) };
         v["comments"] = regs.Where(r => !string.IsNullOrWhiteSpace(r.S("comment"))).Arr(r => new JsonObject { ["member"] = r.I("m"), ["content"] = r.S("comment") });
         v["questions"] = e.Objs("questions").Arr(Store.QuestionView);
