@@ -88,11 +88,11 @@ public partial class Store
         return v;
     }
 
-    /// <summary>A member as the participants list shows it: the summary with the awards (the row's medal, the profile's award years).</summary>
+    /// <summary>A participant as the list shows it and a tap opens its profile straight away: the profile as the caller may see it, awards always a list.</summary>
     public JsonObject ParticipantSummary(JsonObject m, JsonObject me)
     {
-        var v = MemberSummary(m, me);
-        v["awards"] = m.A("awards").C();
+        var v = MemberFull(m, me);
+        v["awards"] ??= new JsonArray();
         return v;
     }
 

@@ -47,6 +47,7 @@ namespace AppTests
             phone.Do("tap " + "Participants.Filter.Attendance.Present".Translate());
             var profile = phone.Do("tap Weber Daniel");
             Assert.Contains("Daniel Weber", profile);
+            Assert.DoesNotContain("[" + "Person.Action.EditProfile".Translate() + "]", profile);
             Assert.Contains("-- action sheet: " + "Event.Action.Title.UpdateRegistration".Translate(), profile);
         }
 
@@ -93,6 +94,20 @@ namespace AppTests
             Assert.Contains("toast \"" + Format("Event.Action.Invitation.Success", "Frei Elena") + "\"", phone.Do("answer OK"));
             Assert.Contains("> P Frei Elena · Leo Club Bern", phone.Do("tap " + "Participants.Filter.Attendance.Unknown".Translate()));
             Assert.Contains("POST /?route=/events/102/members/invite -> 200", portal.Log);
+        }
+
+        [Fact]
+        public void AnInvitationThePortalRefusesIsReportedAndThePickerStays()
+        {
+            using var portal = new PortalServer();
+            using var phone = AtCharterNight(portal, "anna");
+            phone.Do("tap " + "Event.Action.InviteAnotherPerson".Translate());
+            phone.Do("answer " + "Event.Action.InviteMember".Translate());
+            phone.Do("type = Müller");
+            phone.Do("tap Müller Beat");
+            var refused = phone.Do("answer OK");
+            Assert.Contains("toast \"" + Format("Event.Action.Invitation.Failure", "Müller Beat") + "\"", refused);
+            Assert.Contains("== " + "Event.Action.InviteMember".Translate() + " ==", refused);
         }
 
         [Fact]
