@@ -1,0 +1,96 @@
+// Sign-in jobs (issue 6, S1-S3): sign in, silent sign-in at start, a refused sign-in, sign out, the reset link.
+using AppTests.Harness;
+using Localization;
+using Xunit;
+
+namespace AppTests
+{
+    public class SignInTests : IClassFixture<PortalFixture>
+    {
+        readonly PortalServer portal;
+
+        public SignInTests(PortalFixture fixture) => portal = fixture.Portal;
+
+        /// <summary>Dashboard › Sign in, multi-district 102, the user's name and password; returns the reply to "Sign in".</summary>
+        public static string SignIn(PhoneSession phone, PortalServer portal, string user, string password)
+        {
+            phone.Do("tap " + "Dashboard.Authenticate".Translate());
+            phone.Do("pick " + "Login.MD.Placeholder".Translate() + " = 102");
+            phone.Do("type " + "Login.Username".Translate() + " = " + portal.User(user));
+            phone.Do("type " + "Login.Password".Translate() + " = " + password);
+            return phone.Do("tap " + "Login.SignIn".Translate());
+        }
+
+        static string Alert(string message) => "-- alert: " + "Dialog.Error.Title".Translate() + " --\n" + message + "\n[OK]";
+
+        [Fact]
+        public void SignInWelcomesUnlocksTheMenuAndTheSavedCredentialsSignInSilentlyAfterARestart()
+        {
+            using var phone = new PhoneSession();
+            var reply = SignIn(phone, portal, "anna", "anna123");
+            Assert.Contains("Phone: toast \"" + string.Format("Login.Message.Welcome".Translate(), "Anna Keller") + "\"", reply);
+            Assert.Contains("[" + "Login.SignOut".Translate() + "]", reply);
+            Assert.DoesNotContain("[" + "Login.SignIn".Translate() + "]", reply);
+            foreach (var item in new[] { "Drawer.Calendar", "Drawer.Directory", "Drawer.Clubs", "Drawer.MultiDistrict", "Drawer.Documents" })
+                Assert.Contains("> " + item.Translate(), phone.Do("menu"));
+            var dashboard = phone.Do("open " + "Drawer.Dashboard".Translate());
+            Assert.Contains("> Lions Club Bern\n", dashboard);
+            Assert.Contains("> Monthly meeting · ", dashboard);
+            Assert.Contains("> Council meeting in Olten · Fritz Huber · ", dashboard);
+
+            phone.Restart();
+            phone.Do("wait 1");
+            Assert.DoesNotContain("Login.Message.Welcome".Translate().Split('{')[0], phone.Screen);
+            Assert.Contains("> Lions Club Bern\n", phone.Screen);
+            Assert.Contains("> " + "Drawer.Calendar".Translate(), phone.Do("menu"));
+        }
+
+        [Fact]
+        public void AWrongPasswordShowsTheServersMessageAndATooOldPasswordTheAppsOwn()
+        {
+            using var phone = new PhoneSession();
+            Assert.Contains(Alert("Unknown user name or wrong password."), SignIn(phone, portal, "anna", "wrong"));
+            phone.Do("answer OK");
+            phone.Do("type " + "Login.Username".Translate() + " = " + portal.User("hans"));
+            phone.Do("type " + "Login.Password".Translate() + " = hans123");
+            Assert.Contains(Alert("Login.Message.PasswordTooOld".Translate()), phone.Do("tap " + "Login.SignIn".Translate()));
+            phone.Do("answer OK");
+            Assert.DoesNotContain("Drawer.Calendar".Translate(), phone.Do("menu"));
+        }
+
+        [Fact]
+        public void SignOutLocksTheMenuAndForgetsThePassword()
+        {
+            using var phone = new PhoneSession();
+            SignIn(phone, portal, "anna", "anna123");
+            phone.Do("open " + "Drawer.Settings".Translate());
+            phone.Do("tap Anna Keller");
+            var reply = phone.Do("tap " + "Login.SignOut".Translate());
+            Assert.Contains("Phone: the app icon's badge shows 0", reply);
+            Assert.Contains("[" + "Login.SignIn".Translate() + "]", reply);
+            Assert.DoesNotContain("Settings.Exchange".Translate(), phone.Do("back"));
+            var menu = phone.Do("menu");
+            Assert.DoesNotContain("Drawer.Calendar".Translate(), menu);
+            Assert.DoesNotContain("Drawer.Documents".Translate(), menu);
+            Assert.Contains("Dashboard.Welcome".Translate(), phone.Do("open " + "Drawer.Dashboard".Translate()));
+
+            phone.Restart();
+            Assert.Contains("Dashboard.Welcome".Translate(), phone.Screen);
+            Assert.DoesNotContain("Drawer.Calendar".Translate(), phone.Do("menu"));
+        }
+
+        [Fact]
+        public void PasswordForgottenBrowsesTheChosenMultiDistrictsResetPage()
+        {
+            using var phone = new PhoneSession();
+            phone.Do("tap " + "Dashboard.Authenticate".Translate());
+            var reply = phone.Do("tap " + "Login.PasswordForgotten".Translate());
+            Assert.Contains(Alert("Login.Message.ChooseMultiDistrict".Translate()), reply);
+            Assert.DoesNotContain("Phone: browses", reply);
+            phone.Do("answer OK");
+            phone.Do("pick " + "Login.MD.Placeholder".Translate() + " = 111");
+            Assert.Contains("Phone: browses https://md111.portal.example/redirects/reset_password.php?locale=",
+                phone.Do("tap " + "Login.PasswordForgotten".Translate()));
+        }
+    }
+}
