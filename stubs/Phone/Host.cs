@@ -126,14 +126,17 @@ namespace Phone
             return (string.IsNullOrEmpty(reply) ? "" : reply + "\n") + screen;
         }
 
-        /// <summary>Waits until the main thread, HTTP requests, animations and timers due within 2 s have been quiet for 200 ms (20 s at most).</summary>
+        /// <summary>Waits until the main thread, HTTP requests, work on the thread pool (a sign-in runs there before its request
+        /// starts), animations and timers due within 2 s have been quiet for 200 ms (20 s at most).</summary>
         public void Settle(int maxMilliseconds = 20000)
         {
             var total = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
+            ThreadPool.GetMaxThreads(out int workers, out _);
             while (total.ElapsedMilliseconds < maxMilliseconds)
             {
-                if (Loop.IsBusy(TimeSpan.FromSeconds(2)) || http.InFlight > 0 || !camera.IsCompleted || platform.Ticker.Running || ThreadPool.PendingWorkItemCount > 0)
+                ThreadPool.GetAvailableThreads(out int idle, out _);
+                if (Loop.IsBusy(TimeSpan.FromSeconds(2)) || http.InFlight > 0 || !camera.IsCompleted || platform.Ticker.Running || ThreadPool.PendingWorkItemCount > 0 || idle < workers)
                     quiet.Restart();
                 else if (quiet.ElapsedMilliseconds >= 200)
                     return;

@@ -1,4 +1,6 @@
 // Sign-in jobs (issue 6, S1-S3): sign in, silent sign-in at start, a refused sign-in, sign out, the reset link.
+using System;
+using System.IO;
 using AppTests.Harness;
 using Localization;
 using Xunit;
@@ -21,7 +23,7 @@ namespace AppTests
             return phone.Do("tap " + "Login.SignIn".Translate());
         }
 
-        static string Alert(string message) => "-- alert: " + "Dialog.Error.Title".Translate() + " --\n" + message + "\n[OK]";
+        public static string Alert(string message) => "-- alert: " + "Dialog.Error.Title".Translate() + " --\n" + message + "\n[OK]";
 
         [Fact]
         public void SignInWelcomesUnlocksTheMenuAndTheSavedCredentialsSignInSilentlyAfterARestart()
@@ -91,6 +93,30 @@ namespace AppTests
             phone.Do("pick " + "Login.MD.Placeholder".Translate() + " = 111");
             Assert.Contains("Phone: browses https://md111.portal.example/redirects/reset_password.php?locale=",
                 phone.Do("tap " + "Login.PasswordForgotten".Translate()));
+        }
+    }
+
+    /// <summary>A portal whose seed asks for a newer app than this one.</summary>
+    public class OutdatedAppTests
+    {
+        [Fact]
+        public void AnOutdatedAppIsToldSoAndShownTheAboutPage()
+        {
+            string seed = Path.Combine(Path.GetTempPath(), "seed-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(seed, File.ReadAllText(Paths.Built("Portal", "seed.json")).Replace("\"minimum\": \"1.0.0.0\"", "\"minimum\": \"9.0\""));
+            Environment.SetEnvironmentVariable("PORTAL_SEED", seed);
+            try
+            {
+                using var outdated = new PortalServer();
+                using var phone = new PhoneSession();
+                Assert.Contains(SignInTests.Alert("Login.Message.ApplicationTooOld".Translate()), SignInTests.SignIn(phone, outdated, "anna", "anna123"));
+                Assert.Contains("< == " + "About.Title".Translate() + " ==", phone.Do("answer OK"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PORTAL_SEED", null);
+                File.Delete(seed);
+            }
         }
     }
 }
