@@ -41,8 +41,8 @@ namespace AppTests
             Assert.Contains("> Council meeting in Olten · Fritz Huber · ", dashboard);
 
             phone.Restart();
-            phone.Do("wait 1");
-            Assert.DoesNotContain("Login.Message.Welcome".Translate().Split('{')[0], phone.Screen);
+            var started = phone.Screen + phone.Do("wait 1");
+            Assert.DoesNotContain("Phone: toast", started);
             Assert.Contains("> Lions Club Bern\n", phone.Screen);
             Assert.Contains("> " + "Drawer.Calendar".Translate(), phone.Do("menu"));
         }
