@@ -270,6 +270,14 @@ namespace Phone
                         selected is System.Collections.IEnumerable values && !(selected is string) ? string.Join(" ", values.Cast<object>()) : selected?.ToString());
                     return;
                 }
+                if (type.GetProperty("Series")?.GetValue(e) is System.Collections.IEnumerable chart)
+                {
+                    // A chart: where its renderer draws each point of each series, the text shows "x: y".
+                    foreach (var series in chart)
+                        foreach (var point in series.GetType().GetProperty("DataPoints")?.GetValue(series) as System.Collections.IEnumerable ?? new object[0])
+                            AddText(point.GetType().GetProperty("XValue").GetValue(point) + ": " + point.GetType().GetProperty("YValue").GetValue(point), row);
+                    return;
+                }
                 foreach (var child in ((IElementController)e).LogicalChildren)
                     Walk(child, row);
             }

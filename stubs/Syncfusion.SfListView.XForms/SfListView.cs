@@ -258,6 +258,8 @@ namespace Syncfusion.ListView.XForms
             observed = newValue as INotifyCollectionChanged;
             if (observed != null)
                 observed.CollectionChanged += OnCollectionChanged;
+            // A new source gets rows built afresh, so their bindings read the items as they are now.
+            rowsByItem.Clear();
             Rebuild();
         }
 
