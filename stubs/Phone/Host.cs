@@ -84,6 +84,9 @@ namespace Phone
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(host, Page.ActionSheetSignalName, (p, a) => host.Loop.Post(() => host.dialogs.Add(a)));
                 MessagingCenter.Subscribe<Page, PromptArguments>(host, Page.PromptSignalName, (p, a) => host.Loop.Post(() => host.dialogs.Add(a)));
                 startApp();
+                // As a renderer does, the page of a ShellContent's template is made as soon as the shell navigates to it.
+                if (Application.Current.MainPage is Shell shell)
+                    shell.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Shell.CurrentState)) CurrentPage(shell); };
                 return 0;
             });
             return host;

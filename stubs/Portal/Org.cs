@@ -22,7 +22,7 @@ public static class OrgRoutes
             })),
             new("GET", "/clubs/*", true, c => ByUuid(c, club => Reply.Ok(c.S.ClubView(club, c.Me)))),
             new("GET", "/clubs/*/members", true, c => Open(c, club => Reply.List("members", c.S.ClubMembers(club).OrderBy(m => m.S("lastName"))
-                .Arr(m => Person(c, m))))),
+                .Arr(m => c.S.MemberFull(m, c.Me))))),
             new("GET", "/clubs/*/committee", true, c => Open(c, club => Committee(c, club.S("key")))),
             new("GET", "/clubs/*/committee/*", true, c => Open(c, club => FunctionHistory(c, club.S("key")))),
             new("GET", "/clubs/*/events", true, c => ById(c, club => Reply.List("events", c.S.VisibleEvents(c.Me).Where(e => c.S.EventAt(e) == club.S("key")).Arr(e => c.S.EventView(e, c.Me))))),
@@ -52,14 +52,6 @@ public static class OrgRoutes
     /// <summary>Members and committee of a club of another multi-district are shown only to members who share their data.</summary>
     static Reply Open(Ctx c, Func<JsonObject, Reply> f) => ByUuid(c, club => c.S.ClubRestricted(club, c.Me) ? Reply.Success(false) : f(club));
 
-    /// <summary>A member in a list whose rows open the profile page as they are: the complete profile, awards at least empty.</summary>
-    static JsonObject Person(Ctx c, JsonObject m)
-    {
-        var v = c.S.MemberFull(m, c.Me);
-        v["awards"] ??= new JsonArray();
-        return v;
-    }
-
     static Reply Committee(Ctx c, string key)
     {
         var s = c.S;
@@ -69,7 +61,7 @@ public static class OrgRoutes
             ["name"] = g.Key,
             ["members"] = g.Arr(o =>
             {
-                var v = Person(c, s.MemberById(o.I("m")));
+                var v = s.MemberFull(s.MemberById(o.I("m")), c.Me);
                 v["function"] = s.Function(o.I("f")).S("name");
                 v["functionId"] = o.I("f");
                 return v;
@@ -85,7 +77,7 @@ public static class OrgRoutes
         if (f == null) return Reply.Success(false);
         var holders = s.Offices.Where(o => o.S("at") == key && o.I("f") == id).OrderByDescending(o => o.D("startDate")).Arr(o =>
         {
-            var v = Person(c, s.MemberById(o.I("m")));
+            var v = s.MemberFull(s.MemberById(o.I("m")), c.Me);
             int from = o.D("startDate").Value.Year, to = Math.Max((o.D("endDate") ?? Store.Now).Year, from + 1);
             v["function"] = $"{f.S("name")} {from}/{to % 100:D2}";
             return v;

@@ -219,6 +219,7 @@ public partial class Store
         var v = MemberSummary(m, me);
         bool self = me?.I("id") == m.I("id");
         v.Copy(m, ProfileFields.Where(k => Visible(m, me, k)).ToArray());
+        v["awards"] ??= new JsonArray();
         foreach (var k in new[] { "privateAddress", "businessAddress" })
             if (self || Visible(m, me, k)) v.Set(k + "Components", m[k + "Components"].C() ?? (self ? new JsonObject() : null));
         if (Visible(m, me, "partner") && m["partner"] is JsonObject partner)
