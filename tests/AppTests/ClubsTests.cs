@@ -130,6 +130,23 @@ namespace AppTests
         }
 
         [Fact]
+        public void OnlyAnEditorOfTheClubMayAddActivitiesAndSeesTheHintWhileThereAreNone()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            SignIn(phone, portal, "elena", "Drawer.Clubs");
+            phone.Do("tap Leo Club Bern");
+            var own = phone.Do("tap " + "Club.Activities".Translate());
+            Assert.Contains("[toolbar: Toolbar_Add]\n" + "SocialActivities.HintEmpty".Translate(), own);
+            phone.Do("back");
+            phone.Do("tap Bern");
+            var other = phone.Do("tap " + "Club.Activities".Translate());
+            Assert.Contains("> Christmas market stand", other);
+            Assert.DoesNotContain("Toolbar_Add", other);
+            Assert.DoesNotContain("[" + "Action.Save".Translate() + "]", phone.Do("tap Christmas market stand"));
+        }
+
+        [Fact]
         public void RecordingAnActivityNeedsATitleKeepsTheEndFromTheStartAndListsItAfterSaving()
         {
             using var portal = new PortalServer();
