@@ -225,6 +225,17 @@ namespace Phone
                     case ActivityIndicator indicator:
                         if (indicator.IsRunning) AddText("(busy)", row);
                         return;
+                    case Syncfusion.SfChart.XForms.SfChart chart:
+                        // Nothing is drawn: each data point shows as the tooltip a tap on it would show.
+                        foreach (var series in chart.Series)
+                            foreach (var point in series.DataPoints.Where(p => !double.IsNaN(p.YValue)))
+                                if (series.TooltipTemplate?.CreateContent() is View tip)
+                                {
+                                    tip.BindingContext = point.Item;
+                                    Row(tip, null, r => Inside(tip, r));
+                                }
+                                else AddText(point.XValue + ": " + point.YValue, null);
+                        return;
                     case ListView list:
                         Walk(list.Header as View, row);
                         var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
@@ -268,14 +279,6 @@ namespace Phone
                     var selected = type.GetProperty("SelectedItem")?.GetValue(e);
                     Picked(e, type.GetProperty("HeaderText")?.GetValue(e) as string,
                         selected is System.Collections.IEnumerable values && !(selected is string) ? string.Join(" ", values.Cast<object>()) : selected?.ToString());
-                    return;
-                }
-                if (type.GetProperty("Series")?.GetValue(e) is System.Collections.IEnumerable chart)
-                {
-                    // A chart: where its renderer draws each point of each series, the text shows "x: y".
-                    foreach (var series in chart)
-                        foreach (var point in series.GetType().GetProperty("DataPoints")?.GetValue(series) as System.Collections.IEnumerable ?? new object[0])
-                            AddText(point.GetType().GetProperty("XValue").GetValue(point) + ": " + point.GetType().GetProperty("YValue").GetValue(point), row);
                     return;
                 }
                 foreach (var child in ((IElementController)e).LogicalChildren)

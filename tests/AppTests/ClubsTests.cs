@@ -126,7 +126,8 @@ namespace AppTests
             // The forest cleanup is alone in its service year: the category holds the whole of each figure it has.
             var environment = phone.Do("tap Environment");
             Assert.Contains("> " + "SocialActivitiesStatistics.Importance".Translate() + " · 25.0%", environment);
-            Assert.Contains("Hours worked: 200 · Volunteers: 200 · Persons served: 0 · Amount collected: 0 · Amount donated: 0", environment);
+            foreach (var (type, weight) in new[] { ("HoursWorked", 200), ("Volunteers", 200), ("PersonsServed", 0), ("AmountCollected", 0), ("AmountDonated", 0) })
+                Assert.Contains(("SocialActivitiesStatistics.Types." + type).Translate() + ": " + weight + "\n", environment);
         }
 
         [Fact]
