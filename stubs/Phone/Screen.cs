@@ -222,6 +222,9 @@ namespace Phone
                     case WebView web:
                         AddText("web page " + ((web.Source as UrlWebViewSource)?.Url ?? "(html)"), row);
                         return;
+                    case ZXing.Net.Mobile.Forms.ZXingBarcodeImageView code:
+                        AddText(code.Matrix == null ? null : $"{code.BarcodeFormat} image {code.Matrix.Width}x{code.Matrix.Height}, reads: {Read(code.Matrix)}", row);
+                        return;
                     case ActivityIndicator indicator:
                         if (indicator.IsRunning) AddText("(busy)", row);
                         return;
@@ -272,6 +275,17 @@ namespace Phone
                 }
                 foreach (var child in ((IElementController)e).LogicalChildren)
                     Walk(child, row);
+            }
+
+            /// <summary>What a scanner reads from a drawn barcode (one byte per pixel, dark = set).</summary>
+            static string Read(ZXing.Common.BitMatrix matrix)
+            {
+                var pixels = new byte[matrix.Width * matrix.Height];
+                for (int y = 0; y < matrix.Height; y++)
+                    for (int x = 0; x < matrix.Width; x++)
+                        pixels[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
+                var source = new ZXing.RGBLuminanceSource(pixels, matrix.Width, matrix.Height, ZXing.RGBLuminanceSource.BitmapFormat.Gray8);
+                return new ZXing.MultiFormatReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(source)))?.Text ?? "(nothing)";
             }
 
             void Picked(Element picker, string title, string value)

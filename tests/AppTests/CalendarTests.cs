@@ -1,0 +1,269 @@
+// Calendar and event jobs (issue 8: C1-C8, C16), driven through the phone stand-in against a fresh portal per test.
+using System;
+using System.Globalization;
+using AppTests.Harness;
+using Localization;
+using Xunit;
+
+namespace AppTests
+{
+    public class CalendarTests
+    {
+        static string T(string key) => key.Translate();
+
+        static string Alert(string title, string message) => "-- alert: " + title + " --\n" + message + "\n[OK]";
+
+        /// <summary>Signs the user (password NAME123) in and opens the calendar.</summary>
+        static string OpenCalendar(PhoneSession phone, PortalServer portal, string user)
+        {
+            phone.Do("tap " + T("Dashboard.Authenticate"));
+            phone.Do("pick " + T("Login.MD.Placeholder") + " = 102");
+            phone.Do("type " + T("Login.Username") + " = " + portal.User(user));
+            phone.Do("type " + T("Login.Password") + " = " + user + "123");
+            phone.Do("tap " + T("Login.SignIn"));
+            return phone.Do("open " + T("Drawer.Calendar"));
+        }
+
+        /// <summary>Accepts the charter night, which has questions, and closes the prompt to answer them.</summary>
+        static string AcceptCharterNight(PhoneSession phone)
+        {
+            phone.Do("tap 70th charter night");
+            var reply = phone.Do("tap " + T("Event.Accessibility.Register"));
+            phone.Do("wait 2.5");
+            phone.Do("answer OK");
+            return reply;
+        }
+
+        [Fact]
+        public void CalendarGroupsEventsByMonthWithClosedMarksAndTheBadgeCount()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            var calendar = OpenCalendar(phone, portal, "anna");
+            Assert.Contains("== " + T("Calendar.Title") + " ==", calendar);
+            string spring = DateTime.Today.AddDays(-20).ToString("MMMM yyyy", CultureInfo.InvariantCulture);
+            string convention = DateTime.Today.AddDays(60).ToString("MMMM yyyy", CultureInfo.InvariantCulture);
+            Assert.Matches("\n" + spring + "\n> .*Spring dinner · .* · " + T("Calendar.RegistrationClosed") + "\n", calendar);
+            Assert.Matches("\n" + convention + "\n> .*MD convention · .* · MD 102\n", calendar);
+            Assert.True(calendar.IndexOf("Monthly meeting") < calendar.IndexOf("70th charter night"));
+            Assert.Contains(T("Calendar.LastUpdated"), calendar);
+            Assert.Contains("> " + T("Drawer.Calendar") + " (4)", phone.Do("menu"));
+        }
+
+        [Fact]
+        public void SubscribingCopiesTheMembersFeedAddressAndTheFeedServesTheEvents()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            Assert.Contains("== " + T("CalendarSettings.Title") + " ==", phone.Do("tap Toolbar_Settings"));
+            var reply = phone.Do("tap " + T("CalendarSettings.SubscribeEventFeed"));
+            Assert.Contains("Phone: toast \"" + T("ExternalContent.PleaseWait") + "\"", reply);
+            Assert.Contains(Alert(T("CalendarSettings.Subscription"), T("CalendarSettings.Message.UriSentToClipboard")), reply);
+            var uri = System.Text.RegularExpressions.Regex.Match(reply, "Phone: copies to the clipboard: (\\S+)").Groups[1].Value;
+            using var client = new System.Net.Http.HttpClient();
+            var feed = client.GetStringAsync(uri).Result;
+            Assert.StartsWith("BEGIN:VCALENDAR", feed);
+            Assert.Contains("SUMMARY:70th charter night", feed);
+        }
+
+        [Fact]
+        public void AMemberWithoutFeedIdentifierIsToldTheSubscriptionIsNotAvailable()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "carla");
+            phone.Do("tap Toolbar_Settings");
+            var reply = phone.Do("tap " + T("CalendarSettings.SubscribeEventFeed"));
+            Assert.Contains(Alert(T("CalendarSettings.Subscription"), T("CalendarSettings.Message.SubscriptionNotAvailable")), reply);
+            Assert.DoesNotContain("clipboard", reply.Replace(T("CalendarSettings.Message.UriSentToClipboard"), ""));
+        }
+
+        [Fact]
+        public void EventDetailsShowTheEventAndOpenMapMailBrowserAndGuestClub()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            var page = phone.Do("tap 70th charter night");
+            Assert.Contains("70th charter night\n" + T("Event.Organizer") + "\nLions Club Bern\n", page);
+            foreach (var text in new[] { "> Kornhauskeller", T("Event.Group.Registration").ToUpper() + "\n> " + T("Event.RegistrationUntil"),
+                "> Gala dinner for the club's 70th anniversary", "> [1] Programme · https://www.lc-bern.example/charter70",
+                T("Event.Group.Guests").ToUpper() + "\n> Zürich-Limmat\n> Konstanz", "> " + T("Event.OpenAttachment") })
+                Assert.Contains(text, page);
+            Assert.Contains("Phone: shows on the map Kornhauskeller, Kornhausplatz 18, CH - 3011 Bern (46.9487, 7.448)", phone.Do("tap Kornhauskeller"));
+            Assert.Contains("Phone: writes an e-mail to anna.keller@lc-bern.example", phone.Do("tap [2] Organizer"));
+            Assert.Contains("Phone: browses https://www.lc-bern.example/docs/charter70-programme.pdf", phone.Do("tap " + T("Event.OpenAttachment")));
+            Assert.Contains("== Lions Club Konstanz ==", phone.Do("tap Konstanz"));
+        }
+
+        [Fact]
+        public void AcceptingShowsTheQuestionsAndTheAnswerIsKeptByThePortal()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            Assert.DoesNotContain("> Main course", phone.Do("tap 70th charter night"));
+            var reply = phone.Do("tap " + T("Event.Accessibility.Register"));
+            Assert.Contains("Phone: toast \"" + T("Event.Accepted") + "\"", reply);
+            var questions = phone.Do("wait 2.5");
+            Assert.Contains("DINNER\n> The dinner costs CHF 120 per person, drinks included.\n> Main course\n", questions);
+            Assert.Contains(Alert(T("Event.Group.Questions"), T("Event.AnswerQuestions")), questions);
+            phone.Do("answer OK");
+            Assert.Contains("> " + T("Drawer.Calendar") + " (3)", phone.Do("menu"));
+
+            phone.Restart();
+            phone.Do("open " + T("Drawer.Calendar"));
+            var again = phone.Do("tap 70th charter night");
+            Assert.Contains("> " + T("Event.Barcode") + "\n> " + T("Event.Ticket") + "\n", again);
+            Assert.Contains("> Main course", again);
+        }
+
+        [Fact]
+        public void DecliningTellsSoAndLowersTheBadge()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            phone.Do("tap Monthly meeting");
+            Assert.Contains("Phone: toast \"" + T("Event.Declined") + "\"", phone.Do("tap " + T("Event.Accessibility.Unregister")));
+            Assert.Contains("> " + T("Drawer.Calendar") + " (3)", phone.Do("menu"));
+        }
+
+        [Fact]
+        public void AnEventWhoseRegistrationIsClosedIgnoresTheAnswerButtons()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            var page = phone.Do("tap Leo & Lions bowling");
+            Assert.DoesNotContain("> " + T("Event.Accessibility.Register"), page);
+            Assert.DoesNotContain("Phone: toast", phone.Do("tap " + T("Event.Accessibility.Register")));
+            Assert.Contains("> " + T("Drawer.Calendar") + " (4)", phone.Do("menu"));
+        }
+
+        [Fact]
+        public void AnswersToEveryKindOfQuestionAreSavedAndShownAgain()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            AcceptCharterNight(phone);
+            phone.Do("tap Main course");
+            phone.Do("toggle Fish");
+            phone.Do("tap " + T("Action.Save"));
+            phone.Do("toggle Dinner");
+            foreach (var (question, answer) in new[] { ("Number of guests", "2"), ("Allergies", "Nuts"), ("Message to the organizers", "See you there") })
+            {
+                phone.Do("tap " + question);
+                phone.Do("type " + question + " = " + answer);
+                Assert.Contains("> " + question + " · " + answer, phone.Do("tap " + T("Action.Save")));
+            }
+
+            phone.Restart();
+            phone.Do("open " + T("Drawer.Calendar"));
+            var page = phone.Do("tap 70th charter night");
+            foreach (var line in new[] { "> Main course · Fish", "Aperitif: (-)", "Dinner: (on)", "> Number of guests · 2", "> Allergies · Nuts", "> Message to the organizers · See you there" })
+                Assert.Contains(line, page);
+        }
+
+        [Fact]
+        public void ANumberTooLargeForAWholeNumberShowsTheAlertAndKeepsTheEditorOpen()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            AcceptCharterNight(phone);
+            phone.Do("tap Number of guests");
+            phone.Do("type Number of guests = 99999999999");
+            var reply = phone.Do("tap " + T("Action.Save"));
+            Assert.Contains(Alert(T("Dialog.Error.Title"), T("EditProperty.NotNumeric")), reply);
+            Assert.Contains("< == " + T("EditProperty.Title.Answer") + " ==", phone.Do("answer OK"));
+            Assert.Contains("> Number of guests\n", phone.Do("tap " + T("Action.Cancel")));
+        }
+
+        [Fact]
+        public void TheAttendanceCommentIsSavedOnceAnsweredAndShownAgain()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            phone.Do("tap Monthly meeting");
+            Assert.DoesNotContain("== " + T("EditProperty.Title.Answer"), phone.Do("tap " + T("Event.AttendingComment")));
+            phone.Do("tap " + T("Event.Accessibility.Register"));
+            phone.Do("tap " + T("Event.AttendingComment"));
+            phone.Do("type " + T("Event.AttendingComment") + " = Bringing slides");
+            Assert.Contains("> " + T("Event.AttendingComment") + " · Bringing slides", phone.Do("tap " + T("Action.Save")));
+
+            phone.Restart();
+            phone.Do("open " + T("Drawer.Calendar"));
+            Assert.Contains("> " + T("Event.AttendingComment") + " · Bringing slides", phone.Do("tap Monthly meeting"));
+        }
+
+        [Fact]
+        public void TheShareMenuAddsTheEventToThePhonesCalendar()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            phone.Do("tap Zone meeting 1.1");
+            Assert.Contains("[" + T("Event.Action.AddToCalendar") + "]", phone.Do("tap Toolbar_Share"));
+            Assert.Contains("Phone: adds to the calendar: Zone meeting 1.1, ", phone.Do("answer " + T("Event.Action.AddToCalendar")));
+            Assert.Contains(", Restaurant Schwellenmätteli", phone.Screen);
+        }
+
+        [Fact]
+        public void TheTicketOpensThePortalsTicketPageAndTheCodeShowsAsQr()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "beat");
+            phone.Do("tap 70th charter night");
+            var uri = System.Text.RegularExpressions.Regex.Match(phone.Do("tap " + T("Event.Ticket")), "Phone: browses (\\S+)").Groups[1].Value;
+            using var client = new System.Net.Http.HttpClient();
+            var ticket = client.GetStringAsync(uri).Result;
+            Assert.Contains("70th charter night", ticket);
+            Assert.Contains("LB-CHARTER70-5003-BEAT-MUELLER-0000000000001", ticket);
+            Assert.Contains("QR_CODE image 500x500, reads: LB-CHARTER70-5003-BEAT-MUELLER-0000000000001", phone.Do("tap " + T("Event.Barcode")));
+        }
+
+        [Fact]
+        public void CreatingAnEventWithATypedPlacePutsItInTheCalendar()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            var form = phone.Do("tap Toolbar_Add");
+            Assert.Contains("[" + T("Action.Add") + "] (disabled)", form);
+            Assert.Contains(T("CreateEvent.Field.Calendar") + ": <Lions Club Bern> v (disabled)", form);
+            Assert.Contains("[" + T("Action.Add") + "]\n", phone.Do("type " + T("CreateEvent.Field.Title") + " = Club picnic"));
+            string day = DateTime.Today.AddDays(7).ToString("yyyy-MM-dd");
+            phone.Do("pick " + T("CreateEvent.Field.StartDate") + " = " + day);
+            phone.Do("pick " + T("CreateEvent.Field.EndDate") + " = " + day);
+            phone.Do("pick " + T("CreateEvent.Field.StartTime") + " = 11:00");
+            Assert.Contains("-- prompt: " + T("CreateEvent.Field.Location.Other") + " --",
+                phone.Do("pick " + T("CreateEvent.Field.Location") + " = 📍 " + T("CreateEvent.Field.Location.Other")));
+            phone.Do("answer Gurten park");
+            phone.Do("type " + T("CreateEvent.Field.Description") + " = Lunch in the park");
+            var reply = phone.Do("tap " + T("Action.Add"));
+            Assert.Contains("Phone: toast \"" + T("CreateEvent.Message.Success") + "\"", reply);
+            var calendar = phone.Do("wait 1");
+            Assert.Contains("Club picnic", calendar);
+            var page = phone.Do("tap Club picnic");
+            Assert.Contains("> Gurten park", page);
+            Assert.Contains("11:00 - 12:30", page);
+            Assert.Contains("> Lunch in the park", page);
+        }
+
+        [Fact]
+        public void AnEmptyOtherPlaceClearsTheLocation()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            phone.Do("tap Toolbar_Add");
+            phone.Do("pick " + T("CreateEvent.Field.Location") + " = 📍 " + T("CreateEvent.Field.Location.Other"));
+            Assert.Contains(T("CreateEvent.Field.Location") + ": <> v", phone.Do("answer OK"));
+        }
+    }
+}
