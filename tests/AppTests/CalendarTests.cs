@@ -256,6 +256,20 @@ namespace AppTests
         }
 
         [Fact]
+        public void AddWaitsForACalendarAndASameDayEventLastsAtLeastHalfAnHour()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "fritz");
+            phone.Do("tap Toolbar_Add");
+            var titled = phone.Do("type " + T("CreateEvent.Field.Title") + " = Council meeting");
+            Assert.Contains(T("CreateEvent.Field.Calendar") + ": <> v\n", titled);
+            Assert.Contains("[" + T("Action.Add") + "] (disabled)", titled);
+            Assert.Contains("[" + T("Action.Add") + "]\n", phone.Do("pick " + T("CreateEvent.Field.Calendar") + " = MD 102"));
+            Assert.Contains(T("CreateEvent.Field.EndTime") + ": <12:30> v", phone.Do("pick " + T("CreateEvent.Field.EndTime") + " = 10:00"));
+        }
+
+        [Fact]
         public void AnEmptyOtherPlaceClearsTheLocation()
         {
             using var portal = new PortalServer();
