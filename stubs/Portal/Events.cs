@@ -70,6 +70,8 @@ public partial class Store
         v["registrationEnabled"] = open;
         v.Set("registrationDueDate", e["reg"]?.S("dueDate"));
         v["registrationUrl"] = e["reg"]?.S("url");
+        // An external registration is open (its link is offered) until its due date or the start.
+        if (v.S("registrationUrl") != null) v["registrationEnabled"] = Now <= (e["reg"].D("dueDate") ?? e.D("startDate"));
         if (reg?.S("att") == "YES" && HasTicket(e)) v["reviewBarcode"] = Barcode(reg);
         v["hasTicket"] = HasTicket(e);
         v["isReviewer"] = reviewer;

@@ -21,15 +21,24 @@ namespace AppTests
             phone.Do("type " + T("Login.Username") + " = " + portal.User(user));
             phone.Do("type " + T("Login.Password") + " = " + user + "123");
             phone.Do("tap " + T("Login.SignIn"));
-            return phone.Do("open " + T("Drawer.Calendar"));
+            return Until(phone, "open " + T("Drawer.Calendar"), T("Calendar.LastUpdated"));
+        }
+
+        /// <summary>Runs a command, then waits (10 s at most) until the phone shows the text; returns all it showed.</summary>
+        static string Until(PhoneSession phone, string command, string text)
+        {
+            var seen = phone.Do(command);
+            for (int i = 0; i < 10 && !seen.Contains(text); i++)
+                seen += phone.Do("wait 1");
+            return seen;
         }
 
         /// <summary>Accepts the charter night, which has questions, and closes the prompt to answer them.</summary>
         static string AcceptCharterNight(PhoneSession phone)
         {
-            phone.Do("tap 70th charter night");
+            Until(phone, "tap 70th charter night", T("Event.Organizer"));
             var reply = phone.Do("tap " + T("Event.Accessibility.Register"));
-            phone.Do("wait 2.5");
+            Until(phone, "wait 2", "-- alert: " + T("Event.Group.Questions"));
             phone.Do("answer OK");
             return reply;
         }
@@ -85,7 +94,7 @@ namespace AppTests
             using var portal = new PortalServer();
             using var phone = new PhoneSession();
             OpenCalendar(phone, portal, "anna");
-            var page = phone.Do("tap 70th charter night");
+            var page = Until(phone, "tap 70th charter night", T("Event.Organizer"));
             Assert.Contains("70th charter night\n" + T("Event.Organizer") + "\nLions Club Bern\n", page);
             foreach (var text in new[] { "> Kornhauskeller", T("Event.Group.Registration").ToUpper() + "\n> " + T("Event.RegistrationUntil"),
                 "> Gala dinner for the club's 70th anniversary", "> [1] Programme · https://www.lc-bern.example/charter70",
@@ -103,18 +112,19 @@ namespace AppTests
             using var portal = new PortalServer();
             using var phone = new PhoneSession();
             OpenCalendar(phone, portal, "anna");
-            Assert.DoesNotContain("> Main course", phone.Do("tap 70th charter night"));
+            Assert.DoesNotContain("> Main course", Until(phone, "tap 70th charter night", T("Event.Organizer")));
             var reply = phone.Do("tap " + T("Event.Accessibility.Register"));
             Assert.Contains("Phone: toast \"" + T("Event.Accepted") + "\"", reply);
-            var questions = phone.Do("wait 2.5");
+            var questions = Until(phone, "wait 2", "-- alert: " + T("Event.Group.Questions"));
             Assert.Contains("DINNER\n> The dinner costs CHF 120 per person, drinks included.\n> Main course\n", questions);
             Assert.Contains(Alert(T("Event.Group.Questions"), T("Event.AnswerQuestions")), questions);
             phone.Do("answer OK");
             Assert.Contains("> " + T("Drawer.Calendar") + " (3)", phone.Do("menu"));
 
+            phone.Do("wait 1");
             phone.Restart();
-            phone.Do("open " + T("Drawer.Calendar"));
-            var again = phone.Do("tap 70th charter night");
+            Until(phone, "open " + T("Drawer.Calendar"), T("Calendar.LastUpdated"));
+            var again = Until(phone, "tap 70th charter night", T("Event.Organizer"));
             Assert.Contains("> " + T("Event.Barcode") + "\n> " + T("Event.Ticket") + "\n", again);
             Assert.Contains("> Main course", again);
         }
@@ -125,8 +135,10 @@ namespace AppTests
             using var portal = new PortalServer();
             using var phone = new PhoneSession();
             OpenCalendar(phone, portal, "anna");
-            phone.Do("tap Monthly meeting");
-            Assert.Contains("Phone: toast \"" + T("Event.Declined") + "\"", phone.Do("tap " + T("Event.Accessibility.Unregister")));
+            Until(phone, "tap Monthly meeting", T("Event.Organizer"));
+            var reply = Until(phone, "tap " + T("Event.Accessibility.Unregister"), "Phone: the app icon's badge shows 3");
+            Assert.Contains("Phone: toast \"" + T("Event.Declined") + "\"", reply);
+            Assert.Contains("Phone: the app icon's badge shows 3", reply);
             Assert.Contains("> " + T("Drawer.Calendar") + " (3)", phone.Do("menu"));
         }
 
@@ -140,6 +152,20 @@ namespace AppTests
             Assert.DoesNotContain("> " + T("Event.Accessibility.Register"), page);
             Assert.DoesNotContain("Phone: toast", phone.Do("tap " + T("Event.Accessibility.Register")));
             Assert.Contains("> " + T("Drawer.Calendar") + " (4)", phone.Do("menu"));
+        }
+
+        [Fact]
+        public void AnExternalRegistrationOffersOnlyYesAndOpensItsPage()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            var page = phone.Do("tap District convention 102 W");
+            Assert.Contains("> " + T("Event.RegistrationUrl") + "\n> " + T("Event.Accessibility.Register") + "\n", page);
+            Assert.DoesNotContain(T("Event.Accessibility.Unregister"), page);
+            var reply = phone.Do("tap " + T("Event.Accessibility.Register"));
+            Assert.Contains("Phone: browses https://d102w.example/convention/register", reply);
+            Assert.DoesNotContain("Phone: toast", reply);
         }
 
         [Fact]
@@ -160,9 +186,10 @@ namespace AppTests
                 Assert.Contains("> " + question + " · " + answer, phone.Do("tap " + T("Action.Save")));
             }
 
+            phone.Do("wait 1");
             phone.Restart();
-            phone.Do("open " + T("Drawer.Calendar"));
-            var page = phone.Do("tap 70th charter night");
+            Until(phone, "open " + T("Drawer.Calendar"), T("Calendar.LastUpdated"));
+            var page = Until(phone, "tap 70th charter night", T("Event.Organizer"));
             foreach (var line in new[] { "> Main course · Fish", "Aperitif: (-)", "Dinner: (on)", "> Number of guests · 2", "> Allergies · Nuts", "> Message to the organizers · See you there" })
                 Assert.Contains(line, page);
         }
@@ -188,16 +215,17 @@ namespace AppTests
             using var portal = new PortalServer();
             using var phone = new PhoneSession();
             OpenCalendar(phone, portal, "anna");
-            phone.Do("tap Monthly meeting");
+            Until(phone, "tap Monthly meeting", T("Event.Organizer"));
             Assert.DoesNotContain("== " + T("EditProperty.Title.Answer"), phone.Do("tap " + T("Event.AttendingComment")));
             phone.Do("tap " + T("Event.Accessibility.Register"));
             phone.Do("tap " + T("Event.AttendingComment"));
             phone.Do("type " + T("Event.AttendingComment") + " = Bringing slides");
             Assert.Contains("> " + T("Event.AttendingComment") + " · Bringing slides", phone.Do("tap " + T("Action.Save")));
 
+            phone.Do("wait 1");
             phone.Restart();
-            phone.Do("open " + T("Drawer.Calendar"));
-            Assert.Contains("> " + T("Event.AttendingComment") + " · Bringing slides", phone.Do("tap Monthly meeting"));
+            Until(phone, "open " + T("Drawer.Calendar"), T("Calendar.LastUpdated"));
+            Assert.Contains("> " + T("Event.AttendingComment") + " · Bringing slides", Until(phone, "tap Monthly meeting", T("Event.Organizer")));
         }
 
         [Fact]
@@ -218,7 +246,7 @@ namespace AppTests
             using var portal = new PortalServer();
             using var phone = new PhoneSession();
             OpenCalendar(phone, portal, "beat");
-            phone.Do("tap 70th charter night");
+            Until(phone, "tap 70th charter night", T("Event.Organizer"));
             var uri = System.Text.RegularExpressions.Regex.Match(phone.Do("tap " + T("Event.Ticket")), "Phone: browses (\\S+)").Groups[1].Value;
             using var client = new System.Net.Http.HttpClient();
             var ticket = client.GetStringAsync(uri).Result;
