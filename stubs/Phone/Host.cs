@@ -51,6 +51,7 @@ namespace Phone
   pick <field> = <value>    choose a value in a picker, date or time picker ('pick <field>' lists the values)
   toggle <name>             flip a switch or check box
   hold <text>               long-press a list row
+  pull                      pull the list down to refresh it
   swipe <text>              swipe a list row to show its actions
   answer <button or text>   answer the alert, action sheet or prompt (a prompt takes the text typed)
   scan <code>               hold a code in front of the open scanner
@@ -200,6 +201,9 @@ namespace Phone
                 case "hold": case "swipe":
                     item = Ranked(items.Where(i => (verb == "hold" ? i.Hold : i.Swipe) != null), i => i.Parts.Append(i.Line), rest).FirstOrDefault();
                     return item == null ? "Phone: no row to " + verb + " shows " + rest : Run(verb == "hold" ? item.Hold : item.Swipe);
+                case "pull":
+                    var list = ((IElementController)CurrentPage(main)).Descendants().OfType<ListView>().FirstOrDefault(l => l.IsVisible && l.IsPullToRefreshEnabled);
+                    return list == null ? "Phone: no list here refreshes." : Run(((IListViewController)list).SendRefreshing);
                 case "answer": return Answer(rest);
                 case "scan": return Scan(rest);
                 case "file": case "contact":

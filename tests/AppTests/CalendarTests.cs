@@ -60,6 +60,21 @@ namespace AppTests
         }
 
         [Fact]
+        public void AHiddenNewEventShowsOnlyOnceTheListIsPulledToRefresh()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            phone.Do("tap Toolbar_Add");
+            phone.Do("type " + T("CreateEvent.Field.Title") + " = Board retreat");
+            phone.Do("tap " + T("CreateEvent.Tab.Options"));
+            phone.Do("toggle " + T("CreateEvent.Option.Hidden"));
+            Assert.Contains("Phone: toast \"" + T("CreateEvent.Message.Success") + "\"", phone.Do("tap " + T("Action.Add")));
+            Assert.DoesNotContain("Board retreat", phone.Do("wait 1"));
+            Assert.Contains("Board retreat", Until(phone, "pull", "Board retreat"));
+        }
+
+        [Fact]
         public void SubscribingCopiesTheMembersFeedAddressAndTheFeedServesTheEvents()
         {
             using var portal = new PortalServer();
