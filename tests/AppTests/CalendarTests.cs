@@ -271,6 +271,19 @@ namespace AppTests
         }
 
         [Fact]
+        public void AfterWithdrawingTheTicketIsUnknownAndNothingOpens()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "beat");
+            Until(phone, "tap 70th charter night", T("Event.Organizer"));
+            Until(phone, "tap " + T("Event.Accessibility.Unregister"), "Phone: the app icon's badge");
+            var reply = Until(phone, "tap " + T("Event.Ticket"), "Phone: toast");
+            Assert.Contains("Phone: toast \"" + T("Event.Error.TicketUnknown") + "\"", reply);
+            Assert.DoesNotContain("Phone: browses", reply);
+        }
+
+        [Fact]
         public void CreatingAnEventWithATypedPlacePutsItInTheCalendar()
         {
             using var portal = new PortalServer();

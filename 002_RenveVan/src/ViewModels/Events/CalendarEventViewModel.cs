@@ -260,8 +260,8 @@ namespace RenveVan.ViewModels.Events
                         // reset search progress indicator
                         IsBusy = false;
 
-                        // handle ticket retrieval problems
-                        if (ticketTask.IsFaulted)
+                        // handle ticket retrieval problems; a failed request gives an empty URI
+                        if (ticketTask.IsFaulted || string.IsNullOrEmpty(ticketTask.Result))
                         {
                             // Failures show a phone notification instead of raising Error.
                             PhoneService.Notify(Localize.Translate("Event.Error.TicketUnknown"));
