@@ -129,8 +129,8 @@ namespace RenveVan.ViewModels.Events
             Service.GetEventTicketURIAsync(CalendarEvent.Id, registrationId, token)
                 .ContinueWith(ticketTask =>
                     {
-                        // handle ticket retrieval problems
-                        if (ticketTask.IsFaulted)
+                        // handle ticket retrieval problems; a failed request gives an empty URI
+                        if (ticketTask.IsFaulted || string.IsNullOrEmpty(ticketTask.Result))
                         {
                             PhoneService.Notify(Localize.Translate("Event.Error.TicketUnknown"));
                             return;
