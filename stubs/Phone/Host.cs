@@ -46,6 +46,7 @@ namespace Phone
   menu                      open the menu (flyout) and show its items
   open <item>               open a menu item
   tap <text> [#n]           tap a button, row, cell, toolbar item or tappable label/image (n-th match)
+  read <text> [#n]          what the screen reader says for a row or element (n-th match)
   type <field> = <text>     type into a field (named by its placeholder, hint or label); 'type = <text>': the first
   enter <field>             press the keyboard's return key in a field
   pick <field> = <value>    choose a value in a picker, date or time picker ('pick <field>' lists the values)
@@ -181,6 +182,15 @@ namespace Phone
                     item = Ranked(items.Where(i => i.Tap != null), i => i.Parts.Append(i.Line), rest).Skip(nth - 1).FirstOrDefault();
                     if (item == null) return "Phone: nothing to tap shows " + rest;
                     return Enabled(item) ?? Run(item.Tap);
+                case "read":
+                    int nthRead = 1, at = rest.LastIndexOf(" #", StringComparison.Ordinal);
+                    if (at >= 0 && int.TryParse(rest.Substring(at + 2), out nthRead)) rest = rest.Substring(0, at);
+                    else nthRead = 1;
+                    item = Ranked(items, i => i.Parts.Append(i.Line), rest).Skip(nthRead - 1).FirstOrDefault();
+                    if (item == null) return "Phone: nothing on the screen shows " + rest;
+                    var spoken = Spoken(item.Element).ToList();
+                    return spoken.Count == 0 ? "Phone: the screen reader adds nothing to " + item.Line
+                        : string.Join("\n", spoken.Select(text => "Phone: the screen reader says \"" + text + "\""));
                 case "type":
                     item = Find("field", value == null ? "" : name);
                     if (item == null) return "Phone: no field " + name;
@@ -235,6 +245,18 @@ namespace Phone
         {
             action();
             return null;
+        }
+
+        /// <summary>The accessible name and help text of an element and of the visible elements inside it that are in the
+        /// accessible tree, in reading order, as a screen reader says them.</summary>
+        static IEnumerable<string> Spoken(Element e)
+        {
+            if (e == null || e is VisualElement v && !v.IsVisible) yield break;
+            if (AutomationProperties.GetIsInAccessibleTree(e) != false)
+                foreach (var text in new[] { AutomationProperties.GetName(e), AutomationProperties.GetHelpText(e) })
+                    if (!string.IsNullOrWhiteSpace(text)) yield return text.Trim();
+            foreach (var child in e is ViewCell cell ? new Element[] { cell.View } : ((IElementController)e).LogicalChildren.ToArray())
+                foreach (var text in Spoken(child)) yield return text;
         }
 
         static string Enabled(Item item) => item.Element is VisualElement v && !v.IsEnabled ? "Phone: " + (item.Name ?? item.Line) + " is disabled." : null;

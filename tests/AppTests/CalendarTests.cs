@@ -60,6 +60,17 @@ namespace AppTests
         }
 
         [Fact]
+        public void TheScreenReaderSaysAnEventsStatusAndClosedRegistration()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            var spoken = phone.Do("read Spring dinner");
+            Assert.Contains("Phone: the screen reader says \"Spring dinner, ", spoken);
+            Assert.Contains(". " + T("EventToStatusConverter.Accessibility.Attending") + ". " + T("Accessibility.Helper.Beware") + " " + T("Calendar.RegistrationClosed") + "\"\n", spoken);
+        }
+
+        [Fact]
         public void AHiddenNewEventShowsOnlyOnceTheListIsPulledToRefresh()
         {
             using var portal = new PortalServer();
