@@ -16,11 +16,7 @@ namespace AppTests
         /// <summary>Signs the user (password NAME123) in and opens the calendar.</summary>
         static string OpenCalendar(PhoneSession phone, PortalServer portal, string user)
         {
-            phone.Do("tap " + T("Dashboard.Authenticate"));
-            phone.Do("pick " + T("Login.MD.Placeholder") + " = 102");
-            phone.Do("type " + T("Login.Username") + " = " + portal.User(user));
-            phone.Do("type " + T("Login.Password") + " = " + user + "123");
-            phone.Do("tap " + T("Login.SignIn"));
+            phone.SignIn(portal, user);
             return Until(phone, "open " + T("Drawer.Calendar"), T("Calendar.LastUpdated"));
         }
 

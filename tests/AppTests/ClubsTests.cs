@@ -11,11 +11,7 @@ namespace AppTests
         /// <summary>Signs the user in from the dashboard (multi-district 102) and opens the menu item.</summary>
         internal static string SignIn(PhoneSession phone, PortalServer portal, string user, string menuItem)
         {
-            phone.Do("tap " + "Dashboard.Authenticate".Translate());
-            phone.Do("pick " + "Login.MD.Placeholder".Translate() + " = 102");
-            phone.Do("type " + "Login.Username".Translate() + " = " + portal.User(user));
-            phone.Do("type " + "Login.Password".Translate() + " = " + user + "123");
-            Assert.Contains("[" + "Login.SignOut".Translate() + "]", phone.Do("tap " + "Login.SignIn".Translate()));
+            Assert.Contains("[" + "Login.SignOut".Translate() + "]", phone.SignIn(portal, user));
             phone.Do("menu");
             return phone.Do("open " + menuItem.Translate());
         }

@@ -13,7 +13,7 @@ namespace AppTests
         /// <summary>Signs anna in and returns the dashboard.</summary>
         static string Dashboard(PhoneSession phone, PortalServer portal)
         {
-            SignInTests.SignIn(phone, portal, "anna", "anna123");
+            phone.SignIn(portal, "anna");
             return phone.Do("open " + "Drawer.Dashboard".Translate());
         }
 

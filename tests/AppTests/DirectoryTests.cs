@@ -19,11 +19,7 @@ namespace AppTests
         static PhoneSession SignIn(PortalServer portal, string user = "anna")
         {
             var phone = new PhoneSession();
-            phone.Do("tap " + Tr("Dashboard.Authenticate"));
-            phone.Do("pick " + Tr("Login.MD.Placeholder") + " = 102");
-            phone.Do("type " + Tr("Login.Username") + " = " + portal.User(user));
-            phone.Do("type " + Tr("Login.Password") + " = " + user + "123");
-            Assert.Contains("[" + Tr("Login.SignOut") + "]", phone.Do("tap " + Tr("Login.SignIn")));
+            Assert.Contains("[" + Tr("Login.SignOut") + "]", phone.SignIn(portal, user));
             return phone;
         }
 

@@ -13,11 +13,7 @@ namespace AppTests
         public static PhoneSession AtCharterNight(PortalServer portal, string user)
         {
             var phone = new PhoneSession();
-            phone.Do("tap " + "Dashboard.Authenticate".Translate());
-            phone.Do("pick " + "Login.MD.Placeholder".Translate() + " = 102");
-            phone.Do("type " + "Login.Username".Translate() + " = " + portal.User(user));
-            phone.Do("type " + "Login.Password".Translate() + " = " + user + "123");
-            phone.Do("tap " + "Login.SignIn".Translate());
+            phone.SignIn(portal, user);
             phone.Do("menu");
             phone.Do("open " + "Drawer.Calendar".Translate());
             Assert.Contains(Charter, phone.Do("tap " + Charter));

@@ -19,11 +19,7 @@ namespace AppTests
         /// <summary>Signs a seed user in (password NAME123) from the dashboard and lets the menu fill.</summary>
         internal static string SignIn(PhoneSession phone, PortalServer portal, string user, int md = 102)
         {
-            phone.Do("tap " + "Dashboard.Authenticate".Translate());
-            phone.Do("pick " + "Login.MD.Placeholder".Translate() + " = " + md);
-            phone.Do("type " + "Login.Username".Translate() + " = " + portal.User(user));
-            phone.Do("type " + "Login.Password".Translate() + " = " + user + "123");
-            phone.Do("tap " + "Login.SignIn".Translate());
+            phone.SignIn(portal, user, multiDistrict: md);
             return phone.Do("wait 1");
         }
 
@@ -40,7 +36,7 @@ namespace AppTests
             Assert.Contains("< == 2025 ==", phone.Do("tap 2025"));
             var opened = phone.Do("tap Minutes of the delegates' assembly 2025");
             var link = opened.Split('\n').Single(l => l.StartsWith("Phone: browses ")).Substring(15).Trim();
-            Assert.Matches(@"^https://localhost/\?route=/files/601/[A-Za-z0-9_-]+&d=1$", link);
+            Assert.Matches(@"^https://localhost(:\d+)?/\?route=/files/601/[A-Za-z0-9_-]+&d=1$", link);
             using var http = new System.Net.Http.HttpClient();
             var reply = http.GetAsync(link.Replace("https://localhost/", "https://localhost:" + portal.Port + "/")).Result;
             Assert.Equal("attachment; filename=\"protokoll-dv-2025.pdf\"", reply.Content.Headers.ContentDisposition.ToString());

@@ -13,23 +13,13 @@ namespace AppTests
 
         public SignInTests(PortalFixture fixture) => portal = fixture.Portal;
 
-        /// <summary>Dashboard › Sign in, multi-district 102, the user's name and password; returns the reply to "Sign in".</summary>
-        public static string SignIn(PhoneSession phone, PortalServer portal, string user, string password)
-        {
-            phone.Do("tap " + "Dashboard.Authenticate".Translate());
-            phone.Do("pick " + "Login.MD.Placeholder".Translate() + " = 102");
-            phone.Do("type " + "Login.Username".Translate() + " = " + portal.User(user));
-            phone.Do("type " + "Login.Password".Translate() + " = " + password);
-            return phone.Do("tap " + "Login.SignIn".Translate());
-        }
-
         public static string Alert(string message) => "-- alert: " + "Dialog.Error.Title".Translate() + " --\n" + message + "\n[OK]";
 
         [Fact]
         public void SignInWelcomesUnlocksTheMenuAndTheSavedCredentialsSignInSilentlyAfterARestart()
         {
             using var phone = new PhoneSession();
-            var reply = SignIn(phone, portal, "anna", "anna123");
+            var reply = phone.SignIn(portal, "anna", "anna123");
             Assert.Contains("Phone: toast \"" + string.Format("Login.Message.Welcome".Translate(), "Anna Keller") + "\"", reply);
             Assert.Contains("[" + "Login.SignOut".Translate() + "]", reply);
             Assert.DoesNotContain("[" + "Login.SignIn".Translate() + "]", reply);
@@ -51,7 +41,7 @@ namespace AppTests
         public void AWrongPasswordShowsTheServersMessageAndATooOldPasswordTheAppsOwn()
         {
             using var phone = new PhoneSession();
-            Assert.Contains(Alert("Unknown user name or wrong password."), SignIn(phone, portal, "anna", "wrong"));
+            Assert.Contains(Alert("Unknown user name or wrong password."), phone.SignIn(portal, "anna", "wrong"));
             phone.Do("answer OK");
             phone.Do("type " + "Login.Username".Translate() + " = " + portal.User("hans"));
             phone.Do("type " + "Login.Password".Translate() + " = hans123");
@@ -64,7 +54,7 @@ namespace AppTests
         public void SignOutLocksTheMenuAndForgetsThePassword()
         {
             using var phone = new PhoneSession();
-            SignIn(phone, portal, "anna", "anna123");
+            phone.SignIn(portal, "anna", "anna123");
             phone.Do("open " + "Drawer.Settings".Translate());
             phone.Do("tap Anna Keller");
             var reply = phone.Do("tap " + "Login.SignOut".Translate());
@@ -109,7 +99,7 @@ namespace AppTests
             {
                 using var outdated = new PortalServer();
                 using var phone = new PhoneSession();
-                Assert.Contains(SignInTests.Alert("Login.Message.ApplicationTooOld".Translate()), SignInTests.SignIn(phone, outdated, "anna", "anna123"));
+                Assert.Contains(SignInTests.Alert("Login.Message.ApplicationTooOld".Translate()), phone.SignIn(outdated, "anna"));
                 Assert.Contains("< == " + "About.Title".Translate() + " ==", phone.Do("answer OK"));
             }
             finally

@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Localization;
 using Xunit;
 
 // Xamarin.Forms and the app keep static state and the portal has one port: tests run one after another.
@@ -72,6 +73,16 @@ namespace AppTests.Harness
             if (!reading.Wait(TimeSpan.FromSeconds(90)) || !reading.Result)
                 throw new InvalidOperationException("The phone did not answer:\n" + reply + "\n" + Errors);
             return Screen = reply.ToString();
+        }
+
+        /// <summary>Dashboard › Sign in with a seed user (password NAME123 unless given); returns the reply to "Sign in".</summary>
+        public string SignIn(PortalServer portal, string user, string password = null, int multiDistrict = 102)
+        {
+            Do("tap " + "Dashboard.Authenticate".Translate());
+            Do("pick " + "Login.MD.Placeholder".Translate() + " = " + multiDistrict);
+            Do("type " + "Login.Username".Translate() + " = " + portal.User(user));
+            Do("type " + "Login.Password".Translate() + " = " + (password ?? user + "123"));
+            return Do("tap " + "Login.SignIn".Translate());
         }
 
         /// <summary>Quits the app and starts it again on the same data folder.</summary>
