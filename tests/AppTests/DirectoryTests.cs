@@ -31,11 +31,11 @@ namespace AppTests
 
         static string Section(string key) => Tr(key).ToUpperInvariant();
 
-        /// <summary>My own profile, opened from the menu's header.</summary>
-        static string MyProfile(PhoneSession phone)
+        /// <summary>My own profile (the signed-in member's name), opened from the menu's header.</summary>
+        static string MyProfile(PhoneSession phone, string me = "Anna Keller")
         {
             phone.Do("menu");
-            return phone.Do("tap Anna Keller");
+            return phone.Do("tap " + me);
         }
 
         /// <summary>Edits one field of my profile in its editor page and saves it; returns the screen after saving.</summary>
@@ -197,8 +197,7 @@ namespace AppTests
         public void NewPrimaryEmailWaitsForItsCodeInTheInbox()
         {
             using var phone = SignIn(portal, "carla");
-            phone.Do("menu");
-            phone.Do("tap Carla Rossi");
+            MyProfile(phone, "Carla Rossi");
             phone.Do("tap " + Tr("Person.Action.EditProfile"));
             var pending = EditField(phone, Tr("Person.EmailPrimary"), "carla@rossi.example");
             Assert.Contains("-- alert: " + Tr("Dialog.Information.Title") + " --\n" + string.Format(Tr("Person.Warning.VALIDATE_EMAIL"), "carla@rossi.example"), pending);
@@ -211,8 +210,7 @@ namespace AppTests
         public void AddressEditorSavesCountryAndStateAsTheFormattedAddress()
         {
             using var phone = SignIn(portal, "daniel");
-            phone.Do("menu");
-            phone.Do("tap Daniel Weber");
+            MyProfile(phone, "Daniel Weber");
             phone.Do("tap " + Tr("Person.Action.EditProfile"));
             phone.Do("tap " + Tr("Person.Address") + " #2");
             phone.Do("type " + Tr("EditProperty.StructuredAddress.Street") + " = Marktstätte 1");
