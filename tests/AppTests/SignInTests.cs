@@ -72,6 +72,44 @@ namespace AppTests
         }
 
         [Fact]
+        public void SignOutThenASignInToAnotherMultiDistrictAndBackShowsNothingOfTheMemberBefore()
+        {
+            using var phone = new PhoneSession();
+            string SignOutAndIn(string before, string user, int md)
+            {
+                phone.Do("open " + "Drawer.MultiDistrict".Translate());
+                phone.Do("open " + "Drawer.Documents".Translate());
+                phone.Do("open " + "Drawer.Settings".Translate());
+                phone.Do("tap " + before);
+                phone.Do("tap " + "Login.SignOut".Translate());
+                var signedOut = phone.Do("open " + "Drawer.Dashboard".Translate()) + phone.Do("wait 1") + phone.Do("menu");
+                Assert.DoesNotMatch("badge shows [1-9]", signedOut);
+                Assert.DoesNotContain("Drawer.BarcodeScanner".Translate(), signedOut);
+                phone.Do("open " + "Drawer.Dashboard".Translate());
+                SettingsTests.SignIn(phone, portal, user, md);
+                return phone.Do("open " + "Drawer.Dashboard".Translate());
+            }
+            SettingsTests.SignIn(phone, portal, "anna");
+
+            var dashboard = SignOutAndIn("Anna Keller", "ines", 111);
+            Assert.Contains("> Lions Club Konstanz\n", dashboard);
+            foreach (var before in new[] { "Lions Club Bern", "Monthly meeting", "Inbox.Confirm.Short.privateEmail".Translate() })
+                Assert.DoesNotContain(before, dashboard);
+            var menu = phone.Do("menu");
+            Assert.DoesNotContain("Drawer.Digimag".Translate(), menu);
+            Assert.DoesNotContain("Drawer.Skillbase".Translate(), menu);
+            Assert.Contains("> District 111 Süd-Mitte", phone.Do("open " + "Drawer.MultiDistrict".Translate()));
+            Assert.Contains("Documents.EmptyList".Translate(), phone.Do("open " + "Drawer.Documents".Translate()));
+
+            dashboard = SignOutAndIn("Ines Wagner", "anna", 102);
+            Assert.Contains("> Lions Club Bern\n", dashboard);
+            Assert.DoesNotContain("Konstanz", dashboard);
+            Assert.Contains("> " + "Drawer.Skillbase".Translate(), phone.Do("menu"));
+            Assert.Contains("> District 102 West", phone.Do("open " + "Drawer.MultiDistrict".Translate()));
+            Assert.Contains("> Statutes of MD 102", phone.Do("open " + "Drawer.Documents".Translate()));
+        }
+
+        [Fact]
         public void PasswordForgottenBrowsesTheChosenMultiDistrictsResetPage()
         {
             using var phone = new PhoneSession();

@@ -116,14 +116,12 @@ namespace GarbeRex.Views
             multiDistrict.Title = Localize.Translate("Drawer.MultiDistrict");
             multiDistrict.Icon = "Drawer_MultiDistrict";
             multiDistrict.Route = "multidistrict";
-            multiDistrict.Items.Add(new ShellContent { ContentTemplate = new DataTemplate(typeof(MultiDistrictPage)) });
             multiDistrictItem = multiDistrict;
 
             var documents = new FlyoutItemBadge();
             documents.Title = Localize.Translate("Drawer.Documents");
             documents.Icon = "Drawer_Documents";
             documents.Route = "documents";
-            documents.Items.Add(new ShellContent { ContentTemplate = new DataTemplate(typeof(DocumentsPage)) });
             documentsItem = documents;
 
             var settings = new FlyoutItemBadge();
@@ -304,9 +302,9 @@ namespace GarbeRex.Views
                 {
                     if (item != null && !Items.Contains(item))
                     {
-                        // Calendar and clubs get fresh pages on each unlock because LockFeatures
-                        // clears their contents; directory and the multi-district item keep the
-                        // template set in the constructor.
+                        // Calendar, clubs and the multi-district get fresh pages on each unlock
+                        // because LockFeatures clears their contents; directory keeps the template
+                        // set in the constructor.
                         if (item == calendarItem)
                         {
                             calendarPage = new CalendarPage();
@@ -316,6 +314,10 @@ namespace GarbeRex.Views
                         {
                             clubsPage = new ClubsPage();
                             clubsItem.Items.Add(new ShellContent { Content = clubsPage });
+                        }
+                        else if (item == multiDistrictItem)
+                        {
+                            multiDistrictItem.Items.Add(new ShellContent { ContentTemplate = new DataTemplate(typeof(MultiDistrictPage)) });
                         }
                         Items.Insert(position++, item);
                     }
@@ -353,10 +355,15 @@ namespace GarbeRex.Views
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                // The calendar and clubs contents are cleared so the next unlock can build new
-                // pages for the next user.
+                // The calendar, clubs, multi-district and documents contents are cleared, and the
+                // shared multi-district dropped, so the next unlock can build new pages for the next
+                // user.
                 calendarItem.Items.Clear();
                 clubsItem.Items.Clear();
+                multiDistrictItem.Items.Clear();
+                documentsItem.Items.Clear();
+                multiDistrictPage = null;
+                MultiDistrictViewModel.Reset();
                 Items.Remove(calendarItem);
                 if (hasBarcodeScanner)
                 {
@@ -405,7 +412,8 @@ namespace GarbeRex.Views
 
             // Documents, magazine and skill base all go straight before settings. Each goes in
             // after the one before it, so the final order is documents, magazine, skill base,
-            // settings. Starting at 1 skips the dashboard at index 0.
+            // settings. Starting at 1 skips the dashboard at index 0. Documents get a fresh page.
+            documentsItem.Items.Add(new ShellContent { ContentTemplate = new DataTemplate(typeof(DocumentsPage)) });
             for (int index = 1; index < Items.Count; index++)
             {
                 if (Items[index].Title == settingsItem.Title)

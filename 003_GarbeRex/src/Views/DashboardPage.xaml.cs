@@ -76,10 +76,21 @@ namespace GarbeRex.Views
             MessagingCenter.Unsubscribe<AbstractViewModel, CalendarEvent>(this, "EVENT_SOON");
             MessagingCenter.Unsubscribe<Page>(this, "REFRESH_INBOX");
 
-            // Global shell event for detecting logout action
+            // Global shell event for detecting logout action: the club and inbox sections go, so
+            // the next member's sign-in builds them anew
             MessagingCenter.Subscribe<AppShell>(this, "FEATURES_LOCKED", (sender) =>
             {
                 ViewModel.IsAuthenticated = false;
+                if (clubSection != null)
+                {
+                    tableView.Children.Remove(clubSection);
+                    clubSection = null;
+                }
+                if (inboxSection != null)
+                {
+                    tableView.Children.Remove(inboxSection);
+                    inboxSection = null;
+                }
             });
 
             // Login event
@@ -184,7 +195,7 @@ namespace GarbeRex.Views
 
         protected void OnLoadMemberCompleted(object sender, EventArgs e)
         {
-            // The club section is built only once. Later member loads just refresh
+            // The club section is built once a sign-in. Later member loads just refresh
             // App.CurrentMember and the state.
             if (ViewModel.Member.Club != null && clubSection == null)
             {

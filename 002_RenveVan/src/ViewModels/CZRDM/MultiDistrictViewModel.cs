@@ -46,6 +46,14 @@ namespace RenveVan.ViewModels.CZRDM
 			return _instance;
 		}
 
+		/// <summary>
+		/// Drops the shared instance at sign-out, so the next member's multi-district is fetched anew.
+		/// </summary>
+		public static void Reset()
+		{
+			_instance = null;
+		}
+
 		private MultiDistrictViewModel(IPhoneFeatureService phoneService, IDirectoryService service) : base(phoneService)
 		{
 			_service = service ?? throw new ArgumentNullException(nameof(service));

@@ -17,6 +17,7 @@ namespace RenveVan.ViewModels.Events
     {
         private Command _loadEventsCommand;
         private CancellationTokenSource _lastCancelSource;
+        private bool _stopped;
 
         #region Events
 
@@ -49,10 +50,10 @@ namespace RenveVan.ViewModels.Events
                 SignalUpdatedEvents();
             });
 
-            // Returning true keeps the timer running for the app's lifetime; it is never stopped
-            // here.
+            // Returning true keeps the timer running until Stop.
             Device.StartTimer(TimeSpan.FromHours(3), () =>
             {
+                if (_stopped) return false;
                 LoadCalendar();
                 return true; // Repeat
             });
@@ -147,6 +148,18 @@ namespace RenveVan.ViewModels.Events
                 response = t.Result;
             }, cancellationToken).Wait(cancellationToken);
             return response;
+        }
+
+        /// <summary>
+        /// Ends this calendar when its member signs out: no more replies, reloads or signals.
+        /// </summary>
+        public void Stop()
+        {
+            _stopped = true;
+            _lastCancelSource?.Cancel();
+            MessagingCenter.Unsubscribe<object, CalendarEvent>(this, "ACCEPT");
+            MessagingCenter.Unsubscribe<object, CalendarEvent>(this, "DECLINE");
+            MessagingCenter.Unsubscribe<object>(this, "PING_EVENTS");
         }
 
         private void SignalUpdatedEvents()

@@ -75,6 +75,14 @@ namespace GarbeRex.Views.Events
                 }
             });
 
+            // A sign-out ends this page, as the next member gets a new one: its calendar stops
+            // answering and reloading.
+            MessagingCenter.Subscribe<AppShell>(this, "FEATURES_LOCKED", (sender) =>
+            {
+                MessagingCenter.Unsubscribe<AppShell, string>(this, "FEATURES_UNLOCKED");
+                viewModel.Stop();
+            });
+
             BindingContext = viewModel;
         }
 
