@@ -232,6 +232,19 @@ namespace AppTests
         }
 
         [Fact]
+        public void SavingAQuestionWithNothingEnteredSavesNoAnswerAndClosesTheEditor()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            OpenCalendar(phone, portal, "anna");
+            AcceptCharterNight(phone);
+            phone.Do("tap Allergies");
+            var reply = phone.Do("tap " + T("Action.Save"));
+            Assert.DoesNotContain("the app failed", reply);
+            Assert.Contains("> Allergies\n", reply);
+        }
+
+        [Fact]
         public void TheAttendanceCommentIsSavedOnceAnsweredAndShownAgain()
         {
             using var portal = new PortalServer();

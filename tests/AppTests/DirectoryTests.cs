@@ -157,6 +157,21 @@ namespace AppTests
         }
 
         [Fact]
+        public void BackFromAMemberOrASkillSearchShowsThePageBeforeIt()
+        {
+            using var phone = SignIn(portal);
+            Search(phone, "Müller");
+            phone.Do("tap Müller Beat");
+            phone.Do("tap Carla Rossi");
+            Assert.Contains(Tr("Directory.SearchFor") + ": <Müller>", phone.Do("back"));
+            phone.Do("tap Müller Beat");
+            phone.Do("tap Photography");
+            phone.Do("type " + Tr("Directory.SearchFor") + " = Zürich");
+            phone.Do("tap Huber Fritz");
+            Assert.Contains(Tr("Directory.SearchFor") + ": <Zürich>", phone.Do("back"));
+        }
+
+        [Fact]
         public void MenuHeaderOpensMyOwnEditableProfile()
         {
             using var phone = SignIn(portal);

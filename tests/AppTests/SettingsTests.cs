@@ -229,6 +229,14 @@ namespace AppTests
             }
 
             [Fact]
+            public void TheVersionRowAsksForTheReleaseSignedOutToo()
+            {
+                using var portal = PortalReleasing("01000001");
+                using var phone = new PhoneSession();
+                Assert.Contains("-- alert: " + "Application.NewVersion.Title".Translate() + " --", CheckVersion(phone));
+            }
+
+            [Fact]
             public void AnOlderReleaseMeansABetaBuild()
             {
                 using var portal = PortalReleasing("00090000");

@@ -1009,7 +1009,7 @@ namespace RenveVan.Services
 
             return WebService.AuthenticatedGet(BaseUri + "/events/" + eventId + "/ticket", serverData, accessToken);
         }
-        public string GetReleaseInformation()
+        public static string GetReleaseInformation()
         {
             return WebService.Get("https://m.memberportal.example/info.json");
         }

@@ -217,7 +217,7 @@ namespace RenveVan.Services
       {
         AppRelease release = null;
 
-        var json = this.Client?.GetReleaseInformation();
+        var json = RenveVanClient.GetReleaseInformation();
         if (!string.IsNullOrEmpty(json))
         {
           JObject data = JObject.Parse(json);

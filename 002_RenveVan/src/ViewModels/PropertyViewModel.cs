@@ -178,7 +178,7 @@ namespace RenveVan.ViewModels
 
         /// <summary>
         /// The answer is applied locally before the request is sent. It is rolled back to the old
-        /// value if the call faults or returns false. Value must be non-null because it is trimmed.
+        /// value if the call faults or returns false. A value never entered is saved as empty.
         /// </summary>
         private void PersistPersonalEventAnswer()
         {
@@ -186,12 +186,12 @@ namespace RenveVan.ViewModels
             if (QuestionAnswer == null)
             {
                 oldValue = _calendarEvent.GetProperty(Field);
-                _calendarEvent.SetProperty(Field, Value.Trim());
+                _calendarEvent.SetProperty(Field, (Value ?? string.Empty).Trim());
             }
             else
             {
                 oldValue = QuestionAnswer.Answer;
-                QuestionAnswer.Answer = Value.Trim();
+                QuestionAnswer.Answer = (Value ?? string.Empty).Trim();
             }
 
             // One cancel source is shared by every request in this instance. Cancelling it stops
@@ -228,12 +228,12 @@ namespace RenveVan.ViewModels
             string personComment = null;
             if (QuestionAnswer == null)
             {
-                personComment = Value.Trim();
+                personComment = (Value ?? string.Empty).Trim();
             }
             else
             {
                 oldValue = QuestionAnswer.Answer;
-                QuestionAnswer.Answer = Value.Trim();
+                QuestionAnswer.Answer = (Value ?? string.Empty).Trim();
             }
 
             _lastCancelSource?.Cancel();

@@ -135,7 +135,7 @@ namespace GarbeRex.Views.CZRDM
                 Text = Localize.Translate("Clubs.Title"),
                 Command = new Command(() =>
                 {
-                    // The region name is added to the route unescaped.
+                    // The region name is added to the route escaped.
                     Shell.Current.GoToAsync("//clubs?filter=" + Uri.EscapeDataString(viewModel.Region.Name));
                 })
             });

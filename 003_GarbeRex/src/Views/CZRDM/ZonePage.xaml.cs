@@ -92,7 +92,7 @@ namespace GarbeRex.Views.CZRDM
             //#Cell: Clubs
             {
                 // The Clubs row is always shown; it navigates to the clubs route filtered by the
-                // zone's short name, appended unescaped.
+                // zone's short name, escaped.
                 TVImageCell cellClubs = new TVImageCell() { ImageSource = "Clubs", Text = Localize.Translate("Clubs.Title"), Command = new Command(() => { Shell.Current.GoToAsync("//clubs?filter=" + Uri.EscapeDataString(viewModel.Zone.Name)); }) };
                 groupOrganisation.Add(cellClubs);
             }

@@ -14,12 +14,17 @@ namespace GarbeRex.Views.Persons
         private RenveVan.Data.SearchMembers search;
         private RenveVan.ViewModels.Persons.DirectoryViewModel viewModel;
         private ToolbarItem clearHistory;
+        private bool returningBack;
 
         public string Query
         {
             // The query arrives URI-escaped; null becomes an empty string, and setting the text
-            // triggers OnValueChanged and thus a search.
-            set => uxQuery.Text = Uri.UnescapeDataString(value ?? string.Empty);
+            // triggers OnValueChanged and thus a search. Shell sets it again when Back returns
+            // here; it is applied only when the page is navigated to.
+            set
+            {
+                if (!returningBack) uxQuery.Text = Uri.UnescapeDataString(value ?? string.Empty);
+            }
         }
 
         public string Member
@@ -28,14 +33,17 @@ namespace GarbeRex.Views.Persons
             {
                 // The value of the query parameter is not used; the member is taken from the
                 // dispatcher's pending parameter, so it must be set there before navigating here.
+                // It is taken once, so Back and later navigations do not show it again.
                 var member = LBDispatcher.GetParameter<RenveVan.Data.Member>();
-                ShowMemberDetails(member);
+                LBDispatcher.SetParameter(null);
+                if (member != null) ShowMemberDetails(member);
             }
         }
 
         public DirectoryPage()
             : this(null)
         {
+            Shell.Current.Navigating += (sender, e) => returningBack = e.Target.Location.OriginalString == "..";
         }
 
         public DirectoryPage(string title)

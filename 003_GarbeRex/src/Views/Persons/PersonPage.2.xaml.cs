@@ -139,6 +139,7 @@ namespace GarbeRex.Views.Persons
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.CenterAndExpand
             };
+            uxClub.BindingContextChanged += uxClub_BindingContextChanged;
             var clubTypeImage = new Image { HeightRequest = 18 };
             clubTypeImage.SetBinding(Image.SourceProperty, new Binding("Person.Club.Type", converter: (IValueConverter)GetResource("EntityTypeToImage")));
             uxClub.Children.Add(clubTypeImage);
