@@ -32,8 +32,12 @@ public static class MiscRoutes
         new("GET", "/files", true, c => Reply.List("files", c.S.Files.Where(f => "md:" + f.I("md") == c.S.MdOf(c.Me)).Arr(f => new JsonObject().Copy(f, "id", "name", "title", "path", "type", "date", "size")))),
         new("GET", "/files/*/*", false, Download),
         new("GET", "/digimag", false, c => Reply.List("digimag", c.S.Seed["digimag"].C())),
-        new("GET", "/session", true, c => Reply.Ok(string.IsNullOrWhiteSpace(c.Arg("domain")) ? new JsonObject() : new JsonObject { ["redirect"] = "https://" + c.Arg("domain").Trim('/') + "/" })),
+        new("GET", "/session", true, c => Reply.Ok(string.IsNullOrWhiteSpace(c.Arg("domain")) ? new JsonObject() : new JsonObject { ["redirect"] = "https://" + c.Arg("domain").Trim('/') + "/?session=" + Session(c) })),
     };
+
+    /// <summary>A website session value made for the signed-in member and the domain, new at each request.</summary>
+    static string Session(Ctx c) => Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(
+        Encoding.UTF8.GetBytes(c.Me.S("uuid") + "/" + c.Arg("domain") + "/" + c.S.NewId()))).ToLowerInvariant()[..32];
 
     static JsonNode Source(JsonObject x) => new JsonObject().Copy(x, "id", "name");
 

@@ -204,6 +204,7 @@ public partial class Store
         v.Copy(m, "firstName", "middleName", "lastName", "fullName", "photo");
         if (m.S("type") == "GUEST") { v["active"] = true; return v.Copy(m, "email"); }
         if (!Restricted(m, me)) v.Copy(m, "email");
+        v.Copy(m, new[] { "birthday", "awards", "certifications" }.Where(k => Visible(m, me, k)).ToArray());
         if (MainOffice(m) is JsonObject office) { var f = Function(office.I("f")); v["function"] = f.S("name"); v["lionsFunctionCode"] = f.S("code"); }
         v["club"] = ClubRef(Club(m.I("club")));
         v["active"] = m.B("active");
@@ -258,6 +259,7 @@ public partial class Store
         v["gps"] ??= new JsonObject();
         v["meetings"] ??= new JsonArray();
         v["zone"] = OrgView(chain[1], false);
+        v["region"] = OrgView(chain[2], false);
         v["district"] = OrgView(chain[3], false);
         bool restricted = ClubRestricted(c, me), committee = HasCommittee(c.S("key")), members = ClubMembers(c).Any();
         v["hasCommittee"] = committee && !restricted;

@@ -42,6 +42,20 @@ namespace AppTests
         }
 
         [Fact]
+        public void ARegionsClubsAreListed()
+        {
+            using var portal = new PortalServer();
+            using var phone = new PhoneSession();
+            ClubsTests.SignIn(phone, portal, "beat", "Drawer.MultiDistrict");
+            phone.Do("tap District 102 West");
+            phone.Do("tap Region 1 (102 W)");
+            var clubs = phone.Do("tap " + "Clubs.Title".Translate());
+            Assert.Contains("Clubs.SearchFor".Translate() + ": <Region 1>", clubs);
+            Assert.Contains("== " + "Clubs.Title".Translate() + " (2) ==", clubs);
+            Assert.Contains("> Lions Club Bern", clubs);
+        }
+
+        [Fact]
         public void AClubsZoneAndDistrictOpenEvenBeforeTheMultiDistrictPageWasShown()
         {
             using var portal = new PortalServer();
