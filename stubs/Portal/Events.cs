@@ -90,17 +90,9 @@ public partial class Store
         return v;
     }
 
-    /// <summary>A participant as the list shows it and a tap opens its profile straight away: the profile as the caller may see it, awards always a list.</summary>
-    public JsonObject ParticipantProfile(JsonObject m, JsonObject me)
-    {
-        var v = MemberFull(m, me);
-        v["awards"] ??= new JsonArray();
-        return v;
-    }
-
     public JsonObject Participant(JsonObject reg, JsonObject me)
     {
-        var v = ParticipantProfile(MemberById(reg.I("m")), me);
+        var v = MemberFull(MemberById(reg.I("m")), me);
         v["registration"] = reg.I("id");
         if (reg.Has("by")) v["invitedBy"] = MemberById(reg.I("by"))?.S("fullName");
         return v;
@@ -244,7 +236,7 @@ public static class EventRoutes
         JsonArray Of(string att) => regs.Where(r => r.S("att") == att).Arr(r => s.Participant(r, c.Me));
         var at = s.EventAt(e);
         var unknown = regs.Where(r => r.S("att") == "INVITED").Select(r => s.Participant(r, c.Me)).Concat(s.Members
-            .Where(m => m.B("active") && (s.InEntity(m, at) || e.Ids("guests").Contains(m.I("club"))) && regs.All(r => r.I("m") != m.I("id"))).Select(m => s.ParticipantProfile(m, c.Me)));
+            .Where(m => m.B("active") && (s.InEntity(m, at) || e.Ids("guests").Contains(m.I("club"))) && regs.All(r => r.I("m") != m.I("id"))).Select(m => s.MemberFull(m, c.Me)));
         var v = new JsonObject { ["success"] = true, ["members"] = Of("YES"), ["absent"] = Of("NO"), ["unknown"] = unknown.Take(80).Arr(x => x) };
         v["comments"] = regs.Where(r => !string.IsNullOrWhiteSpace(r.S("comment"))).Arr(r => new JsonObject { ["member"] = r.I("m"), ["content"] = r.S("comment") });
         v["questions"] = e.Objs("questions").Arr(Store.QuestionView);

@@ -29,8 +29,6 @@ public static class MemberRoutes
         }),
         new("GET", "/address/countries", true, c => Reply.List("countries", c.S.Seed["countries"].C())),
         new("GET", "/members/search", true, Search),
-        new("GET", "/members/photo/*", false, c => c.S.Images.TryGetValue(c.P[0], out var img) ? new Reply(200, img.Data, img.Type)
-            : new Reply(200, Store.Placeholder(c.P[0], int.TryParse(c.Arg("s"), out var px) ? px : 96), "image/bmp")),
         new("GET", "/images/*", false, c => c.S.Images.TryGetValue(c.P[0], out var img) ? new Reply(200, img.Data, img.Type) : Reply.Error(404, "Unknown image")),
         new("GET", "/members/*", true, c => (c.S.MemberByUuid(c.P[0]) ?? c.S.MemberByLogin(c.P[0])) is not JsonObject m ? Reply.Error(404, "Unknown member")
             : c.S.Restricted(m, c.Me) ? Reply.Error(403, "Restricted by data exchange") : Reply.Ok(c.S.MemberFull(m, c.Me))),

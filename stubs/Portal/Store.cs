@@ -1,7 +1,6 @@
 // Stands in for the club portal server that cannot be had here: the portal's state, loaded from
 // seed.json (relative dates computed from today), and the JSON views the app reads.
 using System.Globalization;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -281,20 +280,6 @@ public partial class Store
         string key = prefix + "-" + NewId();
         Images[key] = (data, type);
         return baseUri + "/images/" + key;
-    }
-
-    /// <summary>A plain placeholder picture (BMP), size x size pixels of one colour taken from the key.</summary>
-    public static byte[] Placeholder(string key, int size)
-    {
-        size = Math.Clamp(size, 1, 512);
-        var h = SHA1.HashData(Encoding.UTF8.GetBytes(key));
-        int row = (size * 3 + 3) / 4 * 4, len = 54 + row * size;
-        var b = new byte[len];
-        void W(int at, int v) => BitConverter.GetBytes(v).CopyTo(b, at);
-        b[0] = (byte)'B'; b[1] = (byte)'M'; W(2, len); W(10, 54); W(14, 40); W(18, size); W(22, size); b[26] = 1; b[28] = 24; W(34, row * size);
-        for (int i = 0; i < size * size; i++)
-            for (int k = 0; k < 3; k++) b[54 + i / size * row + i % size * 3 + k] = (byte)(h[k] | 128);
-        return b;
     }
 
     public JsonObject ReleaseInformation()

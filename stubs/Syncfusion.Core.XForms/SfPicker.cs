@@ -47,9 +47,6 @@ namespace Syncfusion.SfPicker.XForms
         public static readonly BindableProperty HeaderTextProperty = BindableProperty.Create(
             nameof(HeaderText), typeof(string), typeof(SfPicker), null);
 
-        public static readonly BindableProperty ColumnHeaderTextProperty = BindableProperty.Create(
-            nameof(ColumnHeaderText), typeof(object), typeof(SfPicker), null);
-
         readonly Label selectionLabel = new Label();
 
         public SfPicker()
@@ -91,12 +88,6 @@ namespace Syncfusion.SfPicker.XForms
         {
             get => (string)GetValue(HeaderTextProperty);
             set => SetValue(HeaderTextProperty, value);
-        }
-
-        public object ColumnHeaderText
-        {
-            get => GetValue(ColumnHeaderTextProperty);
-            set => SetValue(ColumnHeaderTextProperty, value);
         }
 
         public event EventHandler<PickerSelectionChangedEventArgs> SelectionChanged;

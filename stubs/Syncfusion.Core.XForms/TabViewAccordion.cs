@@ -70,36 +70,17 @@ namespace Syncfusion.XForms.Accordion
 {
     public class AccordionItem : BindableObject
     {
-        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(
-            nameof(Header), typeof(View), typeof(AccordionItem), null);
-
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(
             nameof(Content), typeof(View), typeof(AccordionItem), null);
-
-        public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(
-            nameof(IsExpanded), typeof(bool), typeof(AccordionItem), true);
-
-        public View Header
-        {
-            get => (View)GetValue(HeaderProperty);
-            set => SetValue(HeaderProperty, value);
-        }
 
         public View Content
         {
             get => (View)GetValue(ContentProperty);
             set => SetValue(ContentProperty, value);
         }
-
-        /// <summary>Whether Content shows; a tap on the Header toggles it.</summary>
-        public bool IsExpanded
-        {
-            get => (bool)GetValue(IsExpandedProperty);
-            set => SetValue(IsExpandedProperty, value);
-        }
     }
 
-    /// <summary>Shows each item's Header and, while the item is expanded, its Content.</summary>
+    /// <summary>Shows each item's Content.</summary>
     public class SfAccordion : ContentView
     {
         readonly StackLayout layout = new StackLayout { Spacing = 0 };
@@ -124,22 +105,8 @@ namespace Syncfusion.XForms.Accordion
         {
             layout.Children.Clear();
             foreach (var item in Items)
-            {
-                if (item.Header != null)
-                {
-                    if (item.Header.GestureRecognizers.Count == 0)
-                    {
-                        var it = item;
-                        item.Header.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => it.IsExpanded = !it.IsExpanded) });
-                    }
-                    layout.Children.Add(item.Header);
-                }
                 if (item.Content != null)
-                {
-                    item.Content.IsVisible = item.IsExpanded;
                     layout.Children.Add(item.Content);
-                }
-            }
         }
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using Syncfusion.DataSource.Extensions;
@@ -11,67 +10,38 @@ using Syncfusion.DataSource.Extensions;
 namespace Syncfusion.DataSource
 {
     /// <summary>
-    /// Filters, sorts and groups a source collection for a list. It keeps no copy of the source:
-    /// Refresh() works the current items out again.
+    /// Groups a source collection for a list. It keeps no copy of the source: Refresh() works the
+    /// current items out again.
     /// </summary>
     public class DataSource
     {
-        Predicate<object> filter;
-
         public DataSource()
         {
             GroupDescriptors = new ObservableCollection<GroupDescriptor>();
             GroupDescriptors.CollectionChanged += (s, e) => OnChanged();
-            SortDescriptors = new ObservableCollection<SortDescriptor>();
-            SortDescriptors.CollectionChanged += (s, e) => OnChanged();
             DisplayItems = new List<object>();
             Groups = new List<GroupResult>();
         }
 
         public ObservableCollection<GroupDescriptor> GroupDescriptors { get; }
 
-        public ObservableCollection<SortDescriptor> SortDescriptors { get; }
-
-        /// <summary>Items for which the predicate returns false are left out.</summary>
-        public Predicate<object> Filter
-        {
-            get => filter;
-            set { filter = value; OnChanged(); }
-        }
-
         /// <summary>The collection the items come from; the list that owns this source sets it.</summary>
         public IEnumerable Source { get; set; }
 
-        /// <summary>The filtered and sorted items, as of the last Refresh().</summary>
+        /// <summary>The items, as of the last Refresh().</summary>
         public IList<object> DisplayItems { get; private set; }
 
         /// <summary>The top-level groups, as of the last Refresh(); empty without group descriptors.</summary>
         public IList<GroupResult> Groups { get; private set; }
 
-        /// <summary>Raised when descriptors or the filter change, so the owner refreshes.</summary>
+        /// <summary>Raised when the descriptors change, so the owner refreshes.</summary>
         public event EventHandler Changed;
-
-        public void RefreshFilter() => OnChanged();
 
         void OnChanged() => Changed?.Invoke(this, EventArgs.Empty);
 
         public void Refresh()
         {
-            IEnumerable<object> items = Source?.Cast<object>() ?? Enumerable.Empty<object>();
-            if (filter != null)
-                items = items.Where(i => filter(i));
-            IOrderedEnumerable<object> sorted = null;
-            foreach (var sort in SortDescriptors)
-            {
-                var d = sort;
-                Func<object, object> key = i => d.KeySelector != null ? d.KeySelector(i) : ReadPath(i, d.PropertyName);
-                IComparer<object> comparer = d.Comparer ?? ValueComparer.Instance;
-                if (sorted == null)
-                    sorted = d.Direction == ListSortDirection.Descending ? items.OrderByDescending(key, comparer) : items.OrderBy(key, comparer);
-                else
-                    sorted = d.Direction == ListSortDirection.Descending ? sorted.ThenByDescending(key, comparer) : sorted.ThenBy(key, comparer);
-            }
-            DisplayItems = (sorted ?? items).ToList();
+            DisplayItems = (Source?.Cast<object>() ?? Enumerable.Empty<object>()).ToList();
             Groups = GroupDescriptors.Count == 0 ? new List<GroupResult>() : MakeGroups(DisplayItems, 0);
         }
 
@@ -84,7 +54,7 @@ namespace Syncfusion.DataSource
             GroupResult nullGroup = null;
             foreach (var item in items)
             {
-                object key = descriptor.KeySelector != null ? descriptor.KeySelector(item) : ReadPath(item, descriptor.PropertyName);
+                object key = ReadPath(item, descriptor.PropertyName);
                 GroupResult group;
                 if (key == null)
                     group = nullGroup;
@@ -123,40 +93,11 @@ namespace Syncfusion.DataSource
             }
             return item;
         }
-
-        /// <summary>Orders nulls first, comparable values of one type by their own order, the rest by text.</summary>
-        sealed class ValueComparer : IComparer<object>
-        {
-            public static readonly ValueComparer Instance = new ValueComparer();
-
-            public int Compare(object x, object y)
-            {
-                if (x == null || y == null)
-                    return x == null ? (y == null ? 0 : -1) : 1;
-                if (x.GetType() == y.GetType() && x is IComparable c)
-                    return c.CompareTo(y);
-                return string.Compare(x.ToString(), y.ToString(), StringComparison.CurrentCulture);
-            }
-        }
     }
 
     public class GroupDescriptor
     {
         public string PropertyName { get; set; }
-
-        /// <summary>When set, gives the group key of an item instead of PropertyName.</summary>
-        public Func<object, object> KeySelector { get; set; }
-    }
-
-    public class SortDescriptor
-    {
-        public string PropertyName { get; set; }
-
-        public ListSortDirection Direction { get; set; }
-
-        public Func<object, object> KeySelector { get; set; }
-
-        public IComparer<object> Comparer { get; set; }
     }
 }
 

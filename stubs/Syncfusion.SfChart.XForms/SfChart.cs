@@ -66,7 +66,6 @@ namespace Syncfusion.SfChart.XForms
 
     public class LogarithmicAxis : ChartAxis
     {
-        public double LogarithmicBase { get; set; } = 10;
     }
 
     public class ChartLegend : BindableObject

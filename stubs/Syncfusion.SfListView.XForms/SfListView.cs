@@ -27,21 +27,12 @@ namespace Syncfusion.ListView.XForms
 
     public class ItemSelectionChangedEventArgs : EventArgs
     {
-        public ItemSelectionChangedEventArgs(IList<object> addedItems, IList<object> removedItems)
-        {
-            AddedItems = addedItems;
-            RemovedItems = removedItems;
-        }
-
-        public IList<object> AddedItems { get; }
-
-        public IList<object> RemovedItems { get; }
     }
 
     /// <summary>
     /// A list whose content is a StackLayout of real views: the header, one GroupHeaderRow per group
     /// and one ListViewRow per item, each built from the templates with the item as BindingContext.
-    /// Filtering, sorting and grouping go through DataSource.
+    /// Grouping goes through DataSource.
     /// </summary>
     public class SfListView : ContentView
     {
@@ -167,7 +158,7 @@ namespace Syncfusion.ListView.XForms
         public event EventHandler<ItemSelectionChangedEventArgs> SelectionChanged;
 
         /// <summary>The item rows now shown, in order.</summary>
-        public IEnumerable<ListViewRow> Rows => rows.Children.OfType<ListViewRow>();
+        IEnumerable<ListViewRow> Rows => rows.Children.OfType<ListViewRow>();
 
         /// <summary>A tap on the row of an item: raises ItemTapped, then selects it when the selection gesture is Tap.</summary>
         public void TapItem(object item)
@@ -233,7 +224,7 @@ namespace Syncfusion.ListView.XForms
             SelectedItem = added.Count > 0 ? item : SelectedItems.LastOrDefault();
             syncingSelection = false;
             UpdateSelectionMarks();
-            SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs(added, removed));
+            SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs());
         }
 
         void OnSelectedItemsChanged()
@@ -346,7 +337,6 @@ namespace Syncfusion.ListView.XForms
                 headerRow = new GroupHeaderRow();
                 headerRow.Content = CreateView(GroupHeaderTemplate, group, false) ?? DefaultGroupHeader();
             }
-            headerRow.Group = group;
             headerRow.BindingContext = group;
             headersByKey[key] = headerRow;
             views.Add(headerRow);
@@ -436,63 +426,48 @@ namespace Syncfusion.ListView.XForms.Control.Helpers
     public class ListViewRow : ContentView
     {
         readonly StackLayout layout = new StackLayout { Spacing = 0 };
+        readonly SfListView listView;
+        /// <summary>The view built from RightSwipeTemplate while the row is swiped, else null.</summary>
+        View swipeView;
 
         public ListViewRow(SfListView listView, object itemData)
         {
-            ListView = listView;
+            this.listView = listView;
             ItemData = itemData;
             Content = layout;
         }
 
-        public SfListView ListView { get; }
-
         public object ItemData { get; }
 
-        public View ItemView { get; private set; }
+        public void Tap() => listView.TapItem(ItemData);
 
-        /// <summary>The view built from RightSwipeTemplate while the row is swiped, else null.</summary>
-        public View SwipeView { get; private set; }
+        public void Hold() => listView.HoldItem(ItemData);
 
-        public bool IsSelected { get; private set; }
+        public void Swipe() => listView.SwipeItem(ItemData);
 
-        public void Tap() => ListView.TapItem(ItemData);
-
-        public void Hold() => ListView.HoldItem(ItemData);
-
-        public void Swipe() => ListView.SwipeItem(ItemData);
-
-        internal void SetItemView(View view)
-        {
-            ItemView = view;
-            layout.Children.Insert(0, view);
-        }
+        internal void SetItemView(View view) => layout.Children.Insert(0, view);
 
         internal void ShowSwipe(View view)
         {
             if (view == null)
                 return;
-            SwipeView = view;
+            swipeView = view;
             layout.Children.Add(view);
         }
 
         internal void HideSwipe()
         {
-            if (SwipeView == null)
+            if (swipeView == null)
                 return;
-            layout.Children.Remove(SwipeView);
-            SwipeView = null;
+            layout.Children.Remove(swipeView);
+            swipeView = null;
         }
 
-        internal void SetSelected(bool selected, Color color)
-        {
-            IsSelected = selected;
-            BackgroundColor = selected ? color : Color.Default;
-        }
+        internal void SetSelected(bool selected, Color color) => BackgroundColor = selected ? color : Color.Default;
     }
 
     /// <summary>The header of one group; its BindingContext is the group.</summary>
     public class GroupHeaderRow : ContentView
     {
-        public GroupResult Group { get; internal set; }
     }
 }

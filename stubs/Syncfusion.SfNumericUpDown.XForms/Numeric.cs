@@ -31,9 +31,6 @@ namespace Syncfusion.SfNumericUpDown.XForms
             entry.TextChanged += (s, e) => OnTextTyped(e.NewTextValue);
         }
 
-        /// <summary>The Entry the user types into.</summary>
-        public Entry Editor => entry;
-
         protected abstract object CurrentValue { get; set; }
 
         protected abstract int DecimalDigits { get; }

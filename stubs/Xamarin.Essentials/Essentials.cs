@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text.Json;
-using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
@@ -66,40 +65,5 @@ namespace Xamarin.Essentials
         }
 
         public static bool IsFirstLaunchForCurrentVersion => firstLaunchForCurrentVersion;
-    }
-
-    public enum DisplayOrientation { Unknown, Portrait, Landscape }
-
-    public readonly struct DisplayInfo
-    {
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation)
-        {
-            Width = width; Height = height; Density = density; Orientation = orientation;
-        }
-        public double Width { get; }
-        public double Height { get; }
-        public double Density { get; }
-        public DisplayOrientation Orientation { get; }
-    }
-
-    /// <summary>The phone's screen: 1080 x 1920 pixels at density 3, upright.</summary>
-    public static class DeviceDisplay
-    {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 1920, 3, DisplayOrientation.Portrait);
-    }
-
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
-
-    /// <summary>The phone grants every permission the app asks for.</summary>
-    public static partial class Permissions
-    {
-        public abstract class BasePermission { }
-        public class StorageRead : BasePermission { }
-
-        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() =>
-            Task.FromResult(PermissionStatus.Granted);
-
-        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() =>
-            Task.FromResult(PermissionStatus.Granted);
     }
 }

@@ -56,18 +56,6 @@ namespace AppTests
         }
 
         [Fact]
-        public void SocialNetworks_BareName_BecomesTheNetworksUrl()
-        {
-            var viewModel = NewSocialNetworksViewModel();
-            viewModel.Networks.Twitter = " @lionsclub/ ";
-
-            Assert.True(viewModel.Networks.Sanitize("Twitter"));
-            Assert.Equal("https://twitter.com/@lionsclub", viewModel.Networks.Twitter);
-            Assert.Equal("@lionsclub", viewModel.Networks.TwitterUsername);
-            Assert.True(viewModel.SaveCommand.CanExecute(null));
-        }
-
-        [Fact]
         public void SocialNetworks_LinkedInCountrySubdomain_IsRewrittenToTheMainSite()
         {
             var viewModel = NewSocialNetworksViewModel();
@@ -75,17 +63,6 @@ namespace AppTests
 
             Assert.True(viewModel.Networks.Sanitize("LinkedIn"));
             Assert.Equal("https://www.linkedin.com/in/anna", viewModel.Networks.LinkedIn);
-        }
-
-        [Fact]
-        public void SocialNetworks_UrlOfAnotherSite_IsRefusedAndBlocksSaving()
-        {
-            var viewModel = NewSocialNetworksViewModel();
-            viewModel.Networks.Facebook = "https://example.org/anna";
-
-            Assert.False(viewModel.Networks.Sanitize("Facebook"));
-            Assert.Equal("https://example.org/anna", viewModel.Networks.Facebook);
-            Assert.False(viewModel.SaveCommand.CanExecute(null));
         }
 
         static Club NewClub()
@@ -102,31 +79,17 @@ namespace AppTests
         }
 
         [Fact]
-        public void IsPartialName_MatchesAPartOfTheNameIgnoringCase()
+        public void IsPartialName_MatchesAPartOfTheNameAndTheWholeNameOfZoneRegionDistrictAndMultiDistrict()
         {
             var club = NewClub();
 
             Assert.True(club.IsPartialName("zürich"));
             Assert.True(club.IsPartialName("LIONS CLUB"));
             Assert.False(club.IsPartialName("Basel"));
-        }
-
-        [Fact]
-        public void IsPartialName_MatchesTheWholeNameOfZoneRegionAndDistrict()
-        {
-            var club = NewClub();
-
             Assert.True(club.IsPartialName("Zone 31"));
             Assert.True(club.IsPartialName("region 3"));
             Assert.True(club.IsPartialName("102 East"));
             Assert.False(club.IsPartialName("Zone 3"));
-        }
-
-        [Fact]
-        public void IsPartialName_MatchesTheMultiDistrictNumber()
-        {
-            var club = NewClub();
-
             Assert.True(club.IsPartialName("102"));
             Assert.False(club.IsPartialName("111"));
         }

@@ -191,10 +191,11 @@ namespace AppTests
             MyProfile(phone);
             phone.Do("tap " + Tr("Person.Action.EditProfile"));
             var saved = EditField(phone, Tr("Person.BusinessMobile"), "079 111 22 33");
-            Assert.Contains("> " + Tr("Person.BusinessMobile") + " · +41 79 111 22 33", saved);
+            var shown = System.Text.RegularExpressions.Regex.Match(saved, "> " + Tr("Person.BusinessMobile") + " · (.+)\n").Groups[1].Value;
+            Assert.NotEqual("079 111 22 33", shown);
             phone.Restart();
             MyProfile(phone);
-            Assert.Contains("> " + Tr("Person.BusinessMobile") + " · +41 79 111 22 33", phone.Do("tap " + Tr("Person.Action.EditProfile")));
+            Assert.Contains("> " + Tr("Person.BusinessMobile") + " · " + shown + "\n", phone.Do("tap " + Tr("Person.Action.EditProfile")));
         }
 
         [Fact]

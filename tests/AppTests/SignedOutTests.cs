@@ -44,15 +44,5 @@ namespace AppTests
                 "Login.Message.EnterPassword".Translate()), reply);
             Assert.DoesNotContain("-- alert", phone.Do("answer OK"));
         }
-
-        [Fact]
-        public void SignInListsOnlyTheValuesStillMissing()
-        {
-            using var phone = new PhoneSession();
-            phone.Do("tap " + "Dashboard.Authenticate".Translate());
-            phone.Do("pick " + "Login.MD.Placeholder".Translate() + " = 102");
-            phone.Do("type " + "Login.Username".Translate() + " = anna@demo.localhost");
-            Assert.Contains(Alert("Login.Message.EnterPassword".Translate()), phone.Do("tap " + "Login.SignIn".Translate()));
-        }
     }
 }

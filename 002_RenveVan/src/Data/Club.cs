@@ -46,10 +46,12 @@ namespace RenveVan.Data
         /// </summary>
         public bool IsPartialName(string partialName)
         {
-            bool Contains(string text) => text != null && text.IndexOf(partialName, StringComparison.OrdinalIgnoreCase) >= 0;
-            bool Is(string text) => string.Equals(text, partialName, StringComparison.OrdinalIgnoreCase);
-            return Contains(Name) || Contains(FullName)
-                || Is(Zone?.Name) || Is(Region?.Name) || Is(District?.Name) || Is(MultiDistrict);
+            return (Name != null && Name.IndexOf(partialName, StringComparison.OrdinalIgnoreCase) >= 0)
+                || (FullName != null && FullName.IndexOf(partialName, StringComparison.OrdinalIgnoreCase) >= 0)
+                || string.Equals(Zone?.Name, partialName, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(Region?.Name, partialName, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(District?.Name, partialName, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(MultiDistrict, partialName, StringComparison.OrdinalIgnoreCase);
         }
 
         private Xamarin.Forms.ImageSource _backgroundImageSource;

@@ -12,26 +12,20 @@ using Xunit;
 namespace AppTests.Harness
 {
     /// <summary>
-    /// One phone with the app started on a data folder of its own (fresh unless given). Do(command) returns what
+    /// One phone with the app started on a fresh data folder of its own. Do(command) returns what
     /// the phone printed and the screen after the app has settled; Screen keeps the last reply.
     /// </summary>
     public sealed class PhoneSession : IDisposable
     {
         const string EndOfReply = "\u0004";
-        readonly bool ownsDataDir;
         readonly StringBuilder errors = new StringBuilder();
         Process process;
 
-        public string DataDir { get; }
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
         public string Screen { get; private set; }
         public string Errors { get { lock (errors) return errors.ToString(); } }
 
-        public PhoneSession(string dataDir = null)
-        {
-            ownsDataDir = dataDir == null;
-            DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
-            Start();
-        }
+        public PhoneSession() => Start();
 
         void Start()
         {
@@ -44,7 +38,7 @@ namespace AppTests.Harness
             };
             info.ArgumentList.Add(Paths.Built("Phone", "Phone.dll"));
             info.ArgumentList.Add("--batch");
-            info.Environment["PHONE_DATA_DIR"] = DataDir;
+            info.Environment["PHONE_DATA_DIR"] = dataDir;
             info.Environment["SSL_CERT_DIR"] = Paths.CertDirs;
             process = Process.Start(info);
             process.ErrorDataReceived += (sender, e) => { lock (errors) errors.AppendLine(e.Data); };
@@ -107,7 +101,7 @@ namespace AppTests.Harness
         public void Dispose()
         {
             Stop();
-            if (ownsDataDir && Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+            if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true);
         }
     }
 

@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace AppTests.Harness
 {
-    /// <summary>The portal on the port given, else PORTAL_PORT, else 443; its state fresh from the seed at each start.</summary>
+    /// <summary>The portal on PORTAL_PORT, else 443; its state fresh from the seed at each start.</summary>
     public sealed class PortalServer : IDisposable
     {
         readonly Process process;
@@ -18,9 +18,9 @@ namespace AppTests.Harness
         /// <summary>The requests the portal answered ("GET /?route=/inbox -> 200"), one a line.</summary>
         public string Log { get { lock (log) return log.ToString(); } }
 
-        public PortalServer(int? port = null)
+        public PortalServer()
         {
-            Port = port ?? (int.TryParse(Environment.GetEnvironmentVariable("PORTAL_PORT"), out int given) ? given : 443);
+            Port = int.TryParse(Environment.GetEnvironmentVariable("PORTAL_PORT"), out int given) ? given : 443;
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
             info.ArgumentList.Add(Paths.Built("Portal", "Portal.dll"));
             info.Environment["PORTAL_PORT"] = Port.ToString();

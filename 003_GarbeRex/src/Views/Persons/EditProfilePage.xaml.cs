@@ -134,9 +134,6 @@ namespace GarbeRex.Views.Persons
                 case Property.PropertyType.Address: 
                     eVM.Type = PropertyViewModel.PropertyType.StructuredAddress;
                     break;
-                case Property.PropertyType.Generic: 
-                    eVM.Type = PropertyViewModel.PropertyType.Text;
-                    break;
                 case Property.PropertyType.NullableYearDate: 
                     eVM.Type = PropertyViewModel.PropertyType.NullableYearDate;
                     break;
