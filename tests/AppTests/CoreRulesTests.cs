@@ -10,8 +10,8 @@ using Xunit;
 namespace AppTests
 {
     /// <summary>
-    /// Rules of the RenveVan library: the documents tree, social network links, the club filter and
-    /// the custom date formats.
+    /// Rules of the RenveVan library: the documents tree, address keys, member fields by name, the
+    /// chart's scale, social network links, the club filter and the custom date formats.
     /// </summary>
     public class CoreRulesTests
     {
@@ -47,6 +47,37 @@ namespace AppTests
             var reports = (Folder)root.FoldersFiles.Single();
             Assert.Equal("Reports", reports.Title);
             Assert.Equal("minutes.doc", reports.FoldersFiles.Single().Title);
+        }
+
+        [Fact]
+        public void Address_EqualAddressesAreOneKey()
+        {
+            var addresses = new System.Collections.Generic.HashSet<Address>
+            {
+                new Address { Street = "Marktgasse 1", City = "Bern", Country = "CH" },
+                new Address { Street = "Marktgasse 1 ", City = "Bern", Country = "CH", Formatted = "Marktgasse 1, Bern" },
+            };
+
+            Assert.Single(addresses);
+        }
+
+        [Fact]
+        public void Member_AnUnsetKnownFieldReadsEmpty_AnUnknownNameThrows()
+        {
+            var member = new Member();
+
+            Assert.Equal("", member.GetProperty("Company"));
+            Assert.Throws<NotImplementedException>(() => member.GetProperty("Nickname"));
+        }
+
+        [Fact]
+        public void Graph_AllZeroTotalsKeepALinearScale()
+        {
+            var graph = new RenveVan.ViewModels.Events.GraphViewModel();
+            foreach (var list in new[] { graph.Yes, graph.No, graph.Unknown })
+                list.AddRange(new[] { new XY { X = "Mon", Y = 0 }, new XY { X = "Tue", Y = double.NaN } });
+
+            Assert.False(graph.ShouldUseLogarithmicScale());
         }
 
         static SocialNetworksViewModel NewSocialNetworksViewModel()

@@ -31,12 +31,11 @@ namespace RenveVan.Data
         }
 
         /// <summary>
-        /// Returns the reference-based hash, so two equal addresses can hash differently; hashed
-        /// collections will not treat them as the same key.
+        /// Hashes the same fields that Equals compares, so equal addresses hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.Hash().GetHashCode();
         }
 
         /// <summary>

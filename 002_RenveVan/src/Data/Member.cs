@@ -84,9 +84,8 @@ namespace RenveVan.Data
         public bool? CanCreateEvents { get; set; }
 
         /// <summary>
-        /// Reads a field by name for dynamic editing. Partner fields give "" when Partner is null.
-        /// A plain field that is null throws just like an unknown name, so callers must not rely on
-        /// null coming back.
+        /// Reads a field by name for dynamic editing; a known field that is unset gives "", an
+        /// unknown name throws.
         /// </summary>
         public string GetProperty(string propertyName)
         {
@@ -136,8 +135,7 @@ namespace RenveVan.Data
                     propertyValue = PrivateWww;
                     break;
                 case "PartnerFirstName":
-                    // Returns "" instead of null so that a missing partner does not fall through
-                    // to the throw below.
+                    // Returns "" when there is no partner.
                     propertyValue = Partner?.FirstName ?? "";
                     break;
                 case "PartnerLastName":
@@ -150,10 +148,10 @@ namespace RenveVan.Data
                     // Formats as yyyy-MM-dd, which SetProperty can read back with DateTime.Parse.
                     propertyValue = Partner?.Birthday?.ToString("yyyy-MM-dd") ?? "";
                     break;
+                default:
+                    throw new System.NotImplementedException($"Cannot dynamically access property \"{propertyName}\"");
             }
-            if (propertyValue != null)
-                return propertyValue;
-            throw new System.NotImplementedException($"Cannot dynamically access property \"{propertyName}\"");
+            return propertyValue ?? "";
         }
 
         /// <summary>
@@ -492,8 +490,10 @@ namespace RenveVan.Data
                     ? new DateTime(System.DateTime.Now.Year, 2, 28) 
                     : new DateTime(System.DateTime.Today.Year, ((DateTime)Birthday).Month, ((DateTime)Birthday).Day));
                 // Now includes the time of day, so the window edges depend on the current hour.
-                // The year-end wraparound is not handled.
+                // Across the year end the birthday of the next or the last year counts.
                 var diff = (System.DateTime.Now - birthday).TotalDays;
+                if (diff < -180) diff = (System.DateTime.Now - birthday.AddYears(-1)).TotalDays;
+                if (diff > 180) diff = (System.DateTime.Now - birthday.AddYears(1)).TotalDays;
                 // True from 10 days before the birthday up to 2 days after it.
                 return diff >= -10 && diff <= 2;
             }

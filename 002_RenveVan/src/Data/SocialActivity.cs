@@ -134,10 +134,10 @@ namespace RenveVan.Data
 
                 _startDate = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(MinimumEndDate));
 
                 if (!_startDate.HasValue) return;
 
-                OnPropertyChanged(nameof(MinimumEndDate));
                 // Setting the property rather than the field raises the EndDate change
                 // notification.
                 EndDate = _startDate.Value.AddDays(durationDays);

@@ -98,11 +98,13 @@ namespace RenveVan.Services
             if (!String.IsNullOrEmpty(response))
             {
                 Token = JObject.Parse(response);
-                // An "error" key replaces the cached token before the exception is thrown. Later
-                // calls then see that error object as the Token.
+                // An "error" key drops the cached token before the exception is thrown, so later
+                // calls find no token.
                 if (Token.ContainsKey("error"))
                 {
-                    throw new Exception((string) Token["error"]);
+                    string error = (string) Token["error"];
+                    Token = null;
+                    throw new Exception(error);
                 }
             }
 

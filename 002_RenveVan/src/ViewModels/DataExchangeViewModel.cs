@@ -11,6 +11,7 @@ namespace RenveVan.ViewModels
         private readonly IDirectoryService _service;
 
         private CancellationTokenSource _lastCancelSource;
+        private CancellationTokenSource _persistCancelSource;
 
         private Member Person { get; set; }
 
@@ -37,14 +38,14 @@ namespace RenveVan.ViewModels
         }
 
         /// <summary>
-        /// Shares the token source with FetchConfiguration, so persisting cancels a pending fetch
-        /// and its continuation. IsBusy is not set here.
+        /// Has a token source of its own, so persisting cancels only a pending persist, not a
+        /// fetch. IsBusy is not set here.
         /// </summary>
         public void PersistChanges()
         {
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            CancellationToken cancelToken = _lastCancelSource.Token;
+            _persistCancelSource?.Cancel();
+            _persistCancelSource = new CancellationTokenSource();
+            CancellationToken cancelToken = _persistCancelSource.Token;
             _service.UpdateShareConfigurationAsync(Person?.Id ?? 0, Configuration, cancelToken).ContinueWith(OnUpdateConfigurationCompleted, cancelToken, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
         }
 

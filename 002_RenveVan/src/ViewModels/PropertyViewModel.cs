@@ -42,6 +42,7 @@ namespace RenveVan.ViewModels
         private bool _hasStates;
         private string _field;
         private CancellationTokenSource _lastCancelSource;
+        private CancellationTokenSource _countriesCancelSource;
 
         public ObservableCollection<Country> Countries { get; private set; }
 
@@ -194,7 +195,7 @@ namespace RenveVan.ViewModels
                 QuestionAnswer.Answer = (Value ?? string.Empty).Trim();
             }
 
-            // One cancel source is shared by every request in this instance. Cancelling it stops
+            // One cancel source is shared by every save in this instance. Cancelling it stops
             // the continuation of a superseded request, so a late rollback cannot overwrite a
             // newer answer.
             _lastCancelSource?.Cancel();
@@ -319,7 +320,7 @@ namespace RenveVan.ViewModels
                 }
                 // A successful response can still carry the code VALIDATE_EMAIL, which marks the
                 // change as awaiting email confirmation.
-                if (result.ErrorCode.Equals("VALIDATE_EMAIL"))
+                if (result.ErrorCode == "VALIDATE_EMAIL")
                 {
                     UpdateNeedsEmailConfirmation = true;
                 }
@@ -334,14 +335,14 @@ namespace RenveVan.ViewModels
         }
 
         /// <summary>
-        /// Uses the same cancel source as the save methods, so fetching countries cancels a pending
-        /// save's continuation, and a later save cancels this fetch's continuation.
+        /// Has a cancel source of its own, so fetching countries cancels only a pending fetch of
+        /// countries, not a pending save.
         /// </summary>
         public void FetchCountries()
         {
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var cancelToken = _lastCancelSource.Token;
+            _countriesCancelSource?.Cancel();
+            _countriesCancelSource = new CancellationTokenSource();
+            var cancelToken = _countriesCancelSource.Token;
             _service.GetAddressCountriesAsync(cancelToken).ContinueWith(OnFetchCountriesCompleted, cancelToken, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
         }
 

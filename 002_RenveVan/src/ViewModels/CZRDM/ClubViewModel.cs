@@ -15,11 +15,14 @@ namespace RenveVan.ViewModels.CZRDM
 	{
 		readonly IDirectoryService _service;                              // Service to get obtain Clubs
 		/// <summary>
-		/// One token source serves every fetch below. Starting any fetch cancels whichever is
-		/// pending, so calling FetchMembers right after FetchCommittee means
-		/// FetchCommitteeCompleted is never raised.
+		/// One token source for each fetch below. Starting a fetch cancels only a pending fetch of
+		/// the same kind, so the newest result of each kind is the one shown.
 		/// </summary>
-		private CancellationTokenSource _lastCancelSource;
+		private CancellationTokenSource _committeeCancelSource;
+		private CancellationTokenSource _membersCancelSource;
+		private CancellationTokenSource _eventsCancelSource;
+		private CancellationTokenSource _functionHistoryCancelSource;
+		private CancellationTokenSource _backgroundImageCancelSource;
 
 		// Two groups for members display in the club. Committee and regular members.
 		public Club Club { get; private set; }
@@ -47,9 +50,9 @@ namespace RenveVan.ViewModels.CZRDM
 		public void FetchCommittee()
 		{
 			IsBusy = true;
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_committeeCancelSource?.Cancel();
+			_committeeCancelSource = new CancellationTokenSource();
+			var cancelToken = _committeeCancelSource.Token;
 			// Committee, members and function history are keyed by Club.Uuid. Events and the
 			// background image use Club.Id.
 			_service.GetClubCommitteeMembersAsync(Club.Uuid, cancelToken)
@@ -93,9 +96,9 @@ namespace RenveVan.ViewModels.CZRDM
 		public void FetchMembers()
 		{
 			IsBusy = true;
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_membersCancelSource?.Cancel();
+			_membersCancelSource = new CancellationTokenSource();
+			var cancelToken = _membersCancelSource.Token;
 			_service.GetClubMembersAsync(Club.Uuid, cancelToken)
 					.ContinueWith(OnFetchMembersCompleted, cancelToken, TaskContinuationOptions.None,
 				TaskScheduler.FromCurrentSynchronizationContext());
@@ -119,9 +122,9 @@ namespace RenveVan.ViewModels.CZRDM
 		public void FetchEvents()
 		{
 			IsBusy = true;
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_eventsCancelSource?.Cancel();
+			_eventsCancelSource = new CancellationTokenSource();
+			var cancelToken = _eventsCancelSource.Token;
 			_service.GetClubEventsAsync(Club.Id, cancelToken)
 					.ContinueWith(OnFetchEventsCompleted, cancelToken, TaskContinuationOptions.None,
 				TaskScheduler.FromCurrentSynchronizationContext());
@@ -146,9 +149,9 @@ namespace RenveVan.ViewModels.CZRDM
 		public void FetchFunctionHistory(int functionId)
 		{
 			IsBusy = true;
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_functionHistoryCancelSource?.Cancel();
+			_functionHistoryCancelSource = new CancellationTokenSource();
+			var cancelToken = _functionHistoryCancelSource.Token;
 			_service.GetClubFunctionHistoryAsync(Club.Uuid, functionId, cancelToken)
 					.ContinueWith(OnFetchFunctionHistoryCompleted, cancelToken, TaskContinuationOptions.None,
 				TaskScheduler.FromCurrentSynchronizationContext());
@@ -184,10 +187,10 @@ namespace RenveVan.ViewModels.CZRDM
 		{
 			IsBusy = true;
 
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
-			// If another fetch cancels this update, neither notice is shown.
+			_backgroundImageCancelSource?.Cancel();
+			_backgroundImageCancelSource = new CancellationTokenSource();
+			var cancelToken = _backgroundImageCancelSource.Token;
+			// If a newer upload cancels this one, neither notice is shown for it.
 			_service.UpdateClubBackgroundImageAsync(Club.Id, bytes, cancelToken)
 				.ContinueWith(task =>
 					{

@@ -16,9 +16,10 @@ namespace RenveVan.ViewModels.CZRDM
 		readonly IDirectoryService _service;                              // Service to get obtain Conventions
 		public ObservableCollection<Convention> Conventions { get; private set; }  // All conventions
 		/// <summary>
-		/// Shared by Fetch and LoadMember, so starting one cancels a pending result of the other.
+		/// One for Fetch and one for LoadMember; starting one cancels only its own pending result.
 		/// </summary>
 		private CancellationTokenSource _lastCancelSource;
+		private CancellationTokenSource _loadMemberCancelSource;
 
 
 		public event EventHandler<ErrorEventArgs> Error;                            // Event raised when an error occurs.
@@ -74,9 +75,9 @@ namespace RenveVan.ViewModels.CZRDM
 
 		public void LoadMember(string uuid)
 		{
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_loadMemberCancelSource?.Cancel();
+			_loadMemberCancelSource = new CancellationTokenSource();
+			var cancelToken = _loadMemberCancelSource.Token;
 			_service
 				.GetMemberAsync(uuid, cancelToken)
 				.ContinueWith(OnLoadMemberCompleted, cancelToken, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());

@@ -14,10 +14,12 @@ namespace RenveVan.ViewModels.CZRDM
 	{
 		readonly IDirectoryService _service;                              // Service to get obtain Clubs
 		/// <summary>
-		/// Shared by all three fetches. Starting one cancels a pending result of another, and its
-		/// completed event is then never raised.
+		/// One for each of the three fetches. Starting one cancels only a pending result of the
+		/// same fetch, whose completed event is then never raised.
 		/// </summary>
 		private CancellationTokenSource _lastCancelSource;
+		private CancellationTokenSource _fetchCommitteeCancelSource;
+		private CancellationTokenSource _fetchFunctionHistoryCancelSource;
 
 		// Two groups for members display in the district. Committee and function members.
 		public District District { get; }
@@ -67,9 +69,9 @@ namespace RenveVan.ViewModels.CZRDM
 		public void FetchCommittee()
 		{
 			IsBusy = true;
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_fetchCommitteeCancelSource?.Cancel();
+			_fetchCommitteeCancelSource = new CancellationTokenSource();
+			var cancelToken = _fetchCommitteeCancelSource.Token;
 			_service
 				.GetDistrictCommitteeMembersAsync(District.Id, cancelToken)
 				.ContinueWith(OnFetchCommitteeCompleted, cancelToken, TaskContinuationOptions.None, 
@@ -106,9 +108,9 @@ namespace RenveVan.ViewModels.CZRDM
 		public void FetchFunctionHistory(int functionId)
 		{
 			IsBusy = true;
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_fetchFunctionHistoryCancelSource?.Cancel();
+			_fetchFunctionHistoryCancelSource = new CancellationTokenSource();
+			var cancelToken = _fetchFunctionHistoryCancelSource.Token;
 			// "district" selects the scope of the history. The multi-district view passes
 			// "multi_district" for the same call.
 			_service.GetFunctionHistoryAsync("district", District.Id, functionId, cancelToken)

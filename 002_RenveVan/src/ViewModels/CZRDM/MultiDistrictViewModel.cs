@@ -19,9 +19,12 @@ namespace RenveVan.ViewModels.CZRDM
 		/// </summary>
 		private static MultiDistrictViewModel _instance;
 		/// <summary>
-		/// Shared by all three fetches, so starting one cancels a pending result of another.
+		/// One for each of the three fetches, so starting one cancels only a pending result of the
+		/// same fetch.
 		/// </summary>
 		private CancellationTokenSource _lastCancelSource;
+		private CancellationTokenSource _fetchCommitteeCancelSource;
+		private CancellationTokenSource _fetchFunctionHistoryCancelSource;
 
 		// Two groups for members display in the multi-district. Committee and function members.
 		public MultiDistrict MultiDistrict { get; private set; }
@@ -77,11 +80,12 @@ namespace RenveVan.ViewModels.CZRDM
 				Error?.Invoke(this, new ErrorEventArgs(fetchTask.Exception));
 				return;
 			}
-			// Assigned even when null. FetchCommittee and FetchFunctionHistory dereference
-			// MultiDistrict.Id, so they need a successful Fetch first.
-			MultiDistrict = fetchTask.Result;
-			if (MultiDistrict != null)
+			// A null result keeps the earlier multi-district. FetchCommittee and
+			// FetchFunctionHistory dereference MultiDistrict.Id, so they need a successful Fetch
+			// first.
+			if (fetchTask.Result != null)
 			{
+				MultiDistrict = fetchTask.Result;
 				FetchMultiDistrictCompleted?.Invoke(this, new EventArgs());
 			}
 		}
@@ -90,9 +94,9 @@ namespace RenveVan.ViewModels.CZRDM
 		public void FetchCommittee()
 		{
 			IsBusy = true;
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_fetchCommitteeCancelSource?.Cancel();
+			_fetchCommitteeCancelSource = new CancellationTokenSource();
+			var cancelToken = _fetchCommitteeCancelSource.Token;
 			_service
 				.GetMultiDistrictCommitteeMembersAsync(MultiDistrict.Id, cancelToken)
 				.ContinueWith(OnFetchCommitteeCompleted, cancelToken, TaskContinuationOptions.None, 
@@ -133,9 +137,9 @@ namespace RenveVan.ViewModels.CZRDM
 		public void FetchFunctionHistory(int functionId)
 		{
 			IsBusy = true;
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var cancelToken = _lastCancelSource.Token;
+			_fetchFunctionHistoryCancelSource?.Cancel();
+			_fetchFunctionHistoryCancelSource = new CancellationTokenSource();
+			var cancelToken = _fetchFunctionHistoryCancelSource.Token;
 			// "multi_district" selects the scope of the history. The district view passes
 			// "district" for the same call.
 			_service.GetFunctionHistoryAsync("multi_district", MultiDistrict.Id, functionId, cancelToken)

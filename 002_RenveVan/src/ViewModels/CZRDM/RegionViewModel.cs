@@ -19,10 +19,12 @@ namespace RenveVan.ViewModels.CZRDM
     {
         readonly IDirectoryService _service;
         /// <summary>
-        /// Shared by all three fetches, so starting any fetch cancels whichever one is still
-        /// running; only the latest request reaches its completion handler.
+        /// One for each of the three fetches, so starting a fetch cancels only the same fetch if
+        /// it is still running; only its latest request reaches its completion handler.
         /// </summary>
         CancellationTokenSource _lastCancelSource;
+        CancellationTokenSource _fetchCommitteeCancelSource;
+        CancellationTokenSource _fetchFunctionHistoryCancelSource;
 
         public Region Region { get; private set; }
         public ObservableCollection<Member> Committee { get; private set; }
@@ -86,9 +88,9 @@ namespace RenveVan.ViewModels.CZRDM
             IsBusy = true;
 
             // cancel any existing task
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var cancelToken = _lastCancelSource.Token;
+            _fetchCommitteeCancelSource?.Cancel();
+            _fetchCommitteeCancelSource = new CancellationTokenSource();
+            var cancelToken = _fetchCommitteeCancelSource.Token;
             _service.GetRegionCommitteeMembersAsync(Region.Id, cancelToken).ContinueWith(OnFetchCommitteeCompleted, cancelToken,
                 TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -132,9 +134,9 @@ namespace RenveVan.ViewModels.CZRDM
             IsBusy = true;
 
             // cancel any existing task
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var cancelToken = _lastCancelSource.Token;
+            _fetchFunctionHistoryCancelSource?.Cancel();
+            _fetchFunctionHistoryCancelSource = new CancellationTokenSource();
+            var cancelToken = _fetchFunctionHistoryCancelSource.Token;
             // The "region" scope string picks region-level history for the given office id.
             _service.GetFunctionHistoryAsync("region", Region.Id, functionId, cancelToken).ContinueWith(OnFetchFunctionHistoryCompleted, cancelToken,
                 TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());

@@ -18,10 +18,11 @@ namespace RenveVan.ViewModels.CZRDM
     {
         readonly IDirectoryService _service;
         /// <summary>
-        /// Shared by both fetches; starting either one cancels the one still running, and the
+        /// One for each fetch; starting one cancels the same fetch if it is still running, and the
         /// cancelled continuation never runs.
         /// </summary>
         CancellationTokenSource _lastCancelSource;
+        CancellationTokenSource _fetchFunctionHistoryCancelSource;
 
         public Zone Zone { get; }
         public ObservableCollection<Member> Committee { get; private set; }
@@ -89,9 +90,9 @@ namespace RenveVan.ViewModels.CZRDM
             IsBusy = true;
 
             // cancel any existing task
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var cancelToken = _lastCancelSource.Token;
+            _fetchFunctionHistoryCancelSource?.Cancel();
+            _fetchFunctionHistoryCancelSource = new CancellationTokenSource();
+            var cancelToken = _fetchFunctionHistoryCancelSource.Token;
             // The "zone" scope string selects zone-level history for the given office id.
             _service.GetFunctionHistoryAsync("zone", Zone.Id, functionId, cancelToken).ContinueWith(OnFetchFunctionHistoryCompleted, cancelToken,
                 TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());

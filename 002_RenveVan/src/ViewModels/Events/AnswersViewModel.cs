@@ -23,10 +23,12 @@ namespace RenveVan.ViewModels.Events
         protected readonly IDirectoryService Service;
 
         /// <summary>
-        /// One source is shared by fetching, attendance updates and ticket lookups, so starting any
-        /// of them cancels whichever is still pending.
+        /// One source each for fetching, attendance updates and ticket lookups, so starting one
+        /// cancels only a pending request of the same kind.
         /// </summary>
         private CancellationTokenSource _lastCancelSource;
+        private CancellationTokenSource _updateAttendingStatusCancelSource;
+        private CancellationTokenSource _fetchTicketUrlCancelSource;
 
         public AnswersViewModel(IPhoneFeatureService phoneService, IDirectoryService service,
             CalendarEvent calendarEvent, Member person) : base(phoneService)
@@ -90,9 +92,9 @@ namespace RenveVan.ViewModels.Events
         /// </summary>
         public void UpdateAttendingStatus(bool isAttending)
         {
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var token = _lastCancelSource.Token;
+            _updateAttendingStatusCancelSource?.Cancel();
+            _updateAttendingStatusCancelSource = new CancellationTokenSource();
+            var token = _updateAttendingStatusCancelSource.Token;
             Service.UpdateOrReviewParticipantAsync(CalendarEvent.Id, Person.Id, isAttending, token)
                 .ContinueWith(t => { OnUpdateAttendingStatusCompleted(t); }, token, TaskContinuationOptions.None,
                     TaskScheduler.FromCurrentSynchronizationContext());
@@ -121,9 +123,9 @@ namespace RenveVan.ViewModels.Events
         /// </summary>
         public void FetchTicketUrlAsync(int registrationId = 0)
         {
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var token = _lastCancelSource.Token;
+            _fetchTicketUrlCancelSource?.Cancel();
+            _fetchTicketUrlCancelSource = new CancellationTokenSource();
+            var token = _fetchTicketUrlCancelSource.Token;
             // Failures show a phone notification instead of raising Error, so Error subscribers
             // never see ticket problems.
             Service.GetEventTicketURIAsync(CalendarEvent.Id, registrationId, token)

@@ -24,9 +24,14 @@ namespace RenveVan.ViewModels.Events
         private readonly IDirectoryService _service;
 
         /// <summary>
-        ///     Backing store for cancel source for directory query/search.
+        ///     Cancel sources, one for each kind of request.
         /// </summary>
         private CancellationTokenSource _lastCancelSource;
+        private CancellationTokenSource _fetchAllDetailsCancelSource;
+        private CancellationTokenSource _inviteMemberCancelSource;
+        private CancellationTokenSource _invitePartnerCancelSource;
+        private CancellationTokenSource _fetchTicketUrlCancelSource;
+        private CancellationTokenSource _updateOrReviewParticipantCancelSource;
 
         public CalendarEventViewModel(IPhoneFeatureService phoneService, IDirectoryService service,
             CalendarEvent calendarEvent) : base(phoneService)
@@ -66,8 +71,8 @@ namespace RenveVan.ViewModels.Events
             // pass asynchronous fetch task and manage it, should search be
             // invoked again (e.g. by changing text during search is executed)
             _lastCancelSource?.Cancel();
-            // One source is shared by every request in this view model, so starting any request
-            // cancels whichever is still pending, even an unrelated one.
+            // Each kind of request has a source of its own, so starting one cancels only a pending
+            // request of the same kind.
             _lastCancelSource = new CancellationTokenSource();
             var token = _lastCancelSource.Token;
             _service.GetEventAttendingMembersAsync(CalendarEvent.Id, token)
@@ -113,9 +118,9 @@ namespace RenveVan.ViewModels.Events
 
             // pass asynchronous fetch task and manage it, should search be
             // invoked again (e.g. by changing text during search is executed)
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var token = _lastCancelSource.Token;
+            _fetchAllDetailsCancelSource?.Cancel();
+            _fetchAllDetailsCancelSource = new CancellationTokenSource();
+            var token = _fetchAllDetailsCancelSource.Token;
             _service.GetCompleteEventAsync(CalendarEvent.Id, token)
                 .ContinueWith(OnFetchAllDetailsCompleted, token, TaskContinuationOptions.None,
                     TaskScheduler.FromCurrentSynchronizationContext());
@@ -159,9 +164,9 @@ namespace RenveVan.ViewModels.Events
 
             // pass asynchronous fetch task and manage it, should search be
             // invoked again (e.g. by changing text during search is executed)
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var token = _lastCancelSource.Token;
+            _inviteMemberCancelSource?.Cancel();
+            _inviteMemberCancelSource = new CancellationTokenSource();
+            var token = _inviteMemberCancelSource.Token;
             // The name is not sent to the server; it is only carried through to the event
             // arguments for messages.
             _service.InviteMemberToEventAsync(CalendarEvent.Id, memberUuid, token)
@@ -208,9 +213,9 @@ namespace RenveVan.ViewModels.Events
 
             // pass asynchronous fetch task and manage it, should search be
             // invoked again (e.g. by changing text during search is executed)
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var token = _lastCancelSource.Token;
+            _invitePartnerCancelSource?.Cancel();
+            _invitePartnerCancelSource = new CancellationTokenSource();
+            var token = _invitePartnerCancelSource.Token;
             // Only the event id is sent; which partner is invited is decided by the service, and
             // the member is used only for the display name.
             _service.InvitePartnerToEventAsync(CalendarEvent.Id, token)
@@ -251,9 +256,9 @@ namespace RenveVan.ViewModels.Events
             // Unlike the copy in AnswersViewModel, this clears the busy flag in both outcomes.
             IsBusy = true;
 
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var token = _lastCancelSource.Token;
+            _fetchTicketUrlCancelSource?.Cancel();
+            _fetchTicketUrlCancelSource = new CancellationTokenSource();
+            var token = _fetchTicketUrlCancelSource.Token;
             _service.GetEventTicketURIAsync(CalendarEvent.Id, registrationId, token)
                 .ContinueWith(ticketTask =>
                     {
@@ -282,9 +287,9 @@ namespace RenveVan.ViewModels.Events
 
             // pass asynchronous fetch task and manage it, should search be
             // invoked again (e.g. by changing text during search is executed)
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var token = _lastCancelSource.Token;
+            _updateOrReviewParticipantCancelSource?.Cancel();
+            _updateOrReviewParticipantCancelSource = new CancellationTokenSource();
+            var token = _updateOrReviewParticipantCancelSource.Token;
             _service.UpdateOrReviewParticipantAsync(CalendarEvent.Id, memberId, isAttending, token)
                 .ContinueWith(t => { OnUpdateOrReviewParticipantCompleted(t); }, token, TaskContinuationOptions.None,
                     TaskScheduler.FromCurrentSynchronizationContext());

@@ -17,6 +17,7 @@ namespace RenveVan.ViewModels.Events
     {
         private Command _loadEventsCommand;
         private CancellationTokenSource _lastCancelSource;
+        private CancellationTokenSource _replyCancelSource;
         private bool _stopped;
 
         #region Events
@@ -65,8 +66,9 @@ namespace RenveVan.ViewModels.Events
 
         public void LoadCalendar()
         {
-            // Cancels whatever load, reply or attendance call is still pending, since all of them
-            // share one token source; only the newest request reaches its continuation.
+            // Cancels whatever load or attendance call is still pending, since they share one
+            // token source; only the newest request reaches its continuation. Replies have their
+            // own.
             _lastCancelSource?.Cancel();
             MessagingCenter.Send<AbstractViewModel>(this, "EVENTS_UPDATING");
             _lastCancelSource = new CancellationTokenSource();
@@ -119,11 +121,10 @@ namespace RenveVan.ViewModels.Events
             if (!calendarEvent.RegistrationEnabled) return;
             var oldAttending = calendarEvent.Attending;
             calendarEvent.Attending = isAttending ? "YES" : "NO";
-            // Starting a reply cancels a pending calendar load, and a later request cancels this
-            // reply's rollback continuation.
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            CancellationToken cancellationToken = _lastCancelSource.Token;
+            // A later reply cancels this reply's rollback continuation; a calendar load does not.
+            _replyCancelSource?.Cancel();
+            _replyCancelSource = new CancellationTokenSource();
+            CancellationToken cancellationToken = _replyCancelSource.Token;
             Service.UpdateCalendarAsync(calendarEvent, cancellationToken).ContinueWith((Task<bool> t) =>
             {
                 if (t.IsFaulted || !t.Result) calendarEvent.Attending = oldAttending;
@@ -157,6 +158,7 @@ namespace RenveVan.ViewModels.Events
         {
             _stopped = true;
             _lastCancelSource?.Cancel();
+            _replyCancelSource?.Cancel();
             MessagingCenter.Unsubscribe<object, CalendarEvent>(this, "ACCEPT");
             MessagingCenter.Unsubscribe<object, CalendarEvent>(this, "DECLINE");
             MessagingCenter.Unsubscribe<object>(this, "PING_EVENTS");

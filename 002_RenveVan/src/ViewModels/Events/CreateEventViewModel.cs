@@ -87,9 +87,10 @@ namespace RenveVan.ViewModels.Events
                 return;
             }
 
-            // Calendars is replaced rather than filled and raises no property change here, so
-            // bindings made before this only see it if they read it again.
+            // Calendars is replaced rather than filled, so the change is announced for bindings
+            // made before this.
             Calendars = new ObservableCollection<NewEventData.Calendar>(getTask.Result.Calendars);
+            OnPropertyChanged(nameof(Calendars));
         }
 
         public void CreateEvent()

@@ -61,8 +61,8 @@ namespace RenveVan.ViewModels.Events
 
             // Logarithmic when any point's total is at least three times the mean away from it;
             // for example, totals 1, 1 and 10 give a mean of 4 and a deviation of 6, which is less
-            // than 12, so the scale stays linear.
-            return max >= 3.0 * mid;
+            // than 12, so the scale stays linear. All totals zero keep it linear too.
+            return mid > 0 && max >= 3.0 * mid;
         }
 
         private double GetValue(List<XY> list, int index)

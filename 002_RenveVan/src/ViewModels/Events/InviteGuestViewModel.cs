@@ -182,11 +182,10 @@ namespace RenveVan.ViewModels.Events
 
         private void OnContactSelected(object sender, MemberEventArgs e)
         {
-            // A contact field may overwrite a name with null, and then CanInvite's Trim would
-            // throw.
-            FirstName = e.FirstName;
-            LastName = e.LastName;
-            Email = e.Email;
+            // A contact field that is missing becomes empty, as CanInvite calls Trim on it.
+            FirstName = e.FirstName ?? string.Empty;
+            LastName = e.LastName ?? string.Empty;
+            Email = e.Email ?? string.Empty;
         }
 
         #endregion Methods

@@ -10,14 +10,15 @@ using RenveVan.Services;
 namespace RenveVan.ViewModels.Persons
 {
     /// <summary>
-    /// Searches the directory and loads single members. One cancel source serves both, so a new
-    /// search or load drops the pending continuation.
+    /// Searches the directory and loads single members. Each has a cancel source of its own, so a
+    /// new search drops a pending search's continuation, and a new load a pending load's.
     /// </summary>
     public class DirectoryViewModel : AbstractViewModel
     {
         private readonly IDirectoryService _service;
         private readonly SearchMembers _search;
         private CancellationTokenSource _lastCancelSource;
+        private CancellationTokenSource _loadMemberCancelSource;
 
         public event EventHandler<ErrorEventArgs> Error;
 
@@ -65,9 +66,10 @@ namespace RenveVan.ViewModels.Persons
             _lastCancelSource?.Cancel();
             _lastCancelSource = new CancellationTokenSource();
             var cancelToken = _lastCancelSource.Token;
-            // At most 200 results are requested. SearchText is read when the continuation runs,
-            // not when the request is sent.
-            _service.SearchAsync(_search.Text.Trim(), 200, cancelToken).ContinueWith(t => OnSearchCompleted(SearchText, t),
+            // At most 200 results are requested. SearchText is read when the request is sent, so
+            // the results are reported with the text they were searched for.
+            var searchText = SearchText;
+            _service.SearchAsync(_search.Text.Trim(), 200, cancelToken).ContinueWith(t => OnSearchCompleted(searchText, t),
                 cancelToken, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
@@ -88,9 +90,9 @@ namespace RenveVan.ViewModels.Persons
 
         public void LoadMember(string uuid)
         {
-            _lastCancelSource?.Cancel();
-            _lastCancelSource = new CancellationTokenSource();
-            var cancelToken = _lastCancelSource.Token;
+            _loadMemberCancelSource?.Cancel();
+            _loadMemberCancelSource = new CancellationTokenSource();
+            var cancelToken = _loadMemberCancelSource.Token;
             _service.GetMemberAsync(uuid, cancelToken).ContinueWith(OnLoadMemberCompleted,
                 cancelToken, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
         }

@@ -223,12 +223,12 @@ namespace RenveVan.ViewModels.Persons
 		}
 		
 		private CancellationTokenSource _lastCancelSource;
+		private CancellationTokenSource _backgroundImageCancelSource;
 
         public bool CanEdit { get; }
 
         /// <summary>
-        /// Any earlier history or image request is cancelled first, so only the latest one updates
-        /// the view.
+        /// Any earlier history request is cancelled first, so only the latest one updates the view.
         /// </summary>
         public void FetchHistory()
 		{
@@ -263,17 +263,17 @@ namespace RenveVan.ViewModels.Persons
 		}
 		
 		/// <summary>
-		/// Shares the cancellation source with FetchHistory, so an upload cancels a history load
-		/// that is still running, and the other way round.
+		/// Has a cancellation source of its own, so an upload cancels only an earlier upload, not a
+		/// history load.
 		/// </summary>
 		public void UpdateBackgroundImage(byte[] bytes)
 		{
 			IsBusy = true;
 			var image = Person.BackgroundImage;
 			
-			_lastCancelSource?.Cancel();
-			_lastCancelSource = new CancellationTokenSource();
-			var token = _lastCancelSource.Token;
+			_backgroundImageCancelSource?.Cancel();
+			_backgroundImageCancelSource = new CancellationTokenSource();
+			var token = _backgroundImageCancelSource.Token;
 			
 			_service.UpdateMemberBackgroundImageAsync(Person.Id, bytes, token).ContinueWith(imagePath =>
 			{ 
