@@ -223,6 +223,18 @@ namespace AppTests
         }
 
         [Fact]
+        public void ThePartnersBirthdayOpensItsDatePickerOnAFrenchPhone()
+        {
+            using var phone = new PhoneSession("fr_FR.UTF-8");
+            phone.SignIn(portal, "beat");
+            MyProfile(phone, "Beat Müller");
+            phone.Do("tap " + Tr("Person.Action.EditProfile"));
+            var picker = phone.Do("tap " + Tr("Person.Partner.Birthday"));
+            Assert.Contains("== " + Tr("Person.Partner.Birthday") + " ==", picker);
+            Assert.Contains(": <15 août —> v", picker);
+        }
+
+        [Fact]
         public void AddressEditorSavesCountryAndStateAsTheFormattedAddress()
         {
             using var phone = SignIn(portal, "daniel");

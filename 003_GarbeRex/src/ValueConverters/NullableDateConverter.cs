@@ -24,10 +24,10 @@ namespace GarbeRex.ValueConverters
 
             for (int i = 1; i <= 12; i++)
             {
-                // Maps the first three letters of each current-culture month name to its two-digit
-                // number, e.g. "Jan" to "01". Months whose names share those three letters would
-                // clash on Add.
-                Months.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(i).Substring(0, 3), i < 10 ? "0" + i : "" + i);
+                // Maps each current-culture abbreviated month name to its two-digit number, e.g.
+                // "Jan" to "01"; unlike the names' first three letters, these are distinct (French
+                // "juin" and "juil.").
+                Months.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetAbbreviatedMonthName(i), i < 10 ? "0" + i : "" + i);
             }
         }
 

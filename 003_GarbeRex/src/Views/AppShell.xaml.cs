@@ -326,12 +326,15 @@ namespace GarbeRex.Views
                 MultiDistrictViewModel viewModel = MultiDistrictViewModel.GetInstance(App.PhoneFeatureService, App.Service);
                 if (viewModel.MultiDistrict == null)
                 {
-                    // This handler is added on every unlock while no multi-district is loaded. It
-                    // is never removed from the view model returned by GetInstance.
-                    viewModel.FetchMultiDistrictCompleted += (sender, e) =>
+                    // This handler is added on every unlock while no multi-district is loaded, and
+                    // removes itself when the fetch completes.
+                    EventHandler<EventArgs> fetched = null;
+                    fetched = (sender, e) =>
                     {
+                        viewModel.FetchMultiDistrictCompleted -= fetched;
                         PopulateItemsAfterMultiDistrictIsLoaded(viewModel);
                     };
+                    viewModel.FetchMultiDistrictCompleted += fetched;
                     viewModel.Fetch(App.Service.GetMultiDistrictId(App.PhoneFeatureService.MultiDistrict));
                 }
                 else

@@ -75,6 +75,7 @@ namespace GarbeRex.Views
             MessagingCenter.Unsubscribe<AbstractViewModel, CalendarEvent>(this, "EVENT_TOMORROW");
             MessagingCenter.Unsubscribe<AbstractViewModel, CalendarEvent>(this, "EVENT_SOON");
             MessagingCenter.Unsubscribe<Page>(this, "REFRESH_INBOX");
+            MessagingCenter.Unsubscribe<AppShell>(this, "FEATURES_LOCKED");
 
             // Global shell event for detecting logout action: the club and inbox sections go, so
             // the next member's sign-in builds them anew

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RenveVan;
@@ -47,8 +48,8 @@ namespace GarbeRex.Views
             // Inserted at index 0 so the selection button sits before the share button; it is only
             // added once the list has loaded, so the popup can't be opened empty.
             ToolbarItems.Insert(0, new ToolbarItem("", "Toolbar_Settings", OnToggleCountries));
-            // Assumes the loaded list has at least one entry; an empty list throws here.
-            Title = viewModel.Digimags[0].Name;
+            // An empty list keeps the title.
+            Title = viewModel.Digimags.FirstOrDefault()?.Name ?? Title;
         }
 
 		/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using RenveVan.Data;
 using RenveVan.ViewModels;
 using GarbeRex.Controls;
@@ -316,13 +317,15 @@ namespace GarbeRex.Views
 			//
 			if (viewModel.Countries == null || viewModel.Countries.Count == 0)
 			{
-				// This handler stays on the view model and is never removed. It fires
-				// UpdateStateCountries whenever a fetch completes. The pickers are filled only
-				// after the countries arrive.
-				viewModel.FetchCountriesCompleted += (object sender, EventArgs e) =>
+				// This handler removes itself at the first completed fetch and then fires
+				// UpdateStateCountries. The pickers are filled only after the countries arrive.
+				EventHandler fetched = null;
+				fetched = (object sender, EventArgs e) =>
 				{
+					viewModel.FetchCountriesCompleted -= fetched;
 					UpdateStateCountries(countryEntry, stateEntry);
 				};
+				viewModel.FetchCountriesCompleted += fetched;
 				viewModel.FetchCountries();
 			}
 			else
@@ -365,9 +368,9 @@ namespace GarbeRex.Views
 					}
 
 					//
-					// Clear the state field if the country does not have states.
+					// Clear the state field if the country does not have states, or not this one.
 					//
-					if (!viewModel.HasStates)
+					if (!viewModel.HasStates || !country.States.Any(state => state.Id.Equals(viewModel.Address.State)))
 						viewModel.Address.State = null;
 				}
 			};

@@ -85,11 +85,12 @@ namespace GarbeRex.Views
             string message = e.Exception.Message;
             if (e.Exception is AggregateException) {
                 // When the message body starts with "{", it is read as JSON with a "message"
-                // field. Any other text is shown unchanged as the exception message.
+                // field. Any other text, or JSON without it, is shown unchanged as the exception
+                // message.
                 string exceptionJson = (e.Exception as AggregateException).InnerExceptions[0].GetBaseException().Message;
                 if (exceptionJson.Length > 1 && exceptionJson.Substring(0, 1) == "{")
                 {
-                    message = (string)JObject.Parse(exceptionJson)["message"];
+                    message = (string)JObject.Parse(exceptionJson)["message"] ?? message;
                     // These prefixes must match the server's English text exactly. Once
                     // translated, the message no longer matches either check.
                     if (message.StartsWith("Your password is too old", StringComparison.CurrentCulture))

@@ -22,10 +22,16 @@ namespace AppTests.Harness
         Process process;
 
         readonly string dataDir = Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
+        readonly string locale;
         public string Screen { get; private set; }
         public string Errors { get { lock (errors) return errors.ToString(); } }
 
-        public PhoneSession() => Start();
+        /// <summary>A phone set to the given locale (e.g. fr_FR.UTF-8), else to this machine's.</summary>
+        public PhoneSession(string locale = null)
+        {
+            this.locale = locale;
+            Start();
+        }
 
         void Start()
         {
@@ -40,6 +46,7 @@ namespace AppTests.Harness
             info.ArgumentList.Add("--batch");
             info.Environment["PHONE_DATA_DIR"] = dataDir;
             info.Environment["SSL_CERT_DIR"] = Paths.CertDirs;
+            if (locale != null) info.Environment["LC_ALL"] = locale;
             process = Process.Start(info);
             process.ErrorDataReceived += (sender, e) => { lock (errors) errors.AppendLine(e.Data); };
             process.BeginErrorReadLine();

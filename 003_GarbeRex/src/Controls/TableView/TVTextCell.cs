@@ -179,7 +179,6 @@ namespace GarbeRex.Controls.TableView
             };
             disclosure.SetBinding(Image.IsVisibleProperty, new Binding(nameof(ShowDisclosure)));
             AutomationProperties.SetIsInAccessibleTree(disclosure, false);
-            Cell.Children.Add(disclosure, 1, 0);
 
             // Create the edit link
             var edit = new Image()

@@ -547,6 +547,7 @@ namespace GarbeRex.Views.CZRDM
                         // gets a fresh stream over the same bytes, and the same bytes are sent for
                         // upload.
                         imageStream.CopyTo(memoryStream);
+                        imageStream.Dispose();
                         bytes = memoryStream.ToArray();
                     }
                     viewModel.Club.BackgroundProfileSource = ImageSource.FromStream(() => new MemoryStream(bytes));

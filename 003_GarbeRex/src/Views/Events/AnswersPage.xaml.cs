@@ -338,6 +338,7 @@ namespace GarbeRex.Views.Events
         {
             PropertyViewModel.PropertyType type = default(PropertyViewModel.PropertyType);
             string value = questionAnswer.Answer;
+            string storedAnswer = questionAnswer.Answer;
 
             switch (questionAnswer.Type)
             {
@@ -375,13 +376,13 @@ namespace GarbeRex.Views.Events
                 Title = Localize.Translate("EditProperty.Title.Answer"),
                 BindingContext = propertyViewModel
             };
-            // HasChanged is set only when the editor changed the value, but the answer is written
-            // back either way.
+            // HasChanged is set only when the answer differs from the stored one, and the answer
+            // is written back either way.
             propertyPage.Disappearing += (sender, e) =>
             {
-                // This compares against the value passed in, so for a numeric answer coerced to
-                // "0", keeping "0" still counts as a change when the stored answer differed.
-                if (propertyViewModel.Value != value)
+                // This compares against the stored answer, so for a numeric answer coerced to "0",
+                // keeping "0" still counts as a change when the stored answer differed.
+                if (propertyViewModel.Value != storedAnswer)
                 {
                     HasChanged = true;
                 }

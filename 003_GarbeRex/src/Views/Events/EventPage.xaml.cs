@@ -91,12 +91,12 @@ namespace GarbeRex.Views.Events
                 if (calendarEvent == viewModel.CalendarEvent && calendarEvent.HasQuestions)
                 {
                     // Do not start a second fetch while one is running. If the view model is busy,
-                    // it falls through to the else branch with Questions still null.
+                    // the running fetch inserts the questions when it completes.
                     if (calendarEvent.Questions == null && !viewModel.IsBusy)
                     {
                         viewModel.FetchAllDetails();
                     }
-                    else
+                    else if (calendarEvent.Questions != null)
                     {
                         // The questions are already loaded, so they are inserted straight away and
                         // no fetch is needed. FetchAllDetailsCompleted inserts them only when a

@@ -56,7 +56,9 @@ namespace GarbeRex.Views.News
             if (viewModel.Sources == null)
             {
                 // The page opens only after sources load; the handler unsubscribes itself so later
-                // fetches do not reopen it, then calls OnAdd again with Sources set.
+                // fetches do not reopen it, then calls OnAdd again with Sources set. It is
+                // subscribed once however often Add is tapped before then.
+                viewModel.FetchSourcesCompleted -= SourcesLoaded;
                 viewModel.FetchSourcesCompleted += SourcesLoaded;
                 viewModel.FetchSources();
                 return;

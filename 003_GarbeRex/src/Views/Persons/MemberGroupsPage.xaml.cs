@@ -33,14 +33,17 @@ namespace GarbeRex.Views.Persons {
 			base.OnBindingContextChanged();
 			Container = UxPage;
 
+			if(viewModel != null) viewModel.PropertyChanged -= OnViewModelPropertyChanged;
 			viewModel = BindingContext as MemberGroupsViewModel;
 			if(viewModel == null) return;
 
-			// A handler is added on every binding context change and reassigns ItemsSource on any
-			// property change.
-			viewModel.PropertyChanged += (sender, e) => {
-				ListView.ItemsSource = viewModel.Members;
-			};
+			// The handler moves to the new view model and reassigns ItemsSource on any property
+			// change.
+			viewModel.PropertyChanged += OnViewModelPropertyChanged;
+		}
+
+		void OnViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+			ListView.ItemsSource = viewModel.Members;
 		}
 
 		protected override void OnOrientationChange(DeviceOrientation orientation) {

@@ -133,13 +133,13 @@ namespace GarbeRex.Views.Persons
 
                     foreach (Property property in group.Properties)
                     {
-                        (bubblesCell as TVBubblesCell).AddBubble(property.Value, new Command(() =>
+                        (bubblesCell as TVBubblesCell).AddBubble(property.Value, new Command(async () =>
                         {
                             // The stack is popped back to the root before the directory route
                             // opens, so the skill search does not stack on top of this profile.
-                            Shell.Current.Navigation.PopToRootAsync(false);
+                            await Shell.Current.Navigation.PopToRootAsync(false);
 
-                            Shell.Current.GoToAsync("//directory?query=skill:" + Uri.EscapeDataString(property.Value));
+                            await Shell.Current.GoToAsync("//directory?query=skill:" + Uri.EscapeDataString(property.Value));
                         }));
                     }
                     tableSection.Add(bubblesCell);
@@ -327,6 +327,7 @@ namespace GarbeRex.Views.Persons
                         // The stream is copied to a byte array so the ImageSource factory can open
                         // a fresh stream on every load, and the same bytes are uploaded.
                         imageStream.CopyTo(memoryStream);
+                        imageStream.Dispose();
                         bytes = memoryStream.ToArray();
                     }
 

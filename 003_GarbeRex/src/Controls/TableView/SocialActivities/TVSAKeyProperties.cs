@@ -122,13 +122,13 @@ namespace GarbeRex.Controls.TableView.SocialActivities
                         // unknown, and it is shown as "?".
                         double hours = (current.Value.Volunteers > 0) ? ((double)current.Value.HoursWorked / (double)current.Value.Volunteers) : -1;
                         key = "TVSAKeyProperties.Hours";
-                        amount = (hours > 0) ? string.Format("{0:#,0.00}", hours) : "?";
+                        amount = (hours >= 0) ? string.Format("{0:#,0.00}", hours) : "?";
                         if (precedor != null)
                         {
                             var precedorHours = (precedor.Volunteers > 0) ? ((double)precedor.HoursWorked / (double)precedor.Volunteers) : -1;
                             // Growth is only computed when both periods have a known average;
                             // otherwise it stays 0.
-                            if ((hours > 0) && (precedorHours > 0))
+                            if ((hours >= 0) && (precedorHours > 0))
                             {
                                 percent0 = CalculateGrowth(precedorHours, hours);
                             }
