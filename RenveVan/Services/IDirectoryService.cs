@@ -85,9 +85,9 @@ namespace RenveVan.Services
 		Task<bool> DeleteClubActivityAsync(int clubId, SocialActivity activity, CancellationToken cancellationToken);
 
 		/// <summary>
-		/// Accepts either a username or a uid in the same string parameter.
+		/// Accepts either a username or a uuid in the same string parameter.
 		/// </summary>
-		Task <Member> GetMemberAsync(string usernameOrUid, CancellationToken cancellationToken);
+		Task <Member> GetMemberAsync(string usernameOrUuid, CancellationToken cancellationToken);
 		Task<IList<HistoryLine>> GetMemberHistoryAsync(string uuid, CancellationToken cancellationToken);
 		Task <SocialNetworks> UpdateSocialNetworksAsync(string uuid, SocialNetworks networks, CancellationToken cancellationToken);
 		/// <summary>

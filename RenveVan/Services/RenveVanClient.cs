@@ -205,7 +205,7 @@ namespace RenveVan.Services
         /// memberId, a single answer or comment is stored on
         /// /events/{id}/members/{memberId}/answers.
         /// </summary>
-        public string UpdateEventAnswerAsync(int eventId, int? memberId, string comments, QuestionAnswer questionAnswer, string choice, string locale) 
+        public string UpdateEventAnswer(int eventId, int? memberId, string comments, QuestionAnswer questionAnswer, string choice, string locale) 
         {
             string accessToken = GetAccessToken();
 

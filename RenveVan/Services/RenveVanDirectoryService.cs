@@ -357,7 +357,7 @@ namespace RenveVan.Services
     {
       return Task.Factory.StartNew(() =>
       {
-        var json = this.Client?.UpdateEventAnswerAsync(calendarEvent.Id, memberId, comments, questionAnswer, choice, Localize.Locale);
+        var json = this.Client?.UpdateEventAnswer(calendarEvent.Id, memberId, comments, questionAnswer, choice, Localize.Locale);
         return (!string.IsNullOrEmpty(json) && (bool)JObject.Parse(json)["success"]);
       }, cancellationToken);
     }

@@ -163,7 +163,7 @@ namespace GarbeRex.Views.Events
                         ImageSource = "Events_Ticket",
                         Text = Localize.Translate("Event.Ticket"),
                         ShowDisclosure = true,
-                        Command = new Command(() => viewModel.FetchTicketUrlAsync(viewModel.Person.Id))
+                        Command = new Command(() => viewModel.FetchTicketUrl(viewModel.Person.Id))
                     };
                     registrationSection.Add(TicketCell);
                 }

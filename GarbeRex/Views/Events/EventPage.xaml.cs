@@ -256,7 +256,7 @@ namespace GarbeRex.Views.Events
                         ShowDisclosure = true,
                         Command = new Command(() =>
                         {
-                            viewModel.FetchTicketUrlAsync();
+                            viewModel.FetchTicketUrl();
                         })
                     });
                 }
@@ -880,13 +880,13 @@ namespace GarbeRex.Views.Events
                 // A participant without a Uuid cannot be marked, even though the update uses Id.
                 if (!String.IsNullOrEmpty(e.Uuid))
                 {
-                    viewModel.UpdateOrReviewParticipantAsync(e.Id, true);
+                    viewModel.UpdateOrReviewParticipant(e.Id, true);
                 }
             } else if (action == personIsNotAttending)
             {
                 if (!String.IsNullOrEmpty(e.Uuid))
                 {
-                    viewModel.UpdateOrReviewParticipantAsync(e.Id, false);
+                    viewModel.UpdateOrReviewParticipant(e.Id, false);
                 }
             } else if (action == showAnswers && (viewModel.CalendarEvent.Questions != null || editAttendingComment))
             {
@@ -937,7 +937,7 @@ namespace GarbeRex.Views.Events
                 await Navigation.PushAsync(answersPage);
             } else if (action == showTicket)
             {
-                viewModel.FetchTicketUrlAsync(e.Member.Registration);
+                viewModel.FetchTicketUrl(e.Member.Registration);
             }
         }
 

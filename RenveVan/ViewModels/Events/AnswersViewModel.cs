@@ -121,7 +121,7 @@ namespace RenveVan.ViewModels.Events
         /// <summary>
         /// A registration id of 0 is passed as is; how the service treats it is decided there.
         /// </summary>
-        public void FetchTicketUrlAsync(int registrationId = 0)
+        public void FetchTicketUrl(int registrationId = 0)
         {
             _fetchTicketUrlCancelSource?.Cancel();
             _fetchTicketUrlCancelSource = new CancellationTokenSource();

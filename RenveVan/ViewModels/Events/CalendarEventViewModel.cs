@@ -251,7 +251,7 @@ namespace RenveVan.ViewModels.Events
         /// <summary>
         ///     Converts a registrationId to a ticket url and deeplinks to open this url by the native default browser.
         /// </summary>
-        public void FetchTicketUrlAsync(int registrationId = 0)
+        public void FetchTicketUrl(int registrationId = 0)
         {
             // Unlike the copy in AnswersViewModel, this clears the busy flag in both outcomes.
             IsBusy = true;
@@ -281,7 +281,7 @@ namespace RenveVan.ViewModels.Events
         /// <summary>
         ///     Updates or reviews a member's participation in an event
         /// </summary>
-        public void UpdateOrReviewParticipantAsync(int memberId, bool isAttending)
+        public void UpdateOrReviewParticipant(int memberId, bool isAttending)
         {
             IsBusy = true;
 
