@@ -45,8 +45,7 @@ namespace RenveVan.Services
         // The value 6 is the length of "@demo.", so the host starts right after the marker. The
         // demo route is appended as "/?route=" instead of the eID query used by the national
         // servers.
-        uri = "https://" + username.Substring(username.IndexOf("@demo.", StringComparison.Ordinal) + 6) + "/?route=";
-        return uri;
+        return "https://" + username.Substring(username.IndexOf("@demo.", StringComparison.Ordinal) + 6) + "/?route=";
       }
 
       // The cases here must stay in step with IsActive. An id that is enabled there but missing
@@ -606,8 +605,8 @@ namespace RenveVan.Services
 
                 // An entry without "content" gives null here, and the loop below then throws.
                 // Nothing in this method catches it.
-                var answer = memberAnswer["content"]?.Children().ToList();
-                foreach (var content in answer)
+                var contents = memberAnswer["content"]?.Children().ToList();
+                foreach (var content in contents)
                 {
                   if (questions.ContainsKey((int)content["questionId"]))
                   {
@@ -787,13 +786,13 @@ namespace RenveVan.Services
     {
       return Task.Factory.StartNew(() =>
       {
-        NewEventData newEvent = null;
+        NewEventData newEventData = null;
         var json = this.Client?.GetCreateEvent();
         if (!string.IsNullOrEmpty(json))
         {
           try
           {
-            newEvent = JsonConvert.DeserializeObject<NewEventData>(json);
+            newEventData = JsonConvert.DeserializeObject<NewEventData>(json);
           }
           catch (Exception ex)
           {
@@ -801,7 +800,7 @@ namespace RenveVan.Services
           }
         }
 
-        return newEvent;
+        return newEventData;
       }, cancellationToken);
     }
 
@@ -1345,7 +1344,7 @@ namespace RenveVan.Services
           Categories = new List<SocialActivityCategory>(),
         };
 
-        Dictionary<int, SocialActivityCategory> aux = new Dictionary<int, SocialActivityCategory>();
+        Dictionary<int, SocialActivityCategory> categoriesById = new Dictionary<int, SocialActivityCategory>();
 
         var json = this.Client?.GetClubActivities(id, Localize.Locale);
         if (!string.IsNullOrEmpty(json))
@@ -1375,7 +1374,7 @@ namespace RenveVan.Services
                   // Dictionary.Add throws on a duplicate category id. By then the category is
                   // already in data.Categories, so a duplicate appears in the list but not in the
                   // lookup, and the error is reported.
-                  aux.Add(socialActivityCategory.Id, socialActivityCategory);
+                  categoriesById.Add(socialActivityCategory.Id, socialActivityCategory);
                 }
                 catch (Exception ex)
                 {
@@ -1403,7 +1402,7 @@ namespace RenveVan.Services
                   // Every statistics entry must reference a loaded category id. One unknown id
                   // throws inside this try, and the empty catch swallows it. Statistics stay
                   // assigned, but entries after the failing one keep a null Category.
-                  activity.Category = aux[activity.CategoryId];
+                  activity.Category = categoriesById[activity.CategoryId];
                 }
               }
             }
@@ -1422,12 +1421,12 @@ namespace RenveVan.Services
                 // above.
                 if (socialActivity.Category != null)
                 {
-                  if (aux.ContainsKey(socialActivity.Category.Id))
+                  if (categoriesById.ContainsKey(socialActivity.Category.Id))
                   {
                     // Replaces the deserialized category with the instance from the category list.
                     // Activities and categories then share one object, which carries the Group set
                     // above.
-                    socialActivity.Category = aux[socialActivity.Category.Id];
+                    socialActivity.Category = categoriesById[socialActivity.Category.Id];
                   }
                   else
                   {
@@ -1435,7 +1434,7 @@ namespace RenveVan.Services
                     // the category stored under id 98. If no category with that id was loaded, the
                     // lookup throws KeyNotFoundException. The catch below then logs the activity
                     // and leaves it out of the list.
-                    socialActivity.Category = aux[98];
+                    socialActivity.Category = categoriesById[98];
                   }
                 }
 
@@ -1693,8 +1692,7 @@ namespace RenveVan.Services
             {
               // The value comes back as a JObject and is converted to an Address so callers get
               // the type they sent.
-              var updatedAddress = JsonConvert.DeserializeObject<Address>((updateResponse.Value as JObject).ToString());
-              updateResponse.Value = updatedAddress;
+              updateResponse.Value = JsonConvert.DeserializeObject<Address>((updateResponse.Value as JObject).ToString());
             }
           }
         }
@@ -2352,7 +2350,7 @@ namespace RenveVan.Services
     {
       return Task.Factory.StartNew(() =>
       {
-        FunctionHistory list = null;
+        FunctionHistory functionHistory = null;
 
         var json = this.Client?.GetClubFunctionHistory(uuid, functionId, Localize.Locale);
         if (!string.IsNullOrEmpty(json))
@@ -2360,17 +2358,17 @@ namespace RenveVan.Services
           JObject data = JObject.Parse(json);
           if ((bool)data["success"])
           {
-            list = new FunctionHistory()
+            functionHistory = new FunctionHistory()
             {
               Function = (string)data["function"],
               Members = new List<Member>(),
             };
 
-            this.Json2Members(data, list.Members);
+            this.Json2Members(data, functionHistory.Members);
           }
         }
 
-        return list;
+        return functionHistory;
       }, cancellationToken);
     }
 
@@ -2386,7 +2384,7 @@ namespace RenveVan.Services
     {
       return Task.Factory.StartNew(() =>
       {
-        FunctionHistory list = null;
+        FunctionHistory functionHistory = null;
 
         // Any level other than zone, region or district, including null, falls back to the multi
         // district history.
@@ -2403,17 +2401,17 @@ namespace RenveVan.Services
           JObject data = JObject.Parse(json);
           if ((bool)data["success"])
           {
-            list = new FunctionHistory()
+            functionHistory = new FunctionHistory()
             {
               Function = (string)data["function"],
               Members = new List<Member>(),
             };
 
-            this.Json2Members(data, list.Members);
+            this.Json2Members(data, functionHistory.Members);
           }
         }
 
-        return list;
+        return functionHistory;
       }, cancellationToken);
     }
 
