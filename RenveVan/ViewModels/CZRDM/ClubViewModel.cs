@@ -73,7 +73,7 @@ namespace RenveVan.ViewModels.CZRDM
 			var membersGroupsByFunction = fetchTask.Result.ToList();
 
 			// Present the results as a flat list.
-			var committeePlatformList = new List<Member> { };
+			var committeeMembers = new List<Member> { };
 			foreach (var group in membersGroupsByFunction)
 			{
 				foreach (var member in group.Members)
@@ -83,12 +83,12 @@ namespace RenveVan.ViewModels.CZRDM
 					// name.
 					member.GroupName = group.Name;
 					member.InfoLineField = "Function";
-					committeePlatformList.Add(member);
+					committeeMembers.Add(member);
 				}
 			}
 			// A new collection is assigned without PropertyChanged, so views must refresh on
 			// FetchCommitteeCompleted.
-			Committee = new ObservableCollection<Member>(committeePlatformList);
+			Committee = new ObservableCollection<Member>(committeeMembers);
 
 			FetchCommitteeCompleted?.Invoke(this, new EventArgs());
 		}
@@ -138,9 +138,9 @@ namespace RenveVan.ViewModels.CZRDM
 				Error?.Invoke(this, new ErrorEventArgs(fetchTask.Exception));
 				return;
 			}
-			var membersList = fetchTask.Result.ToList();
+			var events = fetchTask.Result.ToList();
 			// Replaced without PropertyChanged; listeners rely on FetchEventsCompleted.
-			Events = new ObservableCollection<CalendarEvent>(membersList);
+			Events = new ObservableCollection<CalendarEvent>(events);
 			FetchEventsCompleted?.Invoke(this, new EventArgs());
 		}
 
@@ -166,18 +166,18 @@ namespace RenveVan.ViewModels.CZRDM
 				return;
 			}
 
-			var functionsByMembers = fetchTask.Result;
+			var functionHistory = fetchTask.Result;
 
 			// Present the results as a flat list.
-			var committeePlatformList = new List<Member>();
-			foreach (var member in functionsByMembers.Members)
+			var functionMembers = new List<Member>();
+			foreach (var member in functionHistory.Members)
 			{
 				// Every member gets the same group name, the function of this history.
-				member.GroupName = functionsByMembers.Function;
+				member.GroupName = functionHistory.Function;
 				member.InfoLineField = "Function";
-				committeePlatformList.Add(member);
+				functionMembers.Add(member);
 			}
-			FunctionMembers = new ObservableCollection<Member>(committeePlatformList);
+			FunctionMembers = new ObservableCollection<Member>(functionMembers);
 
 			FetchFunctionHistoryCompleted?.Invoke(this, new EventArgs());
 		}

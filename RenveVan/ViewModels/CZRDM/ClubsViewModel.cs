@@ -77,9 +77,9 @@ namespace RenveVan.ViewModels.CZRDM
 			if (Clubs == null) return;
 
 			// Whitespace-only text counts as empty and shows every club.
-			var patialName = SearchText.Trim();
-			if (!string.IsNullOrEmpty(patialName)) {
-				var filtered = Clubs.Where(c => c.IsPartialName(patialName));
+			var partialName = SearchText.Trim();
+			if (!string.IsNullOrEmpty(partialName)) {
+				var filtered = Clubs.Where(c => c.IsPartialName(partialName));
 				SetGroupedClubs(filtered.ToList());
 			} else {
 				SetGroupedClubs(Clubs);

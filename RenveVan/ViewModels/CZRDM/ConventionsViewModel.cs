@@ -65,12 +65,12 @@ namespace RenveVan.ViewModels.CZRDM
 			}
 
 			// Present the results as a list.
-			var sortedList = fetchTask.Result.ToList();
+			var conventions = fetchTask.Result.ToList();
 
 			// Kept in the order the service returned. Cleared and refilled rather than replaced,
 			// so bound views update through collection changes, and no completion event is raised.
 			Conventions.Clear();
-			sortedList.ForEach(c =>{Conventions.Add(c);});
+			conventions.ForEach(c =>{Conventions.Add(c);});
 		}
 
 		public void LoadMember(string uuid)

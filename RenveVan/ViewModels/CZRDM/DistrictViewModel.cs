@@ -89,18 +89,18 @@ namespace RenveVan.ViewModels.CZRDM
 			var membersGroupsByFunction = fetchTask.Result.ToList();
 
 			// Present the results as a flat list.
-			var committeePlatformList = new List<Member> {};
+			var committeeMembers = new List<Member> {};
 			foreach (var group in membersGroupsByFunction) {
 				foreach (var member in group.Members) {
 					// The service's Member objects are changed in place. A shared instance in two
 					// groups is added twice and shows the last group's name.
 					member.GroupName = group.Name;
 					member.InfoLineField = "Function";
-					committeePlatformList.Add(member);
+					committeeMembers.Add(member);
 				}
 			}
 			// Replaced without PropertyChanged; listeners rely on FetchCommitteeCompleted.
-			Committee = new ObservableCollection<Member>(committeePlatformList);
+			Committee = new ObservableCollection<Member>(committeeMembers);
 
 			FetchCommitteeCompleted?.Invoke(this, new EventArgs());
 		}
@@ -127,18 +127,18 @@ namespace RenveVan.ViewModels.CZRDM
 				return;
 			}
 
-			var functionsByMembers = fetchTask.Result;
+			var functionHistory = fetchTask.Result;
 
 			// Present the results as a flat list.
-			var committeePlatformList = new List<Member>();
-			foreach (var member in functionsByMembers.Members)
+			var functionMembers = new List<Member>();
+			foreach (var member in functionHistory.Members)
 			{
-				member.GroupName = functionsByMembers.Function;
+				member.GroupName = functionHistory.Function;
 				member.InfoLineField = "Function";
-				committeePlatformList.Add(member);
+				functionMembers.Add(member);
 			}
 			// Replaced without PropertyChanged; listeners rely on FetchFunctionHistoryCompleted.
-			FunctionMembers = new ObservableCollection<Member>(committeePlatformList);
+			FunctionMembers = new ObservableCollection<Member>(functionMembers);
 
 			FetchFunctionHistoryCompleted?.Invoke(this, new EventArgs());
 		}
