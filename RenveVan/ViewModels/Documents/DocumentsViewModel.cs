@@ -44,10 +44,10 @@ namespace RenveVan.ViewModels.Documents
 
         public Command LoadFilesCommand
         {
-            get { return _loadFilesCommand ?? (_loadFilesCommand = new Command(ExecuteLoadEventsCommand, () => !IsBusy && CanRefresh)); }
+            get { return _loadFilesCommand ?? (_loadFilesCommand = new Command(ExecuteLoadFilesCommand, () => !IsBusy && CanRefresh)); }
         }
 
-        private void ExecuteLoadEventsCommand()
+        private void ExecuteLoadFilesCommand()
         {
             if (IsBusy) return;
             LoadFiles();

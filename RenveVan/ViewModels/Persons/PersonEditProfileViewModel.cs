@@ -32,13 +32,13 @@ namespace RenveVan.ViewModels.Persons
             if (person.Birthday != null)
             {
                 // determine feb 29st in leap year edge case
-                var defaultDay = person.Birthday?.Month == 2 && person.Birthday?.Day == 29 && !DateTime.IsLeapYear(DateTime.Today.Year)
+                var birthdayThisYear = person.Birthday?.Month == 2 && person.Birthday?.Day == 29 && !DateTime.IsLeapYear(DateTime.Today.Year)
                     ? new DateTime(DateTime.Now.Year, 2, 28)
                     : new DateTime(DateTime.Today.Year, person.Birthday?.Month ?? 1, person.Birthday?.Day ?? 1);
 
                 // Age is this year minus the birth year, less one if this year's birthday is still
                 // ahead. Born 10.08.1980 and viewed on 01.05.2024: 2024 - 1980 - 1 = 43.
-                var currentAge = DateTime.Today.Year - person.Birthday?.Year - (defaultDay > DateTime.Today ? 1 : 0);
+                var currentAge = DateTime.Today.Year - person.Birthday?.Year - (birthdayThisYear > DateTime.Today ? 1 : 0);
                 // The date is always formatted dd.MM.yyyy whatever the device culture; the age is
                 // filled into a translated pattern.
                 var birthday = $"{person.Birthday?.ToString("dd.MM.yyyy")} {string.Format(Localization.Localize.Translate("Person.Birthday.Age"), currentAge)}";

@@ -113,7 +113,7 @@ namespace RenveVan.ViewModels.Persons
 			if (person.Birthday != null)
 			{
 			    // determine feb 29st in leap year edge case
-			    var defaultDay = person.Birthday?.Month == 2 && person.Birthday?.Day == 29 && !DateTime.IsLeapYear(DateTime.Today.Year)
+			    var birthdayThisYear = person.Birthday?.Month == 2 && person.Birthday?.Day == 29 && !DateTime.IsLeapYear(DateTime.Today.Year)
 			        ? new DateTime(DateTime.Now.Year, 2, 28)
 			        : new DateTime(DateTime.Today.Year, person.Birthday?.Month ?? 1, person.Birthday?.Day ?? 1);
 
@@ -124,7 +124,7 @@ namespace RenveVan.ViewModels.Persons
 			    {
 			        // Same rule as elsewhere: one year less while this year's birthday is still
 			        // ahead.
-			        var currentAge = DateTime.Today.Year - person.Birthday?.Year - (defaultDay > DateTime.Today ? 1 : 0);
+			        var currentAge = DateTime.Today.Year - person.Birthday?.Year - (birthdayThisYear > DateTime.Today ? 1 : 0);
 			        birthday = $"{birthday} {string.Format(Localize.Translate("Person.Birthday.Age"), currentAge)}";
 			    }
 
@@ -161,14 +161,13 @@ namespace RenveVan.ViewModels.Persons
 			}
 
 		    // First entry is shown when there is no club entry or the club entry is later than the
-		    // first entry, meaning the member joined another club earlier. FirstEntry is cast
-		    // straight to DateTime here, so it must have a value on this path.
+		    // first entry, meaning the member joined another club earlier.
 		    if (Person.ClubEntry == null || Person.ClubEntry == DateTime.MinValue || (Person.ClubEntry > person.FirstEntry))
 		    {
-		        var entry = (DateTime.Today - (DateTime) person.FirstEntry).TotalDays / 365;
+		        var entry = (DateTime.Today - person.FirstEntry).TotalDays / 365;
 		        // no languages with right-to-left direction for now, therefore dash should be safe 
 		        var years = (entry - Math.Truncate(entry) < 0.5) ? ((int) Math.Truncate(entry)).ToString() : $"{(int) Math.Truncate(entry)}-{(int) Math.Truncate(entry) + 1}";
-		        lionsGroup.Add(Localize.Translate("Person.FirstEntry"), $"{((DateTime) person.FirstEntry).ToString("dd.MM.yyyy")} {string.Format(Localize.Translate("Person.FirstEntry.YearsAgo"), years)}");
+		        lionsGroup.Add(Localize.Translate("Person.FirstEntry"), $"{person.FirstEntry.ToString("dd.MM.yyyy")} {string.Format(Localize.Translate("Person.FirstEntry.YearsAgo"), years)}");
             } 
 
 			if (lionsGroup.Properties.Count > 0)
@@ -207,16 +206,16 @@ namespace RenveVan.ViewModels.Persons
 			if (sponsorsGroup.Properties.Count > 0)
 				PropertyGroups.Add(sponsorsGroup);
 			
-			var responsorsGroup = new PropertyGroup(Localize.Translate("Person.Group.ReverseSponsors"));
+			var reverseSponsorsGroup = new PropertyGroup(Localize.Translate("Person.Group.ReverseSponsors"));
 			
 			if (person.ReverseSponsors != null)
 			foreach (var sponsor in person.ReverseSponsors)
 			{
-				responsorsGroup.Add(sponsor, Property.PropertyType.Member);
+				reverseSponsorsGroup.Add(sponsor, Property.PropertyType.Member);
 			}
 			
-			if (responsorsGroup.Properties.Count > 0)
-				PropertyGroups.Add(responsorsGroup);
+			if (reverseSponsorsGroup.Properties.Count > 0)
+				PropertyGroups.Add(reverseSponsorsGroup);
 			
 			// everytime this member view is viewed, history is reloaded in asynchronous manner, see method FetchHistory() below
 		    PropertyGroups.Add(new PropertyGroup("__HISTORY__"));
@@ -253,8 +252,7 @@ namespace RenveVan.ViewModels.Persons
 				return;
 			}
 			
-			var list = System.Linq.Enumerable.ToList(fetchTask.Result);
-			HistoryLines = new ObservableCollection<HistoryLine>(list);
+			HistoryLines = new ObservableCollection<HistoryLine>(System.Linq.Enumerable.ToList(fetchTask.Result));
 			// Each line gets a back reference to the member being shown.
 			foreach (var line in HistoryLines)
 				line.Person = Person;
@@ -269,18 +267,17 @@ namespace RenveVan.ViewModels.Persons
 		public void UpdateBackgroundImage(byte[] bytes)
 		{
 			IsBusy = true;
-			var image = Person.BackgroundImage;
 			
 			_backgroundImageCancelSource?.Cancel();
 			_backgroundImageCancelSource = new CancellationTokenSource();
 			var token = _backgroundImageCancelSource.Token;
 			
-			_service.UpdateMemberBackgroundImageAsync(Person.Id, bytes, token).ContinueWith(imagePath =>
+			_service.UpdateMemberBackgroundImageAsync(Person.Id, bytes, token).ContinueWith(uploadTask =>
 			{ 
 				IsBusy = false;
 				// A failed upload or an empty returned path clears the background source and
 				// notifies the user; a cancelled task would rethrow when Result is read.
-				if (imagePath.IsFaulted || string.IsNullOrEmpty(imagePath.Result)) {
+				if (uploadTask.IsFaulted || string.IsNullOrEmpty(uploadTask.Result)) {
 					Person.BackgroundProfileSource = null;
 					PhoneService.Notify(Localize.Translate("BackgroundImage.Update.Failure"));
 					return;
@@ -288,7 +285,7 @@ namespace RenveVan.ViewModels.Persons
 				
 				// Only a successful upload updates BackgroundImage with the path the service
 				// returns.
-				Person.BackgroundImage = imagePath.Result;
+				Person.BackgroundImage = uploadTask.Result;
 				PhoneService.Notify(Localize.Translate("BackgroundImage.Update.Success"));
 			}, token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
 		}

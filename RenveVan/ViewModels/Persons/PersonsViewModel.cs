@@ -105,7 +105,7 @@ namespace RenveVan.ViewModels.Persons
             // Does nothing while no list is set.
             if (Members == null)
                 return;
-            var tmpInfoLineField = _backupInfoLineField;
+            var infoLineField = _backupInfoLineField;
             ObservableCollection<Member> sorted = SortedMembers;
             switch (type)
             {
@@ -114,7 +114,7 @@ namespace RenveVan.ViewModels.Persons
                     break;
                 case 1:
                     sorted = new ObservableCollection<Member>(Members.OrderByDescending(m => m.ConsolidatedEntry).ThenBy(m => m.LastName).ThenBy(m => m.FirstName));
-                    tmpInfoLineField = "ConsolidatedEntry";
+                    infoLineField = "ConsolidatedEntry";
                     break;
                 case 2:
                     sorted = new ObservableCollection<Member>(Members.OrderByDescending(m => m.Birthday).ThenBy(m => m.LastName).ThenBy(m => m.FirstName));
@@ -123,7 +123,7 @@ namespace RenveVan.ViewModels.Persons
             // Every member gets the same info line field, so the list shows the value that matches
             // the chosen sort.
             foreach (var member in sorted)
-                member.InfoLineField = tmpInfoLineField;
+                member.InfoLineField = infoLineField;
             SortedMembers = sorted;
         }
 
