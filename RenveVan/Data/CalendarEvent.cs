@@ -220,12 +220,11 @@ namespace RenveVan.Data
                 string resultDate = GetHumanReadableDate(StartDate.Date, true);
                 string from = string.Format("{0:HH:mm}", StartDate);
 
-                string applyDate = resultDate;
                 if (!AllDay)
                 {
-                    applyDate += " " + Localize.Translate("Event.Date.At") + " " + from;
+                    resultDate += " " + Localize.Translate("Event.Date.At") + " " + from;
                 }
-                return applyDate;
+                return resultDate;
             }
         }
 

@@ -22,16 +22,16 @@ namespace RenveVan.Data
         {
             get
             {
-                var duration = new List<string>();
+                var parts = new List<string>();
                 if (!string.IsNullOrEmpty(Price))
                 {
-                    duration.Add(Price);
+                    parts.Add(Price);
                 }
                 if (!string.IsNullOrEmpty(TimeSpan))
                 {
-                    duration.Add(TimeSpan);
+                    parts.Add(TimeSpan);
                 }
-                return string.Join(" | ", duration);
+                return string.Join(" | ", parts);
             }
         }
     }

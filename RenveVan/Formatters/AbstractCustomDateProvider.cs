@@ -24,13 +24,13 @@ namespace RenveVan.Formatters
                 throw new NotSupportedException();
 
             DateTime date = (DateTime) arg;
-            string ending = "";
+            string daySuffix = "";
 
             // German takes a trailing dot after the day, e.g. 3 gives "3."; other locales besides
             // English get no suffix.
             if (Localize.Locale.StartsWith("de", StringComparison.InvariantCulture))
             {
-                ending = ".";
+                daySuffix = ".";
             }
             else if (Localize.Locale.StartsWith("en", StringComparison.InvariantCulture))
             {
@@ -38,27 +38,27 @@ namespace RenveVan.Formatters
                 // 12th, 13th, and 21st, 22nd, 23rd.
                 if (new[] {11, 12, 13}.Contains(date.Day))
                 {
-                    ending = "th";
+                    daySuffix = "th";
                 }
                 else if (date.Day % 10 == 1)
                 {
-                    ending = "st";
+                    daySuffix = "st";
                 }
                 else if (date.Day % 10 == 2)
                 {
-                    ending = "nd";
+                    daySuffix = "nd";
                 }
                 else if (date.Day % 10 == 3)
                 {
-                    ending = "rd";
+                    daySuffix = "rd";
                 }
                 else
                 {
-                    ending = "th";
+                    daySuffix = "th";
                 }
             }
 
-            return string.Format(GetLocalizedFormat(), arg, date.Day, ending);
+            return string.Format(GetLocalizedFormat(), arg, date.Day, daySuffix);
 
         }
     }

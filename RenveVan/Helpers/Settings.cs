@@ -30,8 +30,7 @@ namespace RenveVan.Helpers
             }
             set
             {
-                string stringValue = string.Join("\n", value);
-                Preferences.Set(SearchHistorySettingsKey, stringValue);
+                Preferences.Set(SearchHistorySettingsKey, string.Join("\n", value));
             }
         }
 

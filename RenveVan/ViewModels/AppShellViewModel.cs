@@ -74,17 +74,16 @@ namespace RenveVan.ViewModels
         /// </summary>
         private Version BuildCodeToVersion(string buildCode)
         {
-            var vs = new List<int>();
+            var versionParts = new List<int>();
             while (buildCode.Length > 0)
             {
                 var code = buildCode;
                 if (buildCode.Length >= 2)
                     code = buildCode.Substring(buildCode.Length - 2, 2);
                 buildCode = buildCode.Substring(0, buildCode.Length - code.Length);
-                var v = int.Parse(code);
-                vs.Add(v);
+                versionParts.Add(int.Parse(code));
             }
-            return new Version(vs[3], vs[2], vs[1], vs[0]);
+            return new Version(versionParts[3], versionParts[2], versionParts[1], versionParts[0]);
         }
     }
 }

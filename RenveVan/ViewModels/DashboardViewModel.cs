@@ -143,10 +143,9 @@ namespace RenveVan.ViewModels
                 return;
             }
 
-            var news = loadTask.Result.ToList();
             // News is replaced with a new collection and raises no property change. Listeners
             // rebind on LoadNewsCompleted.
-            News = new ObservableCollection<NewsArticle>(news);
+            News = new ObservableCollection<NewsArticle>(loadTask.Result.ToList());
             // This must run after News is assigned, because it inserts into that collection.
             ExtendNews();
             LoadNewsCompleted?.Invoke(this, new EventArgs());

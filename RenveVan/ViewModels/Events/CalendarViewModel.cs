@@ -172,8 +172,8 @@ namespace RenveVan.ViewModels.Events
             if (Entries == null) return;
             var today = DateTime.Today;
             var tomorrow = DateTime.Today.AddDays(1);
-            var upcomingDeadline = DateTime.Today.AddDays(10);
-            var upcomingEvents = DateTime.Today.AddMonths(1);
+            var soonLimit = DateTime.Today.AddDays(10);
+            var unansweredLimit = DateTime.Today.AddMonths(1);
             bool canReview = false;
 
             int unansweredCount = 0;
@@ -195,9 +195,9 @@ namespace RenveVan.ViewModels.Events
                         MessagingCenter.Send<AbstractViewModel, CalendarEvent>(this, "EVENT_TODAY", calendarEvent);
                     else if (calendarEvent.StartDate.Date == tomorrow)
                         MessagingCenter.Send<AbstractViewModel, CalendarEvent>(this, "EVENT_TOMORROW", calendarEvent);
-                    else if ((calendarEvent.StartDate > today && calendarEvent.StartDate.Date <= upcomingDeadline) ||
+                    else if ((calendarEvent.StartDate > today && calendarEvent.StartDate.Date <= soonLimit) ||
                         (calendarEvent.RegistrationDueDate != null &&
-                         calendarEvent.RegistrationDueDate.Value >= today && calendarEvent.RegistrationDueDate.Value <= upcomingDeadline))
+                         calendarEvent.RegistrationDueDate.Value >= today && calendarEvent.RegistrationDueDate.Value <= soonLimit))
                         MessagingCenter.Send<AbstractViewModel, CalendarEvent>(this, "EVENT_SOON", calendarEvent);
 
                     // Unanswered questions count even if the event is already past; otherwise only
@@ -206,9 +206,9 @@ namespace RenveVan.ViewModels.Events
                     if (calendarEvent.HasUnansweredQuestions && calendarEvent.RegistrationEnabled)
                         unansweredCount++;
                     else if (calendarEvent.HasRegistration && (calendarEvent.Attending != "YES" && calendarEvent.Attending != "NO") &&
-                    ((calendarEvent.StartDate > today && calendarEvent.StartDate.Date <= upcomingEvents) ||
+                    ((calendarEvent.StartDate > today && calendarEvent.StartDate.Date <= unansweredLimit) ||
                         (calendarEvent.RegistrationDueDate != null &&
-                         calendarEvent.RegistrationDueDate.Value >= today && calendarEvent.RegistrationDueDate.Value <= upcomingEvents)))
+                         calendarEvent.RegistrationDueDate.Value >= today && calendarEvent.RegistrationDueDate.Value <= unansweredLimit)))
                         unansweredCount++;
                 }
             }

@@ -44,25 +44,25 @@ namespace RenveVan.ViewModels.Events
             }
 
             var sum = 0.0;
-            var max = 0.0;
+            var maxDeviation = 0.0;
             for (var i = 0; i < Yes.Count; i++)
             {
                 sum += GetValue(Yes, i) + GetValue(No, i) + GetValue(Unknown, i);
             }
-            var mid = sum / Yes.Count;
+            var mean = sum / Yes.Count;
             for (var i = 0; i < Yes.Count; i++)
             {
-                var current = Math.Abs(GetValue(Yes, i) + GetValue(No, i) + GetValue(Unknown, i) - mid);
-                if (current > max)
+                var deviation = Math.Abs(GetValue(Yes, i) + GetValue(No, i) + GetValue(Unknown, i) - mean);
+                if (deviation > maxDeviation)
                 {
-                    max = current;
+                    maxDeviation = deviation;
                 }
             }
 
             // Logarithmic when any point's total is at least three times the mean away from it;
             // for example, totals 1, 1 and 10 give a mean of 4 and a deviation of 6, which is less
             // than 12, so the scale stays linear. All totals zero keep it linear too.
-            return mid > 0 && max >= 3.0 * mid;
+            return mean > 0 && maxDeviation >= 3.0 * mean;
         }
 
         private double GetValue(List<XY> list, int index)

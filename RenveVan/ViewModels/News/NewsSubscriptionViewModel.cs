@@ -85,10 +85,9 @@ namespace RenveVan.ViewModels.News
 
             // A faulted task returns above, so Result is read only on success; a null list would
             // throw here.
-            var entries = fetchTask.Result.ToList();
             // The collection is replaced rather than refilled, so bindings need the completed
             // event to pick up the new instance.
-            Subscription = new ObservableCollection<NewsSource>(entries);
+            Subscription = new ObservableCollection<NewsSource>(fetchTask.Result.ToList());
 
             FetchSubscriptionCompleted?.Invoke(this, new EventArgs());
         }
@@ -128,8 +127,7 @@ namespace RenveVan.ViewModels.News
 
             // The list is copied before wrapping so later edits to the collection do not touch the
             // service's list.
-            var entries = fetchTask.Result.ToList();
-            Sources = new ObservableCollection<NewsSource>(entries);
+            Sources = new ObservableCollection<NewsSource>(fetchTask.Result.ToList());
             // Sources was just assigned a new collection, so this check never skips the event.
             if (Sources != null) FetchSourcesCompleted?.Invoke(this, new EventArgs());
         }

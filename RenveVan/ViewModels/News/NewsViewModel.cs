@@ -79,24 +79,24 @@ namespace RenveVan.ViewModels.News
                 return;
             }
 
-            string message;
+            string messageKey;
             // The server's status string is mapped to a localisation key; the view is expected to
             // translate Message.
             switch (fetchTask.Result)
             {
                 case "SUCCESS":
-                    message = "NewsArticle.Message.Success";
+                    messageKey = "NewsArticle.Message.Success";
                     break;
                 case "SHARE_EXISTS":
-                    message = "NewsArticle.Error.AlreadyShared";
+                    messageKey = "NewsArticle.Error.AlreadyShared";
                     break;
                 // Any status other than the two known ones, including null, is shown as an unknown
                 // error.
                 default:
-                    message = "NewsArticle.Error.Unknown";
+                    messageKey = "NewsArticle.Error.Unknown";
                     break;
             }
-            ShareCompleted?.Invoke(this, new ShareEventArgs { Message = message });
+            ShareCompleted?.Invoke(this, new ShareEventArgs { Message = messageKey });
         }
 
         #endregion
