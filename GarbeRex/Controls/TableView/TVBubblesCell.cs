@@ -34,16 +34,16 @@ namespace GarbeRex.Controls.TableView {
                         FormStyles.VerticalListPadding), Wrap = FlexWrap.Wrap
             };
 
-            var Cell = new Grid();
-            Cell.ColumnDefinitions = new ColumnDefinitionCollection() {
+            var cell = new Grid();
+            cell.ColumnDefinitions = new ColumnDefinitionCollection() {
                 new ColumnDefinition() {Width = new GridLength(1, GridUnitType.Star)},
                 new ColumnDefinition() {Width = new GridLength(1, GridUnitType.Auto)}
             };
             // The extra 11 on the right keeps the edit icon clear of the row edge.
-            Cell.Margin = new Thickness(0, 0, FormStyles.HorizontalCellPadding + 11, 0);
-            Cell.Children.Add(Bubbles, 0, 0);
+            cell.Margin = new Thickness(0, 0, FormStyles.HorizontalCellPadding + 11, 0);
+            cell.Children.Add(Bubbles, 0, 0);
 
-            var Edit = new Image() {
+            var editIcon = new Image() {
                 Source = "Actions_Edit",
                 GestureRecognizers = {
                     new TapGestureRecognizer() {
@@ -56,16 +56,16 @@ namespace GarbeRex.Controls.TableView {
                 }
             };
 
-            AutomationProperties.SetHelpText(Edit, Localize.Translate("Accessibility.Edit.SocialNetworks"));
+            AutomationProperties.SetHelpText(editIcon, Localize.Translate("Accessibility.Edit.SocialNetworks"));
             var editStack = new StackLayout() {
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
-                Children = {Edit}
+                Children = {editIcon}
             };
             // Binds to the cell itself, so ShowEdit toggles the icon whatever BindingContext is
             // set later.
             editStack.SetBinding(VisualElement.IsVisibleProperty, new Binding() {Source = this, Path = "ShowEdit"});
-            Cell.Children.Add(new StackLayout() {
+            cell.Children.Add(new StackLayout() {
                 Padding = new Thickness(0, 5),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Children = {editStack}
@@ -73,7 +73,7 @@ namespace GarbeRex.Controls.TableView {
             // The cell is its own BindingContext, so bindings on child views resolve against its
             // own properties.
             this.BindingContext = this;
-            View = Cell;
+            View = cell;
         }
 
         /// <summary>

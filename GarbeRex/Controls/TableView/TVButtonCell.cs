@@ -24,18 +24,18 @@ namespace GarbeRex.Controls.TableView {
         }
 
         public TVButtonCell() {
-            var BasicButton = new Button() {
+            var basicButton = new Button() {
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
             // These bindings resolve against the cell because TVCell sets the grid's
             // BindingContext to this.
-            BasicButton.SetBinding(Button.TextProperty, "Text");
-            BasicButton.SetBinding(Button.TextColorProperty, "TextColor");
-            BasicButton.SetBinding(Button.CommandProperty, "Command");
-            BasicButton.SetBinding(Button.CommandParameterProperty, "CommandParameter");
+            basicButton.SetBinding(Button.TextProperty, "Text");
+            basicButton.SetBinding(Button.TextColorProperty, "TextColor");
+            basicButton.SetBinding(Button.CommandProperty, "Command");
+            basicButton.SetBinding(Button.CommandParameterProperty, "CommandParameter");
             // The button takes the taps itself, so the command here is run by the button and not
             // the cell's tap gesture.
-            this.Cell.Children.Add(BasicButton);
+            this.Cell.Children.Add(basicButton);
         }
     }
 }

@@ -37,15 +37,15 @@ namespace GarbeRex.Controls.TableView {
             this.Cell.SetDynamicResource(BackgroundColorProperty, "SectionCellBackgroundColor");
 
             Cell.Padding = new Thickness(FormStyles.HorizontalCellPadding, FormStyles.VerticalListPadding);
-            var Gestures = new TapGestureRecognizer();
-            Gestures.Tapped += (sender, e) => {
+            var tapGesture = new TapGestureRecognizer();
+            tapGesture.Tapped += (sender, e) => {
                 // Command is skipped when unset or when CanExecute refuses the current parameter.
                 if (this.Command != null && this.Command.CanExecute(this.CommandParameter)) {
                     this.Command.Execute(this.CommandParameter);
                 }
             };
 
-            this.Cell.GestureRecognizers.Add(Gestures);
+            this.Cell.GestureRecognizers.Add(tapGesture);
             // Child bindings with plain paths resolve against this cell's properties.
             this.Cell.BindingContext = this;
         }

@@ -61,33 +61,33 @@ namespace GarbeRex.Controls.TableView {
                 new ColumnDefinition() {Width = new GridLength(1, GridUnitType.Star)},
                 new ColumnDefinition() {Width = 40}
             };
-            var IconImage = new Image() {
+            var iconImage = new Image() {
                 HeightRequest = 30,
                 HorizontalOptions = LayoutOptions.Center,
                 Margin = new Thickness(0, 0, 10, 0),
             };
             // The icon is decorative; screen readers read only the labels.
-            AutomationProperties.SetIsInAccessibleTree(IconImage, false);
-            IconImage.SetBinding(Image.SourceProperty, "ImageSource");
-            Cell.Children.Add(IconImage, 0, 0);
-            var TextStack = new StackLayout() {
+            AutomationProperties.SetIsInAccessibleTree(iconImage, false);
+            iconImage.SetBinding(Image.SourceProperty, "ImageSource");
+            Cell.Children.Add(iconImage, 0, 0);
+            var textStack = new StackLayout() {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(0, 2, 0, 0)
             };
 
-            Cell.Children.Add(TextStack, 1, 0);
-            // Font sizes pass through TVTableView.GetDimension; the int cast drops any fraction of
+            Cell.Children.Add(textStack, 1, 0);
+            // Font sizes pass through TVTableView.GetFontSize; the int cast drops any fraction of
             // the style size.
             var primaryLabel = new Label() {
-                FontSize = TVTableView.GetDimension((int) FormStyles.DetailFontSize),
+                FontSize = TVTableView.GetFontSize((int) FormStyles.DetailFontSize),
                 VerticalOptions = LayoutOptions.Center
             };
             primaryLabel.SetDynamicResource(Label.TextColorProperty, "SectionCellPrimaryTextColor");
 
             var secondaryLabel = new Label() {
-                FontSize = TVTableView.GetDimension((int) FormStyles.TextFontSize),
+                FontSize = TVTableView.GetFontSize((int) FormStyles.TextFontSize),
             };
-            secondaryLabel.SetDynamicResource(Label.TextColorProperty, "SectionCellSecondaryTextColor");
+            secondaryLabel.SetDynamicResource(Label.TextColorProperty, AppProps.SectionCellSecondaryTextColor);
 
             primaryLabel.SetBinding(Label.TextProperty, "Text");
             secondaryLabel.SetBinding(Label.TextProperty, "Detail");
@@ -97,8 +97,8 @@ namespace GarbeRex.Controls.TableView {
                 Path = "Detail",
                 Converter = new NotEmptyToBooleanConverter()
             });
-            TextStack.Children.Add(primaryLabel);
-            TextStack.Children.Add(secondaryLabel);
+            textStack.Children.Add(primaryLabel);
+            textStack.Children.Add(secondaryLabel);
 
             var discloseStack = new StackLayout() {
                 HorizontalOptions = LayoutOptions.End,

@@ -34,7 +34,7 @@ namespace GarbeRex.Controls.TableView {
 
             // Photo is cut to a circle and cached for 90 minutes, so photo changes can show up
             // late.
-            CachedImage MemberPhoto = new CachedImage() {
+            CachedImage memberPhoto = new CachedImage() {
                 Source = member.PhotoUri,
                 Aspect = Aspect.AspectFill,
                 WidthRequest = 25,
@@ -45,24 +45,24 @@ namespace GarbeRex.Controls.TableView {
                     new CircleTransformation()
                 }
             };
-            Cell.Children.Add(MemberPhoto, 0, 0);
+            Cell.Children.Add(memberPhoto, 0, 0);
             var primaryLabel = new Label() {
-                FontSize = TVTableView.GetDimension((int) FormStyles.DetailFontSize),
+                FontSize = TVTableView.GetFontSize((int) FormStyles.DetailFontSize),
                 Text = Member.FullName
             };
             primaryLabel.SetDynamicResource(Label.TextColorProperty, "SectionCellPrimaryTextColor");
-            var Stack = new StackLayout() {
+            var nameStack = new StackLayout() {
                 Orientation = StackOrientation.Vertical,
                 VerticalOptions = LayoutOptions.Center,
                 Children = { primaryLabel }
             };
-            Cell.Children.Add(Stack, 1, 0);
+            Cell.Children.Add(nameStack, 1, 0);
 
             // Only inactive entries with Type exactly "MEMBER" get the sepia photo and the mark;
             // other types never do.
             if(!member.Active && member.Type == "MEMBER") {
                 // Added after the circle transformation, so it runs on the already round image.
-                MemberPhoto.Transformations.Add(new SepiaTransformation());
+                memberPhoto.Transformations.Add(new SepiaTransformation());
                 var DeceasedImage = new StackLayout() {
                     Orientation = StackOrientation.Vertical,
                     VerticalOptions = LayoutOptions.Center,

@@ -9,19 +9,19 @@ namespace GarbeRex.Controls.TableView {
             // Zero spacing keeps the three parts touching so they read as one band.
             Spacing = 0;
 
-            var SeparatorLine1 = new Line { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.FillAndExpand };
+            var separatorLine1 = new Line { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.FillAndExpand };
             // Both lines use LineColor and the bar SeparatorColor, all as dynamic resources so
             // they follow theme changes.
-            SeparatorLine1.SetDynamicResource(BoxView.ColorProperty, "LineColor");
-            this.Children.Add(SeparatorLine1);
+            separatorLine1.SetDynamicResource(BoxView.ColorProperty, "LineColor");
+            this.Children.Add(separatorLine1);
 
-            var SeparatorBar = new BoxView { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.FillAndExpand, HeightRequest = 6 };
-            SeparatorBar.SetDynamicResource(BoxView.ColorProperty, "SeparatorColor");
-            this.Children.Add(SeparatorBar);
+            var separatorBar = new BoxView { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.FillAndExpand, HeightRequest = 6 };
+            separatorBar.SetDynamicResource(BoxView.ColorProperty, "SeparatorColor");
+            this.Children.Add(separatorBar);
 
-            var SeparatorLine2 = new Line { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.FillAndExpand };
-            SeparatorLine2.SetDynamicResource(BoxView.ColorProperty, "LineColor");
-            this.Children.Add(SeparatorLine2);
+            var separatorLine2 = new Line { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.FillAndExpand };
+            separatorLine2.SetDynamicResource(BoxView.ColorProperty, "LineColor");
+            this.Children.Add(separatorLine2);
         }
     }
 }

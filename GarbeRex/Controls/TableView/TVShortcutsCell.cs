@@ -48,13 +48,11 @@ namespace GarbeRex.Controls.TableView
                 WidthRequest = 110
             };
 
-            RowDefinitionCollection rows = new RowDefinitionCollection
+            grid.RowDefinitions = new RowDefinitionCollection
             {
                 new RowDefinition { Height = 110 },
                 new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) }
             };
-
-            grid.RowDefinitions = rows;
 
             CachedImage image = new CachedImage
             {

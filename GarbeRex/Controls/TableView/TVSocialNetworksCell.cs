@@ -456,20 +456,20 @@ namespace GarbeRex.Controls.TableView
                 }),
             });
             AutomationProperties.SetHelpText(editImage, Localize.Translate("Accessibility.Edit.SocialNetworks"));
-            var leftGrid = new StackLayout
+            var editStack = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center
             };
-            leftGrid.Children.Add(editImage);
+            editStack.Children.Add(editImage);
             // The edit button's container is what gets hidden, not the image itself, so toggling
             // ShowEdit collapses the whole auto-sized column.
-            leftGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding
+            editStack.SetBinding(VisualElement.IsVisibleProperty, new Binding
             {
                 Source = this,
                 Path = nameof(ShowEdit)
             });
-            grid.Children.Add(leftGrid, 1, 0);
+            grid.Children.Add(editStack, 1, 0);
 
             // Every binding above names this cell as its explicit Source. Setting the context to
             // the cell keeps any inherited bindings pointed at the cell as well.

@@ -269,7 +269,7 @@ namespace GarbeRex.Controls.TableView
 			// Create Labels
 			TextLabel = new Label()
 			{
-				FontSize = TVTableView.GetDimension((int)Styles.FormStyles.DetailFontSize)
+				FontSize = TVTableView.GetFontSize((int)DetailFontSize)
 			};
 			TextLabel.SetDynamicResource(Label.TextColorProperty, "SectionCellPrimaryTextColor");
 			TextLabel.SetBinding(Label.TextProperty, "Text");
@@ -280,9 +280,9 @@ namespace GarbeRex.Controls.TableView
 
 			var detailLabel = new Label()
 			{
-				FontSize = TVTableView.GetDimension((int)Styles.FormStyles.TextFontSize)
+				FontSize = TVTableView.GetFontSize((int)TextFontSize)
 			};
-			detailLabel.SetDynamicResource(Label.TextColorProperty, "SectionCellSecondaryTextColor");
+			detailLabel.SetDynamicResource(Label.TextColorProperty, AppProps.SectionCellSecondaryTextColor);
 			detailLabel.SetBinding(Label.TextProperty, "Detail");
 			detailLabel.SetBinding(Label.IsEnabledProperty, new Binding { Source = this, Path = "IsEnabled" });
 			// Hides the detail line when Detail is empty, so the title centres vertically.

@@ -12,7 +12,7 @@ namespace GarbeRex.Controls.TableView
 		public TVTableAccordionSection(bool hasLeftPadding = true) : base(true)
 		{
 			var accordion = new SfAccordion();
-			var item1 = new AccordionItem();
+			var accordionItem = new AccordionItem();
 
 			var stackLayout = new StackLayout()
 			{
@@ -20,9 +20,9 @@ namespace GarbeRex.Controls.TableView
 				Spacing = 2
 			};
 			stackLayout.SetDynamicResource(VisualElement.BackgroundColorProperty, "SectionCellBackgroundColor");
-			item1.Content = stackLayout;
+			accordionItem.Content = stackLayout;
 
-			accordion.Items.Add(item1);
+			accordion.Items.Add(accordionItem);
 			// Replaces the base section's item list. Items added from here go into the accordion,
 			// and the base's inner layout stays empty.
 			Items = stackLayout.Children;

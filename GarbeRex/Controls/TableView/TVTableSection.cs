@@ -61,8 +61,8 @@ namespace GarbeRex.Controls.TableView
 			// 2) Title
 			Label title = new Label
 			{
-				FontSize = TVTableView.GetDimension(13),
-				Margin = new Thickness(GarbeRex.Styles.FormStyles.ListItemPadding().Left + Styles.FormStyles.HorizontalCellPadding, 28, 15, 6)
+				FontSize = TVTableView.GetFontSize(13),
+				Margin = new Thickness(Styles.FormStyles.ListItemPadding().Left + Styles.FormStyles.HorizontalCellPadding, 28, 15, 6)
 			};
 			title.SetBinding(Label.TextProperty, "Title", converter: new ToUpperConverter());
 			title.SetDynamicResource(Label.TextColorProperty, "SectionTextColor");
@@ -76,7 +76,7 @@ namespace GarbeRex.Controls.TableView
 			// 4) Initialize Layout
 			StackLayout stackLayout = new StackLayout()
 			{
-				Padding = new Thickness(hasLeftPadding ? GarbeRex.Styles.FormStyles.ListItemPadding().Left : 0, 0, 0, 0),
+				Padding = new Thickness(hasLeftPadding ? Styles.FormStyles.ListItemPadding().Left : 0, 0, 0, 0),
 				Spacing = 2
 			};
 			stackLayout.SetDynamicResource(VisualElement.BackgroundColorProperty, "SectionCellBackgroundColor");
@@ -106,7 +106,7 @@ namespace GarbeRex.Controls.TableView
 
 				if (Items[Items.Count - 1] is TVImageCell)
 				{
-					line.Margin = new Thickness(46 + GarbeRex.Styles.FormStyles.HorizontalCellPadding, 0, 0, 0);
+					line.Margin = new Thickness(46 + Styles.FormStyles.HorizontalCellPadding, 0, 0, 0);
 				}
 				Items.Add(line);
 

@@ -12,7 +12,7 @@ namespace GarbeRex.Controls.TableView
 	/// </summary> 
 	public class TVTableView : ContentView
 	{
-		private static GarbeRex.ValueConverters.AccessibilitySizeConverter SizeConverter = new GarbeRex.ValueConverters.AccessibilitySizeConverter();
+		private static AccessibilitySizeConverter SizeConverter = new AccessibilitySizeConverter();
 
 		#region Constructor
 
@@ -97,18 +97,18 @@ namespace GarbeRex.Controls.TableView
 		/// </summary>
 		public void FillScreen()
 		{
-			StackLayout padding = new StackLayout()
+			StackLayout filler = new StackLayout()
 			{
 				VerticalOptions = LayoutOptions.FillAndExpand
 			};
-			padding.SetDynamicResource(ContentView.BackgroundColorProperty, "backgroundColor");
-			Items.Add(padding);
+			filler.SetDynamicResource(ContentView.BackgroundColorProperty, "backgroundColor");
+			Items.Add(filler);
 		}
 
 		/// <summary>
 		/// Scales a font size through the accessibility converter. The size goes in as a string.
 		/// </summary>
-		internal static double GetDimension(int size)
+		internal static double GetFontSize(int size)
 		{
 			return (double)SizeConverter.Convert(null, null, size.ToString(), null);
 		}
@@ -117,7 +117,7 @@ namespace GarbeRex.Controls.TableView
 		/// Passes both platform sizes as one string, e.g. 13 and 14 give "13,14", for the converter
 		/// to choose from.
 		/// </summary>
-		internal static double GetDimension(int sizeiOS, int sizeAndroid)
+		internal static double GetFontSize(int sizeiOS, int sizeAndroid)
 		{
 			return (double)SizeConverter.Convert(null, null, sizeiOS.ToString() + "," + sizeAndroid.ToString(), null);
 		}

@@ -77,7 +77,7 @@ namespace GarbeRex.Controls.TableView
             get
             {
                 // The translated pattern receives Text as {0} and Detail as {1}.
-                return string.Format(Localization.Localize.Translate("Accessibility.Edit.Property"), Text, Detail);
+                return string.Format(Localize.Translate("Accessibility.Edit.Property"), Text, Detail);
             }
         }
         public static readonly BindableProperty TagProperty = BindableProperty.Create(
@@ -139,7 +139,7 @@ namespace GarbeRex.Controls.TableView
             Cell.Children.Add(detailStackLayout, 0, 0);
             var header = new Label()
             {
-                FontSize = TVTableView.GetDimension((int)GarbeRex.Styles.FormStyles.TextFontSize)
+                FontSize = TVTableView.GetFontSize((int)FormStyles.TextFontSize)
             };
             header.SetDynamicResource(Label.TextColorProperty, "TextCellTextColor");
             // The inner labels are hidden from accessibility so they are not read a second time
@@ -152,7 +152,7 @@ namespace GarbeRex.Controls.TableView
                 // On Android, multiline labels with selection is very slow
                 detail = new SelectableLabel()
                 {
-                    FontSize = TVTableView.GetDimension((int)GarbeRex.Styles.FormStyles.DetailFontSize)
+                    FontSize = TVTableView.GetFontSize((int)FormStyles.DetailFontSize)
                 };
                 detail.SetBinding(SelectableLabel.TextProperty, new Binding(nameof(Detail)));
             }
@@ -160,7 +160,7 @@ namespace GarbeRex.Controls.TableView
             {
                 detail = new Label()
                 {
-                    FontSize = TVTableView.GetDimension((int)GarbeRex.Styles.FormStyles.DetailFontSize)
+                    FontSize = TVTableView.GetFontSize((int)FormStyles.DetailFontSize)
                 };
                 detail.SetBinding(Label.TextProperty, new Binding(nameof(Detail)));
             }

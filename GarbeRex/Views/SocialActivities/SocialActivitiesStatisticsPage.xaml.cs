@@ -114,7 +114,7 @@ namespace GarbeRex
                     // never runs past a full turn.
                     weights.Add(new IndicatorWeight(Localize.Translate("SocialActivitiesStatistics.Types." + type), Math.Min(pair.Value, 1000)));
                 }
-                Label doughnutLabel = new Label() { Text = Localize.Translate("SocialActivitiesStatistics.Distribution5Y"), FontSize = TVTableView.GetDimension((int)Styles.FormStyles.TextFontSize) };
+                Label doughnutLabel = new Label() { Text = Localize.Translate("SocialActivitiesStatistics.Distribution5Y"), FontSize = TVTableView.GetFontSize((int)Styles.FormStyles.TextFontSize) };
                 doughnutLabel.SetDynamicResource(Label.TextColorProperty, "TextCellTextColor");
                 SfChart doughnutChart = new SfChart()
                 {

@@ -47,8 +47,7 @@ namespace GarbeRex.Controls.TableView.SocialActivities
         {
             Totals = totals;
             AmountFormat = amountFormat;
-            var currentView = GetCurrentProperties();
-            Cell.Children.Add(currentView);
+            Cell.Children.Add(GetCurrentProperties());
         }
 
         private View GetCurrentProperties()
@@ -56,13 +55,13 @@ namespace GarbeRex.Controls.TableView.SocialActivities
             // The first entry is the period being shown. Its key is also put into the translated
             // caption.
             var current = Totals.First();
-            ActivityTotals precedor = null;
+            ActivityTotals previous = null;
             string key = null;
             string amount = "?";
-            string description = null;
+            string previousPeriodName = null;
             string growth = "-";
             var color = Color.Gray;
-            double percent0 = 0;
+            double growthRatio = 0;
 
             var keys = Totals.Keys.ToArray();
             // With only one period there is nothing to compare against. The growth column is then
@@ -70,8 +69,8 @@ namespace GarbeRex.Controls.TableView.SocialActivities
             if (keys.Length > 1)
             {
                 // The second period's name becomes the caption under the growth figure.
-                description = keys[1];
-                Totals.TryGetValue(keys[1], out precedor);
+                previousPeriodName = keys[1];
+                Totals.TryGetValue(keys[1], out previous);
             }
             
             Grid grid;
@@ -84,9 +83,9 @@ namespace GarbeRex.Controls.TableView.SocialActivities
                         int donated = current.Value.AmountDonated;
                         key = "TVSAKeyProperties.Donated";
                         amount = string.Format(AmountFormat, donated);
-                        if (precedor != null)
+                        if (previous != null)
                         {
-                            percent0 = CalculateGrowth(precedor.AmountDonated, donated);
+                            growthRatio = CalculateGrowth(previous.AmountDonated, donated);
                         }
                     }
                     break;
@@ -96,9 +95,9 @@ namespace GarbeRex.Controls.TableView.SocialActivities
                         int collected = current.Value.AmountCollected;
                         key = "TVSAKeyProperties.Collected";
                         amount = string.Format(AmountFormat, collected);
-                        if (precedor != null)
+                        if (previous != null)
                         {
-                            percent0 = CalculateGrowth(precedor.AmountCollected, collected);
+                            growthRatio = CalculateGrowth(previous.AmountCollected, collected);
                         }
                     }
                     break;
@@ -108,9 +107,9 @@ namespace GarbeRex.Controls.TableView.SocialActivities
                         int persons = current.Value.PersonsServed;
                         key = "TVSAKeyProperties.PersonsServed";
                         amount = string.Format("{0:#,0}", persons);
-                        if (precedor != null)
+                        if (previous != null)
                         {
-                            percent0 = CalculateGrowth(precedor.PersonsServed, persons);
+                            growthRatio = CalculateGrowth(previous.PersonsServed, persons);
                         }
                     }
                     break;
@@ -120,17 +119,17 @@ namespace GarbeRex.Controls.TableView.SocialActivities
                         // Shows hours per volunteer, not total hours. For example, 120 hours over
                         // 8 volunteers gives 15.00. With no volunteers, -1 marks the value as
                         // unknown, and it is shown as "?".
-                        double hours = (current.Value.Volunteers > 0) ? ((double)current.Value.HoursWorked / (double)current.Value.Volunteers) : -1;
+                        double hours = (current.Value.Volunteers > 0) ? ((double)current.Value.HoursWorked / current.Value.Volunteers) : -1;
                         key = "TVSAKeyProperties.Hours";
                         amount = (hours >= 0) ? string.Format("{0:#,0.00}", hours) : "?";
-                        if (precedor != null)
+                        if (previous != null)
                         {
-                            var precedorHours = (precedor.Volunteers > 0) ? ((double)precedor.HoursWorked / (double)precedor.Volunteers) : -1;
+                            var previousHours = (previous.Volunteers > 0) ? ((double)previous.HoursWorked / previous.Volunteers) : -1;
                             // Growth is only computed when both periods have a known average;
                             // otherwise it stays 0.
-                            if ((hours >= 0) && (precedorHours > 0))
+                            if ((hours >= 0) && (previousHours > 0))
                             {
-                                percent0 = CalculateGrowth(precedorHours, hours);
+                                growthRatio = CalculateGrowth(previousHours, hours);
                             }
                         }
                     }
@@ -141,9 +140,9 @@ namespace GarbeRex.Controls.TableView.SocialActivities
                         int activities = current.Value.Activities;
                         key = "TVSAKeyProperties.Activities";
                         amount = activities.ToString();
-                        if (precedor != null)
+                        if (previous != null)
                         {
-                            percent0 = CalculateGrowth(precedor.Activities, activities);
+                            growthRatio = CalculateGrowth(previous.Activities, activities);
                         }
                     }
                     break;
@@ -171,24 +170,24 @@ namespace GarbeRex.Controls.TableView.SocialActivities
             }, 0, 0);
             grid.Children.Add(new Label()
             {
-                Text = !string.IsNullOrEmpty(key) ? string.Format(Localization.Localize.Translate(key), current.Key) : string.Empty,
+                Text = !string.IsNullOrEmpty(key) ? string.Format(Localize.Translate(key), current.Key) : string.Empty,
                 FontSize = 16,
                 TextColor = Color.Gray,
                 HorizontalTextAlignment = TextAlignment.Center
             }, 0, 1);
 
-            if (precedor != null)
+            if (previous != null)
             {
                 // Growth is a fraction formatted as a percentage. For example, 200 before and 250
                 // now gives 0.25, shown as "+25%". A negative value is negated and given an
                 // explicit minus sign. Zero shows "+0%".
-                growth = (percent0 >= 0) ? string.Format("{0:+0%}", percent0) : string.Format("{0:-0%}", -percent0);
+                growth = (growthRatio >= 0) ? string.Format("{0:+0%}", growthRatio) : string.Format("{0:-0%}", -growthRatio);
                 // Zero growth keeps the gray color.
-                if (percent0 > 0)
+                if (growthRatio > 0)
                 {
                     color = Color.Green;
                 }
-                else if (percent0 < 0)
+                else if (growthRatio < 0)
                 {
                     color = Color.Red;
                 }
@@ -201,7 +200,7 @@ namespace GarbeRex.Controls.TableView.SocialActivities
                 }, 1, 0);
                 grid.Children.Add(new Label()
                 {
-                    Text = description,
+                    Text = previousPeriodName,
                     FontSize = 16,
                     TextColor = Color.Gray,
                     HorizontalTextAlignment = TextAlignment.Center
@@ -221,7 +220,7 @@ namespace GarbeRex.Controls.TableView.SocialActivities
         /// </summary>
         private double CalculateGrowth(double previousValue, double currentValue)
         {
-            return (previousValue > 0.01) ? ((currentValue - previousValue) / (double)previousValue) : 0;
+            return (previousValue > 0.01) ? ((currentValue - previousValue) / previousValue) : 0;
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace GarbeRex.Controls.TableView.SocialActivities
             /// </summary>
             public DataModel(Dictionary<string, IList<CategoryActivities>> distribution)
             {
-                Dictionary<int, CategoryTreeMapItem> menuItems = new Dictionary<int, CategoryTreeMapItem>();
+                Dictionary<int, CategoryTreeMapItem> itemsByCategory = new Dictionary<int, CategoryTreeMapItem>();
 
                 foreach (var kvp in distribution)
                 {
@@ -57,24 +57,24 @@ namespace GarbeRex.Controls.TableView.SocialActivities
                     {
                         if (item.Category != null)
                         {
-                            if (!menuItems.ContainsKey(item.CategoryId))
+                            if (!itemsByCategory.ContainsKey(item.CategoryId))
                             {
                                 // The name and category are taken from the first entry seen for
                                 // each id.
-                                menuItems.Add(item.CategoryId, new CategoryTreeMapItem()
+                                itemsByCategory.Add(item.CategoryId, new CategoryTreeMapItem()
                                 {
                                     Name = item.Category.Name,
                                     Value = 0,
                                     Category = item.Category
                                 });
                             }
-                            menuItems[item.CategoryId].Value += item.Activities;
+                            itemsByCategory[item.CategoryId].Value += item.Activities;
                         }
                     }
                 }
 
                 // Categories with a total of 0 are dropped, so no empty tile is drawn.
-                TreeMapItems = new ObservableCollection<CategoryTreeMapItem>(menuItems.Values.Where(i => i.Value > 0));
+                TreeMapItems = new ObservableCollection<CategoryTreeMapItem>(itemsByCategory.Values.Where(i => i.Value > 0));
             }
         }
 
@@ -94,11 +94,11 @@ namespace GarbeRex.Controls.TableView.SocialActivities
 
         public TVSATreeMap(Dictionary<string, IList<CategoryActivities>> distribution)
         {
-            Margin = GarbeRex.Styles.FormStyles.ListItemMargin();
+            Margin = FormStyles.ListItemMargin();
             Cell = new Grid();
             Content = Cell;
             Cell.SetDynamicResource(BackgroundColorProperty, "SectionCellBackgroundColor");
-            Cell.Padding = new Thickness(GarbeRex.Styles.FormStyles.HorizontalCellPadding, GarbeRex.Styles.FormStyles.VerticalListPadding);
+            Cell.Padding = new Thickness(FormStyles.HorizontalCellPadding, FormStyles.VerticalListPadding);
             Cell.RowSpacing = 0;
             Cell.RowDefinitions = new RowDefinitionCollection()
             {
