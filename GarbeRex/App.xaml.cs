@@ -39,11 +39,10 @@ namespace GarbeRex
                 phoneFeatureService = value;
                 // The setter rebuilds the shared web user agent each time, so it must be assigned
                 // a non-null service before any web request relies on WebService.UserAgent.
-                string tempUserAgent = "RenveVan/" + phoneFeatureService.GetPackageVersion(false);
-                string HWVersion = phoneFeatureService.GetHardwareVersion();
-                string SWVersion = phoneFeatureService.GetSoftwareVersion();
+                string hardwareVersion = phoneFeatureService.GetHardwareVersion();
+                string softwareVersion = phoneFeatureService.GetSoftwareVersion();
                 // Resulting form: "RenveVan/<package version> (<hardware>; <software>)".
-                WebService.UserAgent = $"{tempUserAgent} ({HWVersion}; {SWVersion})";
+                WebService.UserAgent = $"RenveVan/{phoneFeatureService.GetPackageVersion(false)} ({hardwareVersion}; {softwareVersion})";
             }
         }
 
@@ -101,7 +100,7 @@ namespace GarbeRex
                 // conversion to T; a plain cast would fail on it.
                 if (value.GetType() == typeof(OnPlatform<T>))
                 {
-                    return ((OnPlatform<T>)value);
+                    return (OnPlatform<T>)value;
                 }
                 else
                 {
@@ -112,7 +111,7 @@ namespace GarbeRex
             {
                 // Any failure, whether a missing key or a value not assignable to T, yields
                 // default(T), so value-type callers get zero or false rather than an exception.
-                return (default(T));
+                return default(T);
             }
         }
     }
@@ -124,7 +123,7 @@ namespace GarbeRex
         /// One shared slot for every view: each Set overwrites the previous parameter, and Get
         /// casts without checking, so the reader must ask for the type the last setter stored.
         /// </summary>
-        static object viewObject;
+        static object sharedParameter;
         public string SkillBaseUri { get; set; }
 
         public static LBDispatcher GetInstance()
@@ -138,12 +137,12 @@ namespace GarbeRex
 
         public static T GetParameter<T>()
         {
-            return (T)viewObject;
+            return (T)sharedParameter;
         }
 
         public static void SetParameter(object parameter)
         {
-            viewObject = parameter;
+            sharedParameter = parameter;
         }
 
         public void ShowDistrict(RenveVan.Data.District district)

@@ -44,7 +44,7 @@ namespace GarbeRex.Controls
 
             // Dynamic resource so a theme change recolours existing cells; the binding below takes
             // over only when questions are unanswered.
-            cellLayout.SetDynamicResource(VisualElement.BackgroundColorProperty, nameof(AppProps.CalendarEventBackgroundColor));
+            cellLayout.SetDynamicResource(VisualElement.BackgroundColorProperty, AppProps.CalendarEventBackgroundColor);
 
             if (calendarEvent == null)
                 return cellLayout;
@@ -99,12 +99,12 @@ namespace GarbeRex.Controls
             grid.Children.Add(GetDetails(calendarEvent),2,1);
 
             //followed icon
-            var followingImage = new Image();
-            followingImage.SetBinding(Image.SourceProperty, new Binding("Self",
+            var statusImage = new Image();
+            statusImage.SetBinding(Image.SourceProperty, new Binding("Self",
                 converter: new ValueConverters.EventToStatusConverter()));
             // Hidden from screen readers; the status is spoken in the details help text instead.
-            AutomationProperties.SetIsInAccessibleTree(followingImage, false);
-            grid.Children.Add(followingImage,3,1);
+            AutomationProperties.SetIsInAccessibleTree(statusImage, false);
+            grid.Children.Add(statusImage,3,1);
 
             cellLayout.Children.Add(grid);
 
@@ -116,12 +116,11 @@ namespace GarbeRex.Controls
             }
             else
             {
-                var eventEffectView = new SfEffectsView
+                return new SfEffectsView
                 {
                     Style = App.LookupResource<Style>("EffectTouchFeedback"),
                     Content = cellLayout
                 };
-                return eventEffectView;
             }
         }
 
@@ -164,13 +163,13 @@ namespace GarbeRex.Controls
         {
             // Row heights per platform: 25 and 17 on iOS, 33 and 20 elsewhere, matching the 24 and
             // 12 font sizes.
-            var day = Device.RuntimePlatform == Device.iOS ? 25 : 33;
-            var month = Device.RuntimePlatform == Device.iOS ? 17 : 20;
+            var dayRowHeight = Device.RuntimePlatform == Device.iOS ? 25 : 33;
+            var monthRowHeight = Device.RuntimePlatform == Device.iOS ? 17 : 20;
 
             Grid dateLayout = new Grid();
 
-            dateLayout.RowDefinitions.Add(new RowDefinition { Height = day });
-            dateLayout.RowDefinitions.Add(new RowDefinition { Height = month });
+            dateLayout.RowDefinitions.Add(new RowDefinition { Height = dayRowHeight });
+            dateLayout.RowDefinitions.Add(new RowDefinition { Height = monthRowHeight });
 
             var dayLabel = new Label
             {
@@ -194,7 +193,7 @@ namespace GarbeRex.Controls
             AutomationProperties.SetIsInAccessibleTree(monthLabel, false);
             dateLayout.Children.Add(monthLabel,0,1);
 
-            var monthBox = new StackLayout
+            return new StackLayout
             {
                 BackgroundColor = Color.FromHex("#61000000"),
                 Padding = new Thickness(Device.RuntimePlatform == Device.iOS ? 12 : 5),
@@ -203,8 +202,6 @@ namespace GarbeRex.Controls
                     dateLayout
                 }
             };
-
-            return monthBox;
         }
 
         Layout<View> GetDetails(CalendarEvent calendarEvent)
@@ -231,9 +228,9 @@ namespace GarbeRex.Controls
             }
             details.Children.Add(eventTitle);
 
-            var eventType = new Label { Text = calendarEvent.DateShort, FontSize = textFontSize };
-            eventType.SetDynamicResource(Label.TextColorProperty, nameof(AppProps.SectionCellSecondaryTextColor));
-            details.Children.Add(eventType);
+            var dateLabel = new Label { Text = calendarEvent.DateShort, FontSize = textFontSize };
+            dateLabel.SetDynamicResource(Label.TextColorProperty, AppProps.SectionCellSecondaryTextColor);
+            details.Children.Add(dateLabel);
 
             var closeLabel = new Label
             {
@@ -241,24 +238,24 @@ namespace GarbeRex.Controls
                 TextColor = Color.DarkOrange,
                 FontSize = smallerFontSize
             };
-            ValueConverters.SubscriptionToBooleanConverter reverseConverter = new ValueConverters.SubscriptionToBooleanConverter();
+            ValueConverters.SubscriptionToBooleanConverter registrationClosedConverter = new ValueConverters.SubscriptionToBooleanConverter();
             // Visible only when the converter reports registration as closed for this event.
-            closeLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Self", converter: reverseConverter));
+            closeLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Self", converter: registrationClosedConverter));
             details.Children.Add(closeLabel);
 
             if (!string.IsNullOrEmpty(calendarEvent.Organizer))
             {
-                var organizerType = new Label
+                var organizerLabel = new Label
                 {
                     Text = calendarEvent.Organizer,
                     FontSize = textFontSize
                 };
-                organizerType.SetDynamicResource(Label.TextColorProperty, nameof(AppProps.SectionCellSecondaryTextColor));
+                organizerLabel.SetDynamicResource(Label.TextColorProperty, AppProps.SectionCellSecondaryTextColor);
                 // Parameter true reverses the converter, so the organizer shows only while the
                 // closed notice is hidden.
-                organizerType.SetBinding(VisualElement.IsVisibleProperty, new Binding("Self", converter: new ValueConverters.SubscriptionToBooleanConverter(), 
+                organizerLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Self", converter: new ValueConverters.SubscriptionToBooleanConverter(), 
                     converterParameter: true));
-                details.Children.Add(organizerType);
+                details.Children.Add(organizerLabel);
             }
 
             //make the whole cell accessible
@@ -272,9 +269,9 @@ namespace GarbeRex.Controls
             }
             ValueConverters.EventToStatusConverter statusConverter =
                 new ValueConverters.EventToStatusConverter();
-            eventHelpString += $". {(string)statusConverter.Convert(calendarEvent, typeof(string), null, null)}";
+            eventHelpString += $". {statusConverter.Convert(calendarEvent, typeof(string), null, null)}";
             // Uses the same converter as the visible notice so speech and display agree.
-            if ((bool)reverseConverter.Convert(calendarEvent, typeof (bool), null, null))
+            if ((bool)registrationClosedConverter.Convert(calendarEvent, typeof (bool), null, null))
             {
                 eventHelpString += $". {Localize.Translate("Accessibility.Helper.Beware")} " +
                                    $"{Localize.Translate("Calendar.RegistrationClosed")}";

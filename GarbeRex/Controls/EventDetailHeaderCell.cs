@@ -36,9 +36,9 @@ namespace GarbeRex.Controls
                 TextColor = Color.DarkOrange,
                 FontSize = textFontSize
             };
-            ValueConverters.SubscriptionToBooleanConverter reverseConverter = new ValueConverters.SubscriptionToBooleanConverter();
+            ValueConverters.SubscriptionToBooleanConverter registrationClosedConverter = new ValueConverters.SubscriptionToBooleanConverter();
             closeLabel.SetBinding(VisualElement.IsVisibleProperty,
-                new Binding("Self", converter: reverseConverter, source: calendarEvent));
+                new Binding("Self", converter: registrationClosedConverter, source: calendarEvent));
             //kept here so the style of text is the same
             //another binding to hide this if regirstration is close
             details.Children.Add(closeLabel);

@@ -39,12 +39,12 @@ namespace GarbeRex.Controls
 			if (App.CurrentMember == null) return;
 			Shell.Current.FlyoutIsPresented = false;
 			var viewModel = new PersonViewModel(App.PhoneFeatureService, App.Service, App.CurrentMember, true);
-			var p = new PersonPage
+			var personPage = new PersonPage
 			{
 				HasClubNavigation = true,
 				BindingContext = viewModel,
 			};
-			Navigation.PushAsync(p);
+			Navigation.PushAsync(personPage);
 		}
 	}
 }

@@ -22,18 +22,16 @@ namespace GarbeRex.Controls
             var accessibilitySizeConverter = new AccessibilitySizeConverter();
             // Converts a base size of 16 through AccessibilitySizeConverter, so the iOS header
             // font follows the converter's result instead of a fixed size.
-            var converted = (double)accessibilitySizeConverter.Convert(null, typeof(double), "16", null);
+            var fontSize = (double)accessibilitySizeConverter.Convert(null, typeof(double), "16", null);
 
             var titleLabel = new Label
             {
-                FontSize = converted,
+                FontSize = fontSize,
                 FontAttributes = FontAttributes.Bold,
                 VerticalTextAlignment = TextAlignment.End
             };
 
             titleLabel.SetBinding(Label.TextProperty, "Title");
-
-            FormStyles.ListItemPadding();
 
             var grid = new Grid
             {

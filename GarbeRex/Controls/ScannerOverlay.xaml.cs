@@ -97,7 +97,7 @@ namespace GarbeRex.Controls
                 uxFeedback.Children.Clear();
                 uxFeedback.Children.Add(new Label()
                 {
-                    Text = $"{"Scanner.Message.Default".Translate()}",
+                    Text = "Scanner.Message.Default".Translate(),
                     FontSize = 24,
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Center

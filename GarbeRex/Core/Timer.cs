@@ -6,13 +6,13 @@ namespace GarbeRex.Core
 {
     public class Timer
     {
-        private readonly TimeSpan timespan;
+        private readonly TimeSpan interval;
         private readonly Action callback;
         private CancellationTokenSource cancellation;
 
-        public Timer(TimeSpan timespan, Action callback)
+        public Timer(TimeSpan interval, Action callback)
         {
-            this.timespan = timespan;
+            this.interval = interval;
             this.callback = callback;
             this.cancellation = new CancellationTokenSource();
         }
@@ -24,7 +24,7 @@ namespace GarbeRex.Core
             CancellationTokenSource cts = this.cancellation; // safe copy
             // Runs on the Xamarin.Forms timer; returning false ends the repetition at the next
             // tick after Stop.
-            Device.StartTimer(this.timespan, () => {
+            Device.StartTimer(this.interval, () => {
                 if (cts.IsCancellationRequested) return false;
                 this.callback.Invoke();
                 return true;

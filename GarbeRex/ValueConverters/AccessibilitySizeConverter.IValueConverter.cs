@@ -16,7 +16,7 @@ namespace GarbeRex.ValueConverters
 
             if (parameters.Length > 1)
             {
-                size = Device.RuntimePlatform == "iOS" ? parameters[0] : parameters[1];
+                size = Device.RuntimePlatform == Device.iOS ? parameters[0] : parameters[1];
             }
 
             return float.Parse(size) * App.PhoneFeatureService.AccessibilitySizeFactor;

@@ -22,7 +22,7 @@ namespace GarbeRex.ValueConverters
                 return Color.FromHex("FABF0C");
             }
 
-            return App.LookupResource<Color>("CalendarEventBackgroundColor");
+            return App.LookupResource<Color>(AppProps.CalendarEventBackgroundColor);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -29,11 +29,10 @@ namespace GarbeRex.ValueConverters
             // human-readable date.
             var information = generateAccessibleDate ? folderFile.Date.ToLongDateString() : folderFile.DateHuman;
 
-            if (folderFile is File)
+            if (folderFile is File file)
             {
                 information += ", ";
 
-                var file = folderFile as File;
                 // Bytes are rounded to whole KiB with a floor of 1, so a 10-byte file shows "1
                 // KiB".
                 var fileSize = Decimal.Round((decimal)file.Size / 1024, 0);

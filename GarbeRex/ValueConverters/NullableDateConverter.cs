@@ -47,9 +47,9 @@ namespace GarbeRex.ValueConverters
 
             string stringValue = value as string;
             // Expects "yyyy-MM-dd"; anything not in three dash-separated parts counts as empty.
-            var datePart = stringValue.Split('-');
+            var dateParts = stringValue.Split('-');
 
-            if (datePart.Length != 3)
+            if (dateParts.Length != 3)
             {
                 if (!AllowEmpty)
                 {
@@ -59,19 +59,19 @@ namespace GarbeRex.ValueConverters
                 return emptyDate;
             }
 
-            string day = datePart[2];
+            string day = dateParts[2];
             string month = string.Empty;
 
             foreach (KeyValuePair<string, string> currentMonth in Months)
             {
-                if (currentMonth.Value.Equals(datePart[1]))
+                if (currentMonth.Value.Equals(dateParts[1]))
                 {
                     month = currentMonth.Key;
                     break;
                 }
             }
 
-            string year = datePart[0];
+            string year = dateParts[0];
             // Year "1000" stands for an unknown year, and ConvertBack writes it back the same way.
             if (year.Equals("1000"))
             {

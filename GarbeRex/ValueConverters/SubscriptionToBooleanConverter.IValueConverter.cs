@@ -18,7 +18,7 @@ namespace GarbeRex.ValueConverters
             }
 
             // Turn around labels if required
-            if (parameterInvert is bool && (bool)parameterInvert)
+            if (parameterInvert is true)
             {
                 visible = !visible;
             }
