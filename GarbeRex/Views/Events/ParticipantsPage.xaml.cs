@@ -7,6 +7,7 @@ using RenveVan.ViewModels.Events;
 using RenveVan.ViewModels.Persons;
 using GarbeRex.ValueConverters;
 using GarbeRex.Views.Persons;
+using Syncfusion.DataSource;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
