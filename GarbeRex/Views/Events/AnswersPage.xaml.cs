@@ -98,7 +98,6 @@ namespace GarbeRex.Views.Events
 
         void InitializeTableView()
         {
-            new TableRoot();
             tableView.BatchBegin();
 
             // Create question answer list
@@ -280,14 +279,13 @@ namespace GarbeRex.Views.Events
                             checkboxSection = new TVTableSection(true) { Title = questionAnswer.Text };
                             tableView.Insert(insertPosition++, checkboxSection);
                         }
-                        QuestionAnswer answer = questionAnswer;
                         foreach (string val in questionAnswer.Choices)
                         {
                             bool? state = questionAnswer.GetState(val);
                             var switchCell = new TVSwitchCell(false)
                             {
                                 Text = val,
-                                Tag = answer
+                                Tag = questionAnswer
                             };
                             switchCell.IsOn = state;
                             switchCell.SetBinding(TVSwitchCell.IsEnabledProperty, new Binding() { Source = this, Path = "IsEditing"});

@@ -88,8 +88,8 @@ namespace GarbeRex.Views.Events
 
         public void ShowEventDetails(CalendarEvent calendarEvent)
         {
-            var uxPage = new EventPage() { BindingContext = new CalendarEventViewModel(App.PhoneFeatureService, App.Service, calendarEvent) };
-            this.Navigation.PushAsync(uxPage);
+            var eventPage = new EventPage() { BindingContext = new CalendarEventViewModel(App.PhoneFeatureService, App.Service, calendarEvent) };
+            this.Navigation.PushAsync(eventPage);
         }
 
         protected override void OnAppearing()

@@ -15,8 +15,7 @@ namespace GarbeRex.Views.Events
         /// </summary>
         private void InitializeComponent()
         {
-            CreateEventPage createEventPageReference = this;
-            createEventPageReference.SetValue(
+            SetValue(
                 global::Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.ModalPresentationStyleProperty,
                 global::Xamarin.Forms.PlatformConfiguration.iOSSpecific.UIModalPresentationStyle.PageSheet);
 
@@ -245,7 +244,7 @@ namespace GarbeRex.Views.Events
                 }
             };
 
-            ((global::Xamarin.Forms.Editor)inputDescription.InputView).SetBinding(global::Xamarin.Forms.Editor.TextProperty, new global::Xamarin.Forms.Binding("Event.Description", BindingMode.TwoWay));
+            inputDescription.InputView.SetBinding(global::Xamarin.Forms.Editor.TextProperty, new global::Xamarin.Forms.Binding("Event.Description", BindingMode.TwoWay));
 
             tabGeneral.Children.Add(inputDescription);
             ScrollView scrollGeneral = new ScrollView()
@@ -429,7 +428,7 @@ namespace GarbeRex.Views.Events
         {
             // ProvideValue gets null because the page passes no service provider when translating
             // a key.
-            return (string)((global::Xamarin.Forms.Xaml.IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

@@ -36,9 +36,9 @@ namespace GarbeRex.Views.Events
         /// </summary>
         private int numberOfStandardSections;
 
-        private ParticipantsPage participantsView;
+        private ParticipantsPage participantsPage;
 
-        private String InvitationFromPage;
+        private string invitationSource;
 
         public EventPage()
         {
@@ -322,12 +322,12 @@ namespace GarbeRex.Views.Events
             // Links
             if (calendarEvent.Links != null)
             {
-                var t = 1;
+                var linkNumber = 1;
                 foreach (var link in calendarEvent.Links)
                 {
                     linkSection.Add(new TVTextCell(false)
                     {
-                        Text = "[" + (t++) + "] " + link.Title,
+                        Text = "[" + (linkNumber++) + "] " + link.Title,
                         Detail = link.Uri,
                         Command = new Command(() =>
                         {
@@ -416,8 +416,7 @@ namespace GarbeRex.Views.Events
 
             // The padding section always comes last and is counted as standard, so inserts at
             // POSITION_ANSWERS never go after it.
-            var padding = new TVTablePaddingSection();
-            tableView.Add(padding);
+            tableView.Add(new TVTablePaddingSection());
             numberOfStandardSections++;
 
             // Load answers and guestpersons
@@ -590,22 +589,22 @@ namespace GarbeRex.Views.Events
                         App.PhoneFeatureService.Notify(text);
                         return;
                     }
-                    var viewModel = new AnswersViewModel(App.PhoneFeatureService, App.Service, this.viewModel.CalendarEvent, person);
-                    viewModel.Error += (sender, e) =>
+                    var answersViewModel = new AnswersViewModel(App.PhoneFeatureService, App.Service, this.viewModel.CalendarEvent, person);
+                    answersViewModel.Error += (sender, e) =>
                     {
                         var text = Localization.Localize.Translate("Event.Error.FetchRegistration");
                         App.PhoneFeatureService.Notify(text);
                     };
-                    viewModel.FetchRegistrationAndAnswersCompleted += (sender, e) =>
+                    answersViewModel.FetchRegistrationAndAnswersCompleted += (sender, e) =>
                     {
                         var page = new AnswersPage(this.viewModel.CalendarEvent.RegistrationEnabled ? AnswersPage.Mode.ForceModification : AnswersPage.Mode.EnableModification)
                         {
-                            BindingContext = viewModel
+                            BindingContext = answersViewModel
                         };
 
                         Navigation.PushAsync(page);
                     };
-                    viewModel.FetchRegistrationAndAnswers();
+                    answersViewModel.FetchRegistrationAndAnswers();
                 });
 
                 section.Add(cell);
@@ -615,7 +614,7 @@ namespace GarbeRex.Views.Events
                 Text = Localization.Localize.Translate("Event.Action.InviteAnotherPerson"),
                 Command = new Command(s =>
                 {
-                    InvitationFromPage = "DETAIL";
+                    invitationSource = "DETAIL";
                     InviteMember(s, null);
                 })
             });
@@ -627,11 +626,9 @@ namespace GarbeRex.Views.Events
 
         public async void OnShare()
         {
-            List<string> buttons = new List<string>();
             var addToCalendar = Localization.Localize.Translate("Event.Action.AddToCalendar");
-            buttons.Add(addToCalendar);
 
-            var action = await DisplayActionSheet(null, Localization.Localize.Translate("Action.Cancel"), null, buttons.ToArray());
+            var action = await DisplayActionSheet(null, Localization.Localize.Translate("Action.Cancel"), null, addToCalendar);
             if (action == addToCalendar)
             {
                 App.PhoneFeatureService.AddToCalendar(viewModel.CalendarEvent);
@@ -682,7 +679,7 @@ namespace GarbeRex.Views.Events
             } else if (sender == uxRSVPYes && !status.Equals("YES"))
             {
                 MessagingCenter.Send<object, CalendarEvent>(this, "ACCEPT", viewModel.CalendarEvent);
-                msg = Localization.Localize.Translate("Event.Accepted"); ;
+                msg = Localization.Localize.Translate("Event.Accepted");
             }
             if (msg != null)
             {
@@ -693,7 +690,7 @@ namespace GarbeRex.Views.Events
         private void OnFetchMembers()
         {
             bool canInvite = viewModel.CalendarEvent.CanInviteMember || viewModel.CalendarEvent.CanInviteGuest || viewModel.CalendarEvent.CanInvitePartner;
-            participantsView = new ParticipantsPage(canInvite, viewModel.CalendarEvent.IsReviewer, viewModel.CalendarEvent.HasQuestions)
+            participantsPage = new ParticipantsPage(canInvite, viewModel.CalendarEvent.IsReviewer, viewModel.CalendarEvent.HasQuestions)
             {
                 Title = Localize.Translate("Event.Attendances"),
                 BindingContext = new ParticipantsViewModel(App.PhoneFeatureService)
@@ -701,26 +698,26 @@ namespace GarbeRex.Views.Events
                     IsBusy = true
                 }
             };
-            participantsView.OnAddMember += InviteMember;
-            participantsView.OnSelectMember += OnMemberSelected;
+            participantsPage.OnAddMember += InviteMember;
+            participantsPage.OnSelectMember += OnMemberSelected;
             if (viewModel.CalendarEvent.HasQuestions)
             {
-                participantsView.OnTapStatistics += ShowStatistics;
+                participantsPage.OnTapStatistics += ShowStatistics;
             }
-            Navigation.PushAsync(participantsView);
+            Navigation.PushAsync(participantsPage);
             viewModel.FetchParticipants();
         }
 
         private void OnFetchParticipantsCompleted(object sender, EventArgs e)
         {
-            // This relies on OnFetchMembers having created participantsView before
+            // This relies on OnFetchMembers having created participantsPage before
             // FetchParticipants completes.
-            var pageViewModel = participantsView.BindingContext as ParticipantsViewModel;
+            var pageViewModel = participantsPage.BindingContext as ParticipantsViewModel;
             pageViewModel.IsBusy = false;
             if (viewModel.Members != null)
             {
-                InvitationFromPage = "PARTICIPANTS";
-                participantsView.Title = Localization.Localize.Translate("Participants.Filter.Attendance.Present");
+                invitationSource = "PARTICIPANTS";
+                participantsPage.Title = Localization.Localize.Translate("Participants.Filter.Attendance.Present");
                 pageViewModel.FilteredMembers = viewModel.Members;
             }
             else
@@ -784,10 +781,10 @@ namespace GarbeRex.Views.Events
         private async void OnMemberInvited(object sender, MemberEventArgs e)
         {
             await Navigation.PopAsync();
-            // InvitationFromPage must be set before an invitation completes, or Equals throws on
+            // invitationSource must be set before an invitation completes, or Equals throws on
             // null. It is set when inviting from the details section or after the participants are
             // loaded.
-            if(InvitationFromPage.Equals("PARTICIPANTS"))
+            if(invitationSource.Equals("PARTICIPANTS"))
             {
                 OnFetchMembers();
             } else
@@ -803,7 +800,7 @@ namespace GarbeRex.Views.Events
             // no further event allowed
             viewModel.CalendarEvent.CanInvitePartner = false;
             await Navigation.PopAsync();
-            if (InvitationFromPage.Equals("PARTICIPANTS"))
+            if (invitationSource.Equals("PARTICIPANTS"))
             {
                 OnFetchMembers();
             }
@@ -818,7 +815,7 @@ namespace GarbeRex.Views.Events
         private async void OnGuestInvited(object sender, MemberEventArgs e)
         {
             await Navigation.PopAsync();
-            if (InvitationFromPage.Equals("PARTICIPANTS"))
+            if (invitationSource.Equals("PARTICIPANTS"))
             {
                 OnFetchMembers();
             }
@@ -1012,7 +1009,7 @@ namespace GarbeRex.Views.Events
                     propertyType = PropertyViewModel.PropertyType.Numeric;
                     // Numeric answers open as a number. Text that does not parse, and an empty
                     // answer, both become "0".
-                    if (!int.TryParse(value, out int iNumber))
+                    if (!int.TryParse(value, out _))
                     {
                         // Set value to null or zero, if value could not be translated into an integer.
                         // If null, no "Remove"-Field will be added on Edit-Screen.

@@ -15,17 +15,17 @@ namespace GarbeRex.Views.Events
             {
                 Thickness xamlListHeaderPadding = FormStyles.XamlListHeaderPadding;
 
-                Grid SfListViewBackground = new Grid();
-                SfListViewBackground.Padding = xamlListHeaderPadding;
+                Grid headerGrid = new Grid();
+                headerGrid.Padding = xamlListHeaderPadding;
                 // A dynamic resource, so the header follows theme changes made after the template
                 // is built.
-                SfListViewBackground.SetDynamicResource(VisualElement.BackgroundColorProperty, "SfListViewBackground");
+                headerGrid.SetDynamicResource(VisualElement.BackgroundColorProperty, "SfListViewBackground");
                 ColumnDefinition item = new ColumnDefinition();
                 item.Width = new GridLength(1, GridUnitType.Star);
-                SfListViewBackground.ColumnDefinitions.Add(item);
+                headerGrid.ColumnDefinitions.Add(item);
 
-                Label KeyLabel = new Label();
-                KeyLabel.SetBinding(Label.TextProperty, new Binding("Key"));
+                Label keyLabel = new Label();
+                keyLabel.SetBinding(Label.TextProperty, new Binding("Key"));
 
                 object converter;
                 // Looks up the page's resources first and falls back to the application's, so a
@@ -37,13 +37,13 @@ namespace GarbeRex.Views.Events
                 // The binding source is the header's own context, and "16" is the converter
                 // parameter; if no AccessibilitySize converter is found in either dictionary, the
                 // context object itself is bound as font size.
-                KeyLabel.SetBinding(Label.FontSizeProperty, new Binding(".", BindingMode.Default, converter as IValueConverter, "16"));
-                KeyLabel.SetValue(Label.FontAttributesProperty, new FontAttributesConverter().ConvertFromInvariantString("Bold"));
-                KeyLabel.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("End"));
-                SfListViewBackground.Children.Add(KeyLabel);
+                keyLabel.SetBinding(Label.FontSizeProperty, new Binding(".", BindingMode.Default, converter as IValueConverter, "16"));
+                keyLabel.SetValue(Label.FontAttributesProperty, new FontAttributesConverter().ConvertFromInvariantString("Bold"));
+                keyLabel.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("End"));
+                headerGrid.Children.Add(keyLabel);
 
                 ViewCell cell = new ViewCell();
-                cell.View = SfListViewBackground;
+                cell.View = headerGrid;
                 return cell;
             });
         }

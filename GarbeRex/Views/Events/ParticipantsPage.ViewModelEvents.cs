@@ -15,7 +15,7 @@ namespace GarbeRex.Views.Events
         /// Handles view model property changes; only "Members" is acted on, and other property
         /// names are ignored.
         /// </summary>
-        void OnMyPropertyChanged(System.Object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        void OnViewModelPropertyChanged(System.Object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             switch (e.PropertyName)
             {
@@ -26,7 +26,7 @@ namespace GarbeRex.Views.Events
                     ListView.ItemsSource = viewModel.Members;
                     GroupedListView.ItemsSource = viewModel.Members;
 
-                    switch (SelectedFilter)
+                    switch (selectedFilter)
                     {
                         case "ABSENT":
                             Title = Localize.Translate("Participants.Filter.Attendance.Absent");
@@ -41,10 +41,10 @@ namespace GarbeRex.Views.Events
                             break;
                     }
 
-                    Int32 iCount = viewModel.Members.Count;
+                    int memberCount = viewModel.Members.Count;
                     // A count of exactly 80 gets a ">" prefix, so 80 members shows "(>80)" while
                     // 79 shows "(79)".
-                    Title += " (" + (iCount == 80 ? ">" + iCount.ToString() : iCount.ToString()) + ")";
+                    Title += " (" + (memberCount == ParticipantsViewModel.MaxUnknownMembers ? ">" + memberCount.ToString() : memberCount.ToString()) + ")";
 
                     break;
             }

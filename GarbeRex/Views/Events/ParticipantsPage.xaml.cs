@@ -22,7 +22,7 @@ namespace GarbeRex.Views.Events
 		private ParticipantsViewModel viewModel;
 
 		private DateTime lastTap=DateTime.MinValue;
-		private string SelectedFilter="PRESENT";
+		private string selectedFilter="PRESENT";
 
 		public ParticipantsPage(bool showAddPerson, bool isReviewer, bool showStatistics)
 		{
@@ -113,7 +113,7 @@ namespace GarbeRex.Views.Events
 
 			// Subscribes on every binding change without unsubscribing, so reassigning the same
 			// view model adds another handler.
-			viewModel.PropertyChanged+=OnMyPropertyChanged;
+			viewModel.PropertyChanged+=OnViewModelPropertyChanged;
 		}
 
 		private void TabChanged(string source)
@@ -130,10 +130,10 @@ namespace GarbeRex.Views.Events
 			foreach (Label tabLabel in new[] { uxLabelPresent,uxLabelAbsent,uxLabelUnknown })
 				tabLabel.TextColor=Color.FromHex("#a1a1a1");
 
-			SelectedFilter=source;
+			selectedFilter=source;
 			Label currentTabLabel;
 			// Any value other than ABSENT or UNKNOWN falls back to the present tab, filter 0.
-			switch (SelectedFilter)
+			switch (selectedFilter)
 			{
 				case "ABSENT":
 				uxImageAbsent.Source="Participants_AbsentActive";
@@ -160,7 +160,7 @@ namespace GarbeRex.Views.Events
 		{
 			viewModel.IsGroupedByClub=!viewModel.IsGroupedByClub;
 			// Re-applies the current tab's filter so the list matches the new grouping mode.
-			TabChanged(SelectedFilter);
+			TabChanged(selectedFilter);
 
 			if (viewModel.IsGroupedByClub)
 			{
@@ -259,7 +259,7 @@ namespace GarbeRex.Views.Events
 				return;
 
 			// Tag carries the active tab so handlers know which status list the member came from.
-			OnSelectMember?.Invoke(this,new MemberEventArgs(member) { Tag=SelectedFilter });
+			OnSelectMember?.Invoke(this,new MemberEventArgs(member) { Tag=selectedFilter });
 			// Clearing the selection lets the same member be selected again to raise the event
 			// once more.
 			changedList.SelectedItems.Clear();

@@ -61,7 +61,7 @@ namespace GarbeRex.Views.Persons
             clearHistory = new ToolbarItem(Localization.Localize.Translate("Directory.Action.ClearHistory"), "", OnClearHistory);
 
             // De la geschiedenis in de list view te tonen.
-            History.ItemsSource = viewModel.RecentMembers;
+            HistoryListView.ItemsSource = viewModel.RecentMembers;
 
             // Verwerkt de zoekresultaten.
             viewModel.SearchCompleted += (sender, e) =>
@@ -107,7 +107,7 @@ namespace GarbeRex.Views.Persons
                 ShowMemberDetails(e.Member);
 
                 // Laat geen selecties achter, anders kan er niets opnieuw worden geselecteerd.
-                History.SelectedItems.Clear();
+                HistoryListView.SelectedItems.Clear();
             };
 
             viewModel.Error += (sender, e) => DisplayAlert(Localization.Localize.Translate("Dialog.Error.Title"), e.Exception.Message, "OK");
@@ -129,7 +129,7 @@ namespace GarbeRex.Views.Persons
         {
             // The toolbar is rebuilt only while history is shown, with the clear action present
             // only when there are recent members.
-            if (History.IsVisible)
+            if (HistoryListView.IsVisible)
             {
                 // De pagina wordt weer actief.
                 ToolbarItems.Clear();
@@ -149,7 +149,7 @@ namespace GarbeRex.Views.Persons
             ToolbarItems.Clear();
             if (!string.IsNullOrEmpty(e.NewTextValue))
             {
-                History.IsVisible = false;
+                HistoryListView.IsVisible = false;
                 ListView.IsVisible = true;
                 uxNoMatches.IsVisible = false;
                 viewModel.Search();
@@ -162,7 +162,7 @@ namespace GarbeRex.Views.Persons
                 }
                 ListView.IsVisible = false;
                 uxNoMatches.IsVisible = false;
-                History.IsVisible = true;
+                HistoryListView.IsVisible = true;
             }
         }
 
@@ -241,7 +241,7 @@ namespace GarbeRex.Views.Persons
             }
 
             // Laat geen selecties achter, anders kan er niet meer worden geselecteerd!
-            History.SelectedItems.Clear();
+            HistoryListView.SelectedItems.Clear();
         }
 
         private void OnClearHistory()
@@ -262,8 +262,8 @@ namespace GarbeRex.Views.Persons
 
             // The swipe is closed and the selection cleared so the row can be swiped or selected
             // again.
-            History.ResetSwipe(false);
-            History.SelectedItems.Clear();
+            HistoryListView.ResetSwipe(false);
+            HistoryListView.SelectedItems.Clear();
 
             // Once the last entry is removed the clear action no longer applies.
             if (viewModel.RecentMembers.Count == 0)

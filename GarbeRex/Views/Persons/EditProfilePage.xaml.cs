@@ -63,35 +63,30 @@ namespace GarbeRex.Views.Persons
 
         private void InitializeTableView()
         {
-            // Read property groups
-            var propertyGroups = viewModel.PropertyGroups;
-
             // Iterate through all groups
-            foreach (var propertyGroup in propertyGroups)
+            foreach (var propertyGroup in viewModel.PropertyGroups)
             {
                 // Each property group becomes one section, listed in the view model's order.
                 TVTableSection tableSection = new TVTableSection(true) { Title = propertyGroup.Title };
 
                 // Iterate through all properties of current group
-                foreach (Property p in propertyGroup.Properties)
+                foreach (Property property in propertyGroup.Properties)
                 { 
                     // Check for member properties
-                    if (p.Type == Property.PropertyType.Member)
+                    if (property.Type == Property.PropertyType.Member)
                     {
                         // Create member cell
-                        var member = p.Object as Member;
-                        var memberCell = new TVMemberCell(member);
-                        tableSection.Add(memberCell);
+                        tableSection.Add(new TVMemberCell(property.Object as Member));
                     }
                     else
                     {
                         // Create normal cell                         
-                        var cell = new TVTextCell(false) { Text = p.Name, Detail = p.Value, Tag = p, ShowEdit = p.CanEdit};
+                        var cell = new TVTextCell(false) { Text = property.Name, Detail = property.Value, Tag = property, ShowEdit = property.CanEdit};
                         // Only properties with a field name can be written back, since the field
                         // name is the key used to load and store the value.
-                        if (!String.IsNullOrEmpty(p.Field) && p.CanEdit == true)
+                        if (!String.IsNullOrEmpty(property.Field) && property.CanEdit == true)
                         {
-                            cell.Command = new Command(() => { EditTapped(cell as TVTextCell); });
+                            cell.Command = new Command(() => { EditTapped(cell); });
                             cell.EditTapped += (object sender, EventArgs e) => { EditTapped(sender as TVTextCell); };
                         }
                         tableSection.Add(cell);
@@ -109,13 +104,13 @@ namespace GarbeRex.Views.Persons
             Property property = cell.Tag as Property;
 
             // Create new view model
-            var eVM = new PropertyViewModel(App.PhoneFeatureService, App.Service, viewModel.Person, property.Field);
+            var propertyViewModel = new PropertyViewModel(App.PhoneFeatureService, App.Service, viewModel.Person, property.Field);
             // Saving waits until the editor page disappears, so the value is compared with the old
             // one and persisted only once per edit.
-            eVM.PersistAutomatically = false; // we have to handle timing ourselves here
+            propertyViewModel.PersistAutomatically = false; // we have to handle timing ourselves here
 
             // Add error callback            
-            eVM.Error += (object sender, ErrorEventArgs e)=>
+            propertyViewModel.Error += (object sender, ErrorEventArgs e)=>
             {
                 // Persist failures must clear the busy flag here, as the completion handler will
                 // not run.
@@ -126,23 +121,23 @@ namespace GarbeRex.Views.Persons
             switch (property.Type)
             {
                 case Property.PropertyType.Email: 
-                    eVM.Type = PropertyViewModel.PropertyType.Email;
+                    propertyViewModel.Type = PropertyViewModel.PropertyType.Email;
                     break;
                 case Property.PropertyType.Phone: 
-                    eVM.Type = PropertyViewModel.PropertyType.Telephone;
+                    propertyViewModel.Type = PropertyViewModel.PropertyType.Telephone;
                     break;
                 case Property.PropertyType.Address: 
-                    eVM.Type = PropertyViewModel.PropertyType.StructuredAddress;
+                    propertyViewModel.Type = PropertyViewModel.PropertyType.StructuredAddress;
                     break;
                 case Property.PropertyType.NullableYearDate: 
-                    eVM.Type = PropertyViewModel.PropertyType.NullableYearDate;
+                    propertyViewModel.Type = PropertyViewModel.PropertyType.NullableYearDate;
                     break;
                 default:
-                    eVM.Type = PropertyViewModel.PropertyType.Text;
+                    propertyViewModel.Type = PropertyViewModel.PropertyType.Text;
                     break;
             }
 
-            EditPropertyPage page = new EditPropertyPage() { Title = cell.Text, BindingContext = eVM };
+            EditPropertyPage page = new EditPropertyPage() { Title = cell.Text, BindingContext = propertyViewModel };
             page.Disappearing+= (object sender, EventArgs e) =>
             {
                 // Addresses are compared as whole component objects; every other type is compared
@@ -150,16 +145,17 @@ namespace GarbeRex.Views.Persons
                 if (property.Type != Property.PropertyType.Address)
                 {
                     var oldValue = property.Value != null ? property.Value.Trim() : String.Empty;
-                    var newValue = eVM.Value != null ? eVM.Value.Trim() : String.Empty;
+                    var newValue = propertyViewModel.Value != null ? propertyViewModel.Value.Trim() : String.Empty;
                     // An unchanged value never calls Persist, so IsBusy is left alone and no
                     // completion handler is attached.
                     if (!newValue.Equals(oldValue))
                     {
-                        // A new handler is attached on every changed save of this editor; eVM
-                        // belongs to one opening only, so handlers do not pile up across edits.
-                        eVM.PersistMemberPropertyCompleted += (object sender2, EventArgs e2) =>
+                        // A new handler is attached on every changed save of this editor;
+                        // propertyViewModel belongs to one opening only, so handlers do not pile
+                        // up across edits.
+                        propertyViewModel.PersistMemberPropertyCompleted += (object sender2, EventArgs e2) =>
                         {
-                            string newPropertyValue = eVM.Value;
+                            string newPropertyValue = propertyViewModel.Value;
                             // PartnerBirthday values arrive split by '-' with the year first; the
                             // cell shows day.month and adds the year only when it is not 1000, so
                             // 1000-05-17 shows 17.05 while 1980-05-17 shows 17.05.1980.
@@ -177,7 +173,7 @@ namespace GarbeRex.Views.Persons
                             Property newProperty = property.CloneWithValue(newPropertyValue);
 
                             // Set property
-                            viewModel.Person.SetProperty(property.Field, eVM.Value);
+                            viewModel.Person.SetProperty(property.Field, propertyViewModel.Value);
 
                             // Update cell
                             cell.Detail = newProperty.Value;
@@ -188,37 +184,37 @@ namespace GarbeRex.Views.Persons
                             viewModel.IsBusy = false;
                             // The new address still needs confirming; the inbox is told to reload,
                             // presumably to show the confirmation message.
-                            if (eVM.UpdateNeedsEmailConfirmation)
+                            if (propertyViewModel.UpdateNeedsEmailConfirmation)
                             {
                                 DisplayAlert(Localize.Translate("Dialog.Information.Title"), String.Format(Localize.Translate("Person.Warning.VALIDATE_EMAIL"), newProperty.Value), "OK");
                                 MessagingCenter.Send<Page>(this, "REFRESH_INBOX");
                             }
                         };
                         viewModel.IsBusy = true;
-                        eVM.Persist();
+                        propertyViewModel.Persist();
                     }
                 }
                 else
                 {
                     // Check if address differs from the old one's
                     Address address = (property.Field == "PrivateAddress") ? viewModel.Person.PrivateAddressComponents : viewModel.Person.BusinessAddressComponents;
-                    if (!eVM.Address.Equals(address))
+                    if (!propertyViewModel.Address.Equals(address))
                     {
-                        eVM.PersistMemberPropertyCompleted += (object sender2, EventArgs e2) => {
+                        propertyViewModel.PersistMemberPropertyCompleted += (object sender2, EventArgs e2) => {
 
                             // Create new property
-                            Property newProperty = property.CloneWithValue((eVM.Address as Address).Formatted);
+                            Property newProperty = property.CloneWithValue(propertyViewModel.Address.Formatted);
 
                             // Set property
                             if (property.Field == "PrivateAddress")
                             {
                                 viewModel.Person.PrivateAddress = newProperty.Value;
-                                viewModel.Person.PrivateAddressComponents = eVM.Address;
+                                viewModel.Person.PrivateAddressComponents = propertyViewModel.Address;
                             }
                             else
                             {
                                 viewModel.Person.BusinessAddress = newProperty.Value;
-                                viewModel.Person.BusinessAddressComponents = eVM.Address;
+                                viewModel.Person.BusinessAddressComponents = propertyViewModel.Address;
                             }
 
                             // Update cell
@@ -229,7 +225,7 @@ namespace GarbeRex.Views.Persons
                             
                         };
                         viewModel.IsBusy = true;
-                        eVM.Persist();
+                        propertyViewModel.Persist();
                     }
                 }
             };

@@ -54,8 +54,7 @@ namespace GarbeRex.Views.Persons {
 		public ICommand MoreInfoTapCommand { get; }
 		
 		void OnItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e) {
-			var i = e.ItemData;
-			Member member = i as Member;
+			Member member = e.ItemData as Member;
 			if(member is null) return;
 			// Only active members of type "MEMBER" open a profile; a null Type is let through.
 			if(member.Type != null && !(member.Type.Equals("MEMBER") && member.Active)) {
@@ -87,21 +86,21 @@ namespace GarbeRex.Views.Persons {
 		}
 
 		void OnMoreInfoTapped(object parameter) {
-			Member m = parameter as Member;
-			if(m is null) return;
+			Member member = parameter as Member;
+			if(member is null) return;
 			// Recorded before notifying so the pending item tap sees it.
 			lastTap = DateTime.Now;
-            App.PhoneFeatureService.Notify(m.AdditionalInformation["comment"]);
+            App.PhoneFeatureService.Notify(member.AdditionalInformation["comment"]);
         }
 
 		void OnMemberSelected(object sender, Syncfusion.ListView.XForms.ItemSelectionChangedEventArgs e) {
-            Syncfusion.ListView.XForms.SfListView l = sender as Syncfusion.ListView.XForms.SfListView;
-            Member member = l.SelectedItem as Member;
+            Syncfusion.ListView.XForms.SfListView listView = sender as Syncfusion.ListView.XForms.SfListView;
+            Member member = listView.SelectedItem as Member;
 			if(member is null) return;
             // Selection is cleared right after reporting, so a repeat long press on the same
             // member fires again.
             OnSelectMember?.Invoke(this, new MemberEventArgs(member){ Tag = "UNKNOWN" } );
-			l.SelectedItems.Clear();
+			listView.SelectedItems.Clear();
         }
 	}
 }

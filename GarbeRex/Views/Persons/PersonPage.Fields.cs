@@ -28,29 +28,23 @@ namespace GarbeRex.Views.Persons
         {
             // The page's BindingContext is read, not the sender's. A missing view model or person
             // leaves the control unchanged.
-            object withValue = BindingContext as PersonViewModel;
-            if (withValue != null)
-                withValue = ((PersonViewModel)withValue).Person;
-            if (withValue != null)
-                CircledPhoto.Source = ((Member)withValue).ProfilePhotoSource;
+            var person = (BindingContext as PersonViewModel)?.Person;
+            if (person != null)
+                CircledPhoto.Source = person.ProfilePhotoSource;
         }
 
         private void ProfileBackgroundPicture_BindingContextChanged(object sender, EventArgs e)
         {
-            object withValue = BindingContext as PersonViewModel;
-            if (withValue != null)
-                withValue = ((PersonViewModel)withValue).Person;
-            if (withValue != null)
-                ProfileBackgroundPicture.Source = ((Member)withValue).BackgroundProfileSource;
+            var person = (BindingContext as PersonViewModel)?.Person;
+            if (person != null)
+                ProfileBackgroundPicture.Source = person.BackgroundProfileSource;
         }
 
         private void uxClub_BindingContextChanged(object sender, EventArgs e)
         {
-            object withValue = BindingContext as PersonViewModel;
-            if (withValue != null)
-                withValue = ((PersonViewModel)withValue).Person;
-            if (withValue != null)
-                uxClub.IsVisible = ((Member)withValue).Club != null;
+            var person = (BindingContext as PersonViewModel)?.Person;
+            if (person != null)
+                uxClub.IsVisible = person.Club != null;
         }
     }
 }

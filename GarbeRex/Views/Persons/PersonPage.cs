@@ -22,7 +22,7 @@ namespace GarbeRex.Views.Persons
     {
         private PersonViewModel viewModel;
 
-        private HistoryPage historyView;
+        private HistoryPage historyPage;
 
         public bool HasClubNavigation { get; set; }
 
@@ -90,26 +90,24 @@ namespace GarbeRex.Views.Persons
                 {
                     tableSection.Title = Localize.Translate("Person.Group.Social");
 
-                    TVModalCell socialNetworksCell = new TVSocialNetworksCell();
+                    TVSocialNetworksCell socialNetworksCell = new TVSocialNetworksCell();
                     if (viewModel.CanEdit == false)
                     {
                         foreach (Property property in group.Properties)
                         {
-                            (socialNetworksCell as TVSocialNetworksCell).SetSocialNetwork(property.Name, property.Value);
+                            socialNetworksCell.SetSocialNetwork(property.Name, property.Value);
                         }
                     }
                     else
                     {
-                        (socialNetworksCell as TVSocialNetworksCell).SetSocialNetworks(viewModel.Person.SocialNetworks);
+                        socialNetworksCell.SetSocialNetworks(viewModel.Person.SocialNetworks);
                         socialNetworksCell.ShowEdit = true;
                         socialNetworksCell.EditTapped += (sender, e) =>
                         {
-                            // This local shadows the page's viewModel field, so the Person is read
-                            // through this.viewModel.
-                            SocialNetworksViewModel viewModel = new SocialNetworksViewModel(
+                            SocialNetworksViewModel socialNetworksViewModel = new SocialNetworksViewModel(
                                 App.PhoneFeatureService, App.Service, this.viewModel.Person);
                             var editSocialNetworksPage = new EditSocialNetworksPage();
-                            editSocialNetworksPage.BindingContext = viewModel;
+                            editSocialNetworksPage.BindingContext = socialNetworksViewModel;
                             this.Navigation.PushModalAsync(new NavigationPage(editSocialNetworksPage));
                         };
 
@@ -124,16 +122,16 @@ namespace GarbeRex.Views.Persons
                     tableSection = new TVTableAccordionSection(true);
                     tableSection.Title = Localize.Translate("Person.Group.SkillsInterests");
 
-                    TVModalCell bubblesCell = new TVBubblesCell();
-                    (bubblesCell as TVBubblesCell).ShowEdit = viewModel.CanEdit && viewModel.Person.Self == true;
-                    (bubblesCell as TVBubblesCell).EditTapped += (s, e) =>
+                    TVBubblesCell bubblesCell = new TVBubblesCell();
+                    bubblesCell.ShowEdit = viewModel.CanEdit && viewModel.Person.Self == true;
+                    bubblesCell.EditTapped += (s, e) =>
                     {
                         LBDispatcher.GetInstance().ShowSkillBase();
                     };
 
                     foreach (Property property in group.Properties)
                     {
-                        (bubblesCell as TVBubblesCell).AddBubble(property.Value, new Command(async () =>
+                        bubblesCell.AddBubble(property.Value, new Command(async () =>
                         {
                             // The stack is popped back to the root before the directory route
                             // opens, so the skill search does not stack on top of this profile.
@@ -225,18 +223,16 @@ namespace GarbeRex.Views.Persons
             {
                 return;
             }
-            if (cell is TVMemberCell)
+            if (cell is TVMemberCell memberCell)
             {
-                TVMemberCell memberCell = cell as TVMemberCell;
                 // Only active members open a detail page. Taps on inactive members are ignored.
                 if (memberCell.Member.Active == true)
                 {
                     LBDispatcher.GetInstance().ShowMember(memberCell.Member);
                 }
             }
-            else if (cell is TVTextCell)
+            else if (cell is TVTextCell textCell)
             {
-                TVTextCell textCell = cell as TVTextCell;
 
                 // Text cells carry their PropertyType in Tag, which is set when the cells are
                 // built. Types without a case below do nothing on tap.
@@ -344,7 +340,7 @@ namespace GarbeRex.Views.Persons
         {
             // The history page opens straight away with IsBusy set. OnFetchHistoryCompleted later
             // fills it in or closes it.
-            this.historyView = new HistoryPage()
+            this.historyPage = new HistoryPage()
             {
                 Title = this.viewModel.Person.FullName,
                 BindingContext = new HistoryViewModel(App.PhoneFeatureService)
@@ -354,22 +350,22 @@ namespace GarbeRex.Views.Persons
             };
 
             //Open view now, entries will be empty (list will be refreshed when fetching history ended)
-            this.Navigation.PushAsync(this.historyView);
+            this.Navigation.PushAsync(this.historyPage);
 
             this.viewModel.FetchHistory();
         }
 
         /// <summary>
-        /// This assumes historyView was set by OnFetchHistory before FetchHistoryCompleted fires.
+        /// This assumes historyPage was set by OnFetchHistory before FetchHistoryCompleted fires.
         /// </summary>
         private void OnFetchHistoryCompleted(object sender, EventArgs e)
         {
-            HistoryViewModel viewModel = this.historyView.BindingContext as HistoryViewModel;
-            viewModel.IsBusy = false;
+            HistoryViewModel historyViewModel = this.historyPage.BindingContext as HistoryViewModel;
+            historyViewModel.IsBusy = false;
 
             if (this.viewModel.HistoryLines != null)
             {
-                viewModel.Entries = this.viewModel.HistoryLines;
+                historyViewModel.Entries = this.viewModel.HistoryLines;
             }
             else
             {

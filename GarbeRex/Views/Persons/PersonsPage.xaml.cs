@@ -57,10 +57,10 @@ namespace GarbeRex.Views.Persons
                 {
                     ListView.ItemsSource = viewModel.SortedMembers;
 
-                    var persons = viewModel.SortedMembers.Count;
+                    var memberCount = viewModel.SortedMembers.Count;
                     // Title was reset to originalTitle in OnSortingChanged before sorting, so the
                     // count is appended once, e.g. "Members (42)".
-                    Title = Title + " (" + persons + ")";
+                    Title = Title + " (" + memberCount + ")";
                 }
             };
         }
@@ -81,8 +81,7 @@ namespace GarbeRex.Views.Persons
 
         void OnItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
-            var item = e.ItemData;
-            if (!(item is Member member)) return;
+            if (!(e.ItemData is Member member)) return;
 
             // Only rows with no Type or Type "MEMBER" open a details page; other rows ignore taps.
             if (member.Type != null && !member.Type.Equals("MEMBER")) return;
