@@ -23,8 +23,7 @@ namespace GarbeRex.Views.News
 		{
 			// Items that are not a NewsSource are ignored.
 			NewsSource newsSource = e.Item as NewsSource;
-			bool flag = newsSource == null;
-			if (!flag)
+			if (newsSource != null)
 			{
 				this.ViewModel.AddSubscription(newsSource);
 				// Removal from the observable collection updates the list at once. Tapping a
