@@ -203,8 +203,7 @@ namespace GarbeRex.Views
                 // zero padding on the left.
                 var token = buildCode.Length >= 2 ? buildCode.Substring(buildCode.Length - 2, 2) : buildCode;
                 buildCode = buildCode.Substring(0, buildCode.Length - token.Length);
-                var intBytes = int.Parse(token);
-                tokens.Add(intBytes);
+                tokens.Add(int.Parse(token));
             }
             // Build codes are read as two-digit decimal groups from the right, so "1020304" gives
             // tokens [04, 03, 02, 1] and Version 1.2.3.4. Fewer than seven digits leaves fewer

@@ -602,9 +602,7 @@ namespace GarbeRex.Views.CZRDM
                 };
                 Navigation.PushAsync(functionHistoryView);
 
-                // FunctionId is turned into text and parsed back, so its text form must be a valid
-                // integer or int.Parse throws.
-                viewModel.FetchFunctionHistory(int.Parse(e.Member.FunctionId.ToString()));
+                viewModel.FetchFunctionHistory(e.Member.FunctionId.Value);
             }
         }
 

@@ -41,12 +41,12 @@ namespace GarbeRex.Views.CZRDM {
 			viewModel.LoadMemberCompleted += (sender, e) => {
 
 				PersonViewModel innerViewModel = new PersonViewModel(App.PhoneFeatureService, App.Service, e.Member, false );
-				Persons.PersonPage iPage = new Persons.PersonPage() {
+				Persons.PersonPage personPage = new Persons.PersonPage() {
 					// Internal page, [success/close] as back button
 					HasClubNavigation = true,
 					BindingContext = innerViewModel
 				};
-				Navigation.PushAsync(iPage);
+				Navigation.PushAsync(personPage);
 
 			};
 

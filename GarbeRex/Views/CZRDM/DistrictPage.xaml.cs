@@ -96,14 +96,14 @@ namespace GarbeRex.Views.CZRDM
 
             if (!string.IsNullOrEmpty(viewModel.District.Website))
             {
-                TVTextCell txtWebsite = new TVTextCell(false)
+                TVTextCell websiteCell = new TVTextCell(false)
                 {
                     Text = Localize.Translate("District.Website"),
                     Detail = viewModel.District.Website,
                     Command = new Command(() => { App.PhoneFeatureService.Browse(viewModel.District.Website); })
                 };
 
-                internetSection.Add(txtWebsite);
+                internetSection.Add(websiteCell);
             }
 
             if (viewModel.District.HasCommittee)
@@ -220,7 +220,7 @@ namespace GarbeRex.Views.CZRDM
                     BindingContext = new MemberGroupsViewModel(App.PhoneFeatureService) { IsBusy = true }
                 };
                 Navigation.PushAsync(functionHistoryView);
-                viewModel.FetchFunctionHistory(int.Parse(e.Member.FunctionId.ToString()));
+                viewModel.FetchFunctionHistory(e.Member.FunctionId.Value);
             }
         }
 

@@ -102,7 +102,7 @@ namespace GarbeRex.Views.CZRDM
 			{
 				var cell = new TVImageCell
 				{
-					ImageSource = (FileImageSource)"Committee",
+					ImageSource = "Committee",
 					Text = Localize.Translate("MultiDistrict.Committee"),
 					ShowDisclosure = true,
 					Command = new Command(OnFetchCommittee),
@@ -112,7 +112,7 @@ namespace GarbeRex.Views.CZRDM
 
 			var conventionCell = new TVImageCell
 			{
-				ImageSource = (FileImageSource)"Teaching",
+				ImageSource = "Teaching",
 				Text = Localize.Translate("MultiDistrict.Conventions"),
 				ShowDisclosure = true,
 				Command = new Command(() =>
@@ -205,12 +205,12 @@ namespace GarbeRex.Views.CZRDM
 											   e.Member.InfoLine);
 			actions.Add(functionHistory);
 
-			var answer = await DisplayActionSheet(Localize.Translate("Person.History"),
+			var action = await DisplayActionSheet(Localize.Translate("Person.History"),
 												  Localize.Translate("Action.Cancel"),
 												  null, actions.ToArray());
 			// The sheet's answer is the button text, so comparing it to the formatted string
 			// identifies the one history action; Cancel or dismissal matches nothing.
-			if (answer == functionHistory)
+			if (action == functionHistory)
 			{
 				functionHistoryView = new MemberGroupsPage
 				{
@@ -223,7 +223,7 @@ namespace GarbeRex.Views.CZRDM
 				Navigation.PushAsync(functionHistoryView);
 				// The history page is pushed before the fetch so it shows busy until
 				// OnFetchFunctionHistoryCompleted fills it or pops it.
-				viewModel.FetchFunctionHistory(int.Parse(e.Member.FunctionId.ToString()));
+				viewModel.FetchFunctionHistory(e.Member.FunctionId.Value);
 			}
 		}
 

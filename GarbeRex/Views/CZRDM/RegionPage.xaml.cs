@@ -258,10 +258,8 @@ namespace GarbeRex.Views.CZRDM
 
                 Navigation.PushAsync(functionHistoryView);
 
-                // This formats the nullable int as text and parses it back, giving the same value
-                // as FunctionId.Value. HasValue was checked above, so the parse cannot receive an
-                // empty string.
-                viewModel.FetchFunctionHistory(int.Parse(e.Member.FunctionId.ToString()));
+                // HasValue was checked above, so FunctionId.Value cannot throw.
+                viewModel.FetchFunctionHistory(e.Member.FunctionId.Value);
             }
         }
 

@@ -154,9 +154,8 @@ namespace GarbeRex.Views.CZRDM
             {
                 functionHistoryView = new MemberGroupsPage() { Title = Localize.Translate("Person.History"), BindingContext = new MemberGroupsViewModel(App.PhoneFeatureService) { IsBusy = true } };
                 Navigation.PushAsync(functionHistoryView);
-                // Converts the nullable id through its string form; the HasValue check above
-                // guarantees a numeric string here.
-                viewModel.FetchFunctionHistory(Int32.Parse(e.Member.FunctionId.ToString()));
+                // The HasValue check above guarantees a value here.
+                viewModel.FetchFunctionHistory(e.Member.FunctionId.Value);
             }
         }
 
