@@ -152,7 +152,7 @@ namespace GarbeRex.Views
                     // InsertBeforeSection finds no match and appends the section at the end.
                     InsertBeforeSection(newsSection, eventsTodaySection);
                 }
-                CreateEvent(eventsTodaySection, e);
+                AddOrUpdateEventCell(eventsTodaySection, e);
             });
             MessagingCenter.Subscribe<AbstractViewModel, CalendarEvent>(this, "EVENT_TOMORROW", (sender, e) =>
             {
@@ -164,7 +164,7 @@ namespace GarbeRex.Views
                     };
                     InsertBeforeSection(newsSection, eventsTomorrowSection);
                 }
-                CreateEvent(eventsTomorrowSection, e);
+                AddOrUpdateEventCell(eventsTomorrowSection, e);
             });
             MessagingCenter.Subscribe<AbstractViewModel, CalendarEvent>(this, "EVENT_SOON", (sender, e) =>
             {
@@ -176,7 +176,7 @@ namespace GarbeRex.Views
                     };
                     InsertBeforeSection(newsSection, eventsSoonSection);
                 }
-                CreateEvent(eventsSoonSection, e, true);
+                AddOrUpdateEventCell(eventsSoonSection, e, true);
             });
 
             MessagingCenter.Subscribe<Page>(this, "REFRESH_INBOX", (sender) => ViewModel.LoadInbox());
@@ -208,8 +208,8 @@ namespace GarbeRex.Views
                 // later, so it ends up above the club.
                 tableView.Children.Insert(0, clubSection);
 
-                var res = new EntityTypeToImageConverter().Convert(ViewModel.Member.Club.Type, null, null, null);
-                var clubImageSource = ImageSource.FromFile(res as string);
+                var clubImageName = new EntityTypeToImageConverter().Convert(ViewModel.Member.Club.Type, null, null, null);
+                var clubImageSource = ImageSource.FromFile(clubImageName as string);
                 var item = new TVImageCell
                 {
                     Text = ViewModel.Member.Club.FullName,
@@ -366,7 +366,7 @@ namespace GarbeRex.Views
             Shell.Current.GoToAsync("//settings/login");
         }
 
-        private void CreateEvent(TVTableSection section, CalendarEvent calendarEvent, bool showDate = false)
+        private void AddOrUpdateEventCell(TVTableSection section, CalendarEvent calendarEvent, bool showDate = false)
         {
             var cell = CreateEventImageCell(calendarEvent, showDate);
 
@@ -405,7 +405,7 @@ namespace GarbeRex.Views
             // The converter returns a file name for the status image, not an ImageSource.
             string statusImagePath = (string)statusConverter.Convert(calendarEvent, typeof(ImageSource), null, null);
 
-            var cell = new TVImageCell
+            return new TVImageCell
             {
                 Text = calendarEvent.Title,
                 Detail = detail,
@@ -413,8 +413,6 @@ namespace GarbeRex.Views
                 Command = new Command((obj) => LBDispatcher.GetInstance().ShowPersonalEvent(calendarEvent)),
                 ClassId = $"EVENT-{calendarEvent.Id}"
             };
-
-            return cell;
         }
 
         private void InsertBeforeSection(TVTableSection section, TVTableSection newSection)
@@ -518,7 +516,7 @@ namespace GarbeRex.Views
             }
 
             // Only shortcuts of type EXTERNAL_URL are shown, all inside a single shortcuts cell.
-            var webShortcuts = new List<Shortcut>(shortcuts).Where((s) => s.Type.Equals("EXTERNAL_URL")).ToArray();
+            var webShortcuts = shortcuts.Where((s) => s.Type.Equals("EXTERNAL_URL")).ToArray();
             if (webShortcuts.Length > 0)
             {
                 shortcutsSection.Add(new TVShortcutsCell(webShortcuts));

@@ -57,51 +57,51 @@ namespace GarbeRex.Views
 
         private void PopulateTableView()
         {
-            ShareConfiguration c = ViewModel.Configuration;
+            ShareConfiguration configuration = ViewModel.Configuration;
 
             // General settings
-            var sec0 = new TVTableSection(true) { Title = Localization.Localize.Translate("DataExchange.Section.General") };
-            this.tableView.Add(sec0);
+            var generalSection = new TVTableSection(true) { Title = Localization.Localize.Translate("DataExchange.Section.General") };
+            this.tableView.Add(generalSection);
             // The switch starts from the loaded value, so setting IsOn here is part of building
             // the cell and comes before the StateChanged handler is attached.
-            var switchEnableCell = new TVSwitchCell() { Text = Localization.Localize.Translate("DataExchange.Enable"), IsOn = c.Enable };
+            var switchEnableCell = new TVSwitchCell() { Text = Localization.Localize.Translate("DataExchange.Enable"), IsOn = configuration.Enable };
             switchEnableCell.StateChanged += (sender, e) =>
             {
                 // Android unfortunately fails on this method through IsToggled. Use work around. This issue. https://forums.xamarin.com/discussion/138732/statechanged-event-called-before-ischecked-updated-when-used-with-checkedchanged
                 ViewModel.Configuration.Enable = ((TVSwitchCell)sender).IsOnStrict;
                 ViewModel.PersistChanges();
             };
-            sec0.Add(switchEnableCell);
+            generalSection.Add(switchEnableCell);
             // The accept date, device and optional field switches are built only when sharing was
             // already enabled at load time; toggling the main switch saves the change but does not
             // add or remove these cells.
-            if (c.Enable)
+            if (configuration.Enable)
             {
                 // The user is allowing the sharing of data.
-                sec0.Add(new TVTextCell()
+                generalSection.Add(new TVTextCell()
                 {
                     Text = Localization.Localize.Translate("DataExchange.AcceptDateTime"),
-                    Detail = c.AcceptDateTime?.ToLongDateString() + ", " + c.AcceptDateTime?.ToShortTimeString()
+                    Detail = configuration.AcceptDateTime?.ToLongDateString() + ", " + configuration.AcceptDateTime?.ToShortTimeString()
                 });
-                sec0.Add(new TVTextCell()
+                generalSection.Add(new TVTextCell()
                 {
                     Text = Localization.Localize.Translate("DataExchange.AcceptDevice"),
-                    Detail = c.AcceptUseragent
+                    Detail = configuration.AcceptUseragent
                 });
 
                 // Fields
-                var section = new TVTableSection(true) { Title = Localization.Localize.Translate("DataExchange.Section.OptionalFields") };
-                this.tableView.Add(section);
-                foreach (ShareConfiguration.ShareConfigurationField f in c.Fields)
+                var fieldsSection = new TVTableSection(true) { Title = Localization.Localize.Translate("DataExchange.Section.OptionalFields") };
+                this.tableView.Add(fieldsSection);
+                foreach (ShareConfiguration.ShareConfigurationField optionalField in configuration.Fields)
                 {
                     // Tag carries the field object so the shared handler below can update the
                     // right entry in Configuration.Fields.
                     var fieldCell = new TVSwitchCell()
                     {
-                        Text = f.Title,
-                        Detail = f.Value,
-                        IsOn = f.Enable,
-                        Tag = f
+                        Text = optionalField.Title,
+                        Detail = optionalField.Value,
+                        IsOn = optionalField.Enable,
+                        Tag = optionalField
                     };
                     fieldCell.StateChanged += (sender, e) =>
                     {
@@ -113,7 +113,7 @@ namespace GarbeRex.Views
                         // so rapid toggles start one save per change.
                         ViewModel.PersistChanges();
                     };
-                    section.Add(fieldCell);
+                    fieldsSection.Add(fieldCell);
                 }
             }
 

@@ -47,7 +47,7 @@ namespace GarbeRex.Views
 		void Digimags_Loaded(object sender, EventArgs e) {
             // Inserted at index 0 so the selection button sits before the share button; it is only
             // added once the list has loaded, so the popup can't be opened empty.
-            ToolbarItems.Insert(0, new ToolbarItem("", "Toolbar_Settings", OnToggleCountries));
+            ToolbarItems.Insert(0, new ToolbarItem("", "Toolbar_Settings", ShowDigimagsPopup));
             // An empty list keeps the title.
             Title = viewModel.Digimags.FirstOrDefault()?.Name ?? Title;
         }
@@ -73,7 +73,7 @@ namespace GarbeRex.Views
 		/// <summary>
 		/// Method which is called when the settings button on the toolbar is tapped; shows the digimag selection popup.
 		/// </summary>
-		public void OnToggleCountries()
+		public void ShowDigimagsPopup()
 		{
 			this.uxDigimagsPopup.Show(false);
 		}
@@ -81,15 +81,15 @@ namespace GarbeRex.Views
 		void OnDigimagTapped(object sender, ItemTappedEventArgs e)
 		{
 			// Taps on anything that isn't a Digimag are ignored and leave the popup open.
-			if (!(e.Item is Digimag listingItem))
+			if (!(e.Item is Digimag digimag))
 			{
 				return;
 			}
-			Title = listingItem.Name;
+			Title = digimag.Name;
 			// Updated before loading so a later share opens this digimag.
-			Url = listingItem.Uri;
+			Url = digimag.Uri;
 			App.PhoneFeatureService.Notify(Localize.Translate("ExternalContent.PleaseWait"));
-			webView.Source = listingItem.Uri;
+			webView.Source = digimag.Uri;
 			uxDigimagsPopup.Dismiss();
 		}
 	}

@@ -294,21 +294,21 @@ namespace GarbeRex.Views
 				Hint = Localize.Translate("EditProperty.StructuredAddress.City")
 			});
 
-			var stateEntry = new Picker();
+			var statePicker = new Picker();
 			var stateInput = new SfTextInputLayout
 			{
-				InputView = stateEntry,
+				InputView = statePicker,
 				Hint = Localize.Translate("EditProperty.StructuredAddress.State")
 			};
 			// The state field is shown only while the selected country has states.
 			stateInput.SetBinding(IsVisibleProperty, "HasStates");
 			address.Children.Add(stateInput);
 
-			var countryEntry = new Picker();
-			countryEntry.SetBinding(Picker.ItemsSourceProperty, "Countries");
+			var countryPicker = new Picker();
+			countryPicker.SetBinding(Picker.ItemsSourceProperty, "Countries");
 			address.Children.Add(new SfTextInputLayout
 			{
-				InputView = countryEntry,
+				InputView = countryPicker,
 				Hint = Localize.Translate("EditProperty.StructuredAddress.Country")
 			});
 
@@ -318,25 +318,25 @@ namespace GarbeRex.Views
 			if (viewModel.Countries == null || viewModel.Countries.Count == 0)
 			{
 				// This handler removes itself at the first completed fetch and then fires
-				// UpdateStateCountries. The pickers are filled only after the countries arrive.
+				// SetUpCountryAndStatePickers. The pickers are filled only after the countries arrive.
 				EventHandler fetched = null;
 				fetched = (object sender, EventArgs e) =>
 				{
 					viewModel.FetchCountriesCompleted -= fetched;
-					UpdateStateCountries(countryEntry, stateEntry);
+					SetUpCountryAndStatePickers(countryPicker, statePicker);
 				};
 				viewModel.FetchCountriesCompleted += fetched;
 				viewModel.FetchCountries();
 			}
 			else
 			{
-				UpdateStateCountries(countryEntry, stateEntry);
+				SetUpCountryAndStatePickers(countryPicker, statePicker);
 			}
 
 			return address;
 		}
 
-		void UpdateStateCountries(Picker countryPicker, Picker statePicker)
+		void SetUpCountryAndStatePickers(Picker countryPicker, Picker statePicker)
 		{
 			countryPicker.ItemsSource = viewModel.Countries;
 			// When the user picks a country, the state list is rebuilt from that country. A

@@ -54,7 +54,7 @@ namespace GarbeRex.Views
             }
         }
 
-        void Handle_SelectedIndexChanged(object sender, EventArgs e)
+        void MultiDistrict_SelectedIndexChanged(object sender, EventArgs e)
         {
             LoginViewModel.MultiDistrict multiDistrict = (sender as Picker).SelectedItem as LoginViewModel.MultiDistrict;
             if (multiDistrict != null)
@@ -81,7 +81,7 @@ namespace GarbeRex.Views
         void OnError(object sender, RenveVan.ViewModels.ErrorEventArgs e)
         {
             ViewModel.DoLoginCompleted -= OnDoLoginCompleted;
-            bool clubVersionTooOld = false;
+            bool appVersionTooOld = false;
             string message = e.Exception.Message;
             if (e.Exception is AggregateException) {
                 // When the message body starts with "{", it is read as JSON with a "message"
@@ -100,14 +100,14 @@ namespace GarbeRex.Views
                     if (message.StartsWith("Your application is outdated", StringComparison.CurrentCulture))
                     {
                         message = Localization.Localize.Translate("Login.Message.ApplicationTooOld");
-                        clubVersionTooOld = true;
+                        appVersionTooOld = true;
                     }
                 }
             }
             DisplayAlert(Localization.Localize.Translate("Dialog.Error.Title"), message, "OK");
             // An outdated app goes to the About page after the alert opens, because DisplayAlert
             // is not awaited here.
-            if (clubVersionTooOld)
+            if (appVersionTooOld)
             {
                 Navigation.PushAsync(new AboutPage());
             }

@@ -87,7 +87,7 @@ namespace GarbeRex.Views.SocialActivities
             //
             // Maintain a dictionary of sections to be reused later
             //
-            Dictionary<string, TVTableSection> SectionsByTitle = new Dictionary<string, TVTableSection>();
+            Dictionary<string, TVTableSection> sectionsByTitle = new Dictionary<string, TVTableSection>();
 
             //
             // Add the sections
@@ -113,7 +113,7 @@ namespace GarbeRex.Views.SocialActivities
                 // Sections are keyed by their full title, so activities sharing planned status or
                 // year and the same president land in one section, in the order their first
                 // activity appears.
-                if (!SectionsByTitle.ContainsKey(title))
+                if (!sectionsByTitle.ContainsKey(title))
                 {
                     currentSection = new TVTableSection(true)
                     {
@@ -122,14 +122,14 @@ namespace GarbeRex.Views.SocialActivities
                     
                     tableView.Add(currentSection);
 
-                    SectionsByTitle.Add(title, currentSection);
+                    sectionsByTitle.Add(title, currentSection);
                 }
                 else
                 {
-                    currentSection = SectionsByTitle[title];
+                    currentSection = sectionsByTitle[title];
                 }
 
-                TVImageCell tvCell = new TVImageCell()
+                TVImageCell activityCell = new TVImageCell()
                 {
                     Text = socialActivity.Title,
                     Detail = socialActivity.Dates,
@@ -142,15 +142,15 @@ namespace GarbeRex.Views.SocialActivities
 
                 // Bound to the activity itself so the converter picks the icon from the whole
                 // object.
-                tvCell.SetBinding(TVImageCell.ImageSourceProperty, new Binding { Source = socialActivity, Converter = new ValueConverters.SocialActivityIconConverter() });
+                activityCell.SetBinding(TVImageCell.ImageSourceProperty, new Binding { Source = socialActivity, Converter = new ValueConverters.SocialActivityIconConverter() });
 
-                currentSection.Add(tvCell);
+                currentSection.Add(activityCell);
             }
 
             //
             // Set visibility of empty statement
             //
-            bool visible = SectionsByTitle.Count == 0;
+            bool visible = sectionsByTitle.Count == 0;
 
             // The empty hint shows only to editors, and only when no activity section was built;
             // the overview section does not count.
@@ -160,19 +160,19 @@ namespace GarbeRex.Views.SocialActivities
         private void EditSocialActivity(SocialActivity socialActivity)
         {
             // A null activity means a new one is being added.
-            SocialActivityViewModel v = new SocialActivityViewModel(App.PhoneFeatureService, App.Service, viewModel.Club, viewModel.AmountCurrency, socialActivity, viewModel.Categories);
+            SocialActivityViewModel activityViewModel = new SocialActivityViewModel(App.PhoneFeatureService, App.Service, viewModel.Club, viewModel.AmountCurrency, socialActivity, viewModel.Categories);
 
-            v.SaveCompleted += ThankYouBackToListAndReload;
-            v.PublishCompleted += ThankYouBackToListAndReload;
-            v.DeleteCompleted += BackToListAndReload;
+            activityViewModel.SaveCompleted += ThankYouBackToListAndReload;
+            activityViewModel.PublishCompleted += ThankYouBackToListAndReload;
+            activityViewModel.DeleteCompleted += BackToListAndReload;
 
             SocialActivityPage page = new SocialActivityPage()
             {
-                BindingContext = v
+                BindingContext = activityViewModel
             };
 
             // The editing view model is given this list page rather than the pushed edit page.
-            v.Page = this;
+            activityViewModel.Page = this;
 
             Navigation.PushAsync(page);
         }

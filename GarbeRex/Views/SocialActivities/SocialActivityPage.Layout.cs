@@ -36,7 +36,7 @@ namespace GarbeRex.Views.SocialActivities
             uxCategory = new Picker();
             uxCategory.SetBinding(Picker.ItemsSourceProperty, "Categories");
             uxCategory.ItemDisplayBinding = new Binding("Name");
-            uxCategory.SelectedIndexChanged += Handle_SelectedIndexChanged;
+            uxCategory.SelectedIndexChanged += Category_SelectedIndexChanged;
             BindCanEdit(uxCategory, IsEnabledProperty);
             content.Children.Add(CreateInputLayout("SocialActivity.Field.Category", uxCategory));
 

@@ -56,7 +56,7 @@ namespace GarbeRex.Views.SocialActivities
 			}
 		}
 
-		void Handle_SelectedIndexChanged(object sender, System.EventArgs e)
+		void Category_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			var picker = sender as Picker;
 			this.viewModel.SocialActivity.Category = (RenveVan.Data.SocialActivityCategory)picker.SelectedItem;
