@@ -111,9 +111,9 @@ namespace GarbeRex.Views.SocialActivities
                 // Each value is capped at 1000 to match the series MaximumValue, so one ring
                 // never runs past a full turn.
                 weights.Add(new IndicatorWeight(Localize.Translate("SocialActivitiesStatistics.Types." + type), Math.Min(pair.Value, 1000)));
-                }
-                Label doughnutLabel = new Label() { Text = Localize.Translate("SocialActivitiesStatistics.Distribution5Y"), FontSize = TVTableView.GetFontSize((int)Styles.FormStyles.TextFontSize) };
-                doughnutLabel.SetDynamicResource(Label.TextColorProperty, "TextCellTextColor");
+            }
+            Label doughnutLabel = new Label() { Text = Localize.Translate("SocialActivitiesStatistics.Distribution5Y"), FontSize = TVTableView.GetFontSize((int)Styles.FormStyles.TextFontSize) };
+            doughnutLabel.SetDynamicResource(Label.TextColorProperty, "TextCellTextColor");
             SfChart doughnutChart = new SfChart()
             {
                 Legend = new ChartLegend()
